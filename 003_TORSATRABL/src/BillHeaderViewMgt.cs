@@ -1,0 +1,36 @@
+using TORSATRA.Entity.TORSATRATenant;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Web;
+
+namespace TORSATRA.BL
+{
+   public class BillHeaderViewMgt
+    {
+        public List<BillHeaderView> GetAll()
+        {
+            // ToList runs the query before the context is disposed.
+            using (var dataContext = new TORSATRATenantEntities())
+            {
+                return dataContext.BillHeaderViews.ToList<BillHeaderView>();
+            }
+        }
+        public List<BillHeaderView> GetAll(bool showAllBills)
+        {
+            using (var dataContext = new TORSATRATenantEntities())
+            {
+                if (showAllBills == false)
+                {
+                    // Filter runs in the database; only rows whose paid amount equals the billed
+                    // amount come back, so partly paid, unpaid and overpaid bills are excluded.
+                    return dataContext.BillHeaderViews.Where(x => x.Amount == x.PaidAmount).ToList<BillHeaderView>();
+                }
+                else
+                    return dataContext.BillHeaderViews.ToList<BillHeaderView>();
+            }
+
+        }
+    }
+
+}

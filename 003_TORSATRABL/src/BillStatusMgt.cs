@@ -1,0 +1,23 @@
+using TORSATRA.Entity.TORSATRATenant;
+
+using System.Collections.Generic;
+using System.Linq;
+
+namespace TORSATRA.BL
+{
+    public class BillStatusMgt
+    {
+        /// <summary>
+        /// Despite the name, this returns only statuses that are not soft-deleted.
+        /// </summary>
+        public List<BillStatu> GetAllWithDeleted()
+        {
+            using (TORSATRATenantEntities context = new TORSATRATenantEntities())
+            {
+                return context.BillStatus.Where(x => x.DeletedDateTime == null).ToList();
+            }
+
+
+        }
+    }
+}

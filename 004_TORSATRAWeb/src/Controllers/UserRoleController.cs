@@ -1,0 +1,32 @@
+using TORSATRA.Entity;
+using Kendo.Mvc.UI;
+using Telerik.Reporting.Cache.File;
+using Telerik.Reporting.Services;
+using Telerik.Reporting.Services.WebApi;
+using System;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.UI;
+using TORSATRA.Entity.Model;
+using Kendo.Mvc.Extensions;
+using Microsoft.AspNet.Identity.Owin;
+using TORSATRA.BL.BusLogic;
+
+namespace TORSATRA.Web.Controllers
+{
+    /// <summary>
+    /// Class-level Authorize rejects unauthenticated requests for every action here, so the
+    /// action-level attribute adds no further restriction.
+    /// </summary>
+    [Authorize]
+    public class UserRoleController : BaseController
+    {
+        // GET: /UserRole/
+        [Authorize]
+        public ActionResult Index()
+        {
+            // Renders the view matching the action name with no model.
+            return View();
+        }
+    }
+}
