@@ -8,12 +8,11 @@ namespace TORSATRA.BL {
     public class DashboardMgt {
 
         /// <summary>
-        /// The sales figures come from a stored procedure in the master database, run for the named
-        /// tenant database.
+        /// The sales figures come from the stored procedure of the session's tenant database.
         /// </summary>
-        public List<TORSATRA.Entity.TORSATRAMaster.sp_SalesDashboard_Result> GetSalesDashboard(string databaseName, DateTime from, DateTime to) {
-            using (var context = new TORSATRAMasterEntities()) {
-                return context.sp_SalesDashboard( databaseName, from, to ).ToList();
+        public List<sp_SalesDashboard_Result> GetSalesDashboard(DateTime from, DateTime to) {
+            using (var context = new TORSATRATenantEntities()) {
+                return context.sp_SalesDashboard( from, to ).ToList();
 
             }
         }
@@ -28,12 +27,11 @@ namespace TORSATRA.BL {
         }
 
         /// <summary>
-        /// Cheque figures come from a master-database stored procedure keyed by the tenant database
-        /// name.
+        /// Cheque figures come from the stored procedure of the session's tenant database.
         /// </summary>
-        public List<TORSATRA.Entity.TORSATRAMaster.sp_ChequeDashboard_Result> GetChequeDashboard(string databaseName) {
-            using (var context = new TORSATRAMasterEntities()) {
-                return context.sp_ChequeDashboard( databaseName ).ToList();
+        public List<sp_ChequeDashboard_Result> GetChequeDashboard() {
+            using (var context = new TORSATRATenantEntities()) {
+                return context.sp_ChequeDashboard().ToList();
             }
         }
 

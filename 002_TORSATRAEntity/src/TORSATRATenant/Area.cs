@@ -28,6 +28,8 @@ namespace TORSATRA.Entity.TORSATRATenant
         /// </summary>
         public Nullable<System.DateTime> DeletedDateTime { get; set; }
         public string DeletedUserId { get; set; }
+        public Nullable<System.DateTime> FromDate { get; set; }
+        public Nullable<System.DateTime> ThruDate { get; set; }
 
         public virtual ICollection<BillHeader> BillHeaders { get; set; }
         public virtual ICollection<Customer> Customers { get; set; }

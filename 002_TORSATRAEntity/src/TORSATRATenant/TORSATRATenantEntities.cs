@@ -18,11 +18,11 @@ namespace TORSATRA.Entity.TORSATRATenant
             // HttpContext.Current is dereferenced without a check, so building this context
             // outside a web request throws NullReferenceException; inside a request with no
             // session or no stored entity, the config connection string stays in effect.
-            if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session[LibraryResources.Statics.Key.Entity] != null)
+            if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session[TORSATRA.Entity.Key.Entity] != null)
             {
                 // The session value must be an Entity from the master model, or the cast throws
                 // InvalidCastException.
-                this.Database.Connection.ConnectionString = ((Entity.TORSATRAMaster.Entity)System.Web.HttpContext.Current.Session[LibraryResources.Statics.Key.Entity]).ConnectionString;
+                this.Database.Connection.ConnectionString = ((Entity.TORSATRAMaster.Entity)System.Web.HttpContext.Current.Session[TORSATRA.Entity.Key.Entity]).ConnectionString;
             }
         }
 
@@ -39,9 +39,9 @@ namespace TORSATRA.Entity.TORSATRATenant
             {
                 this.Database.Connection.ConnectionString = connectionString;
             }
-            else if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session[LibraryResources.Statics.Key.Entity] != null)
+            else if (System.Web.HttpContext.Current.Session != null && System.Web.HttpContext.Current.Session[TORSATRA.Entity.Key.Entity] != null)
             {
-                this.Database.Connection.ConnectionString = ((Entity.TORSATRAMaster.Entity)System.Web.HttpContext.Current.Session[LibraryResources.Statics.Key.Entity]).ConnectionString;
+                this.Database.Connection.ConnectionString = ((Entity.TORSATRAMaster.Entity)System.Web.HttpContext.Current.Session[TORSATRA.Entity.Key.Entity]).ConnectionString;
             }
         }
 
@@ -78,6 +78,7 @@ namespace TORSATRA.Entity.TORSATRATenant
         public virtual DbSet<RoadDistribution> RoadDistributions { get; set; }
         public virtual DbSet<InvoiceLine> InvoiceLines { get; set; }
         public virtual DbSet<v_BillHeaderView> v_BillHeaderView { get; set; }
+        public virtual DbSet<BillHeaderView> BillHeaderViews { get; set; }
     
         /// <summary>
         /// Each wrapper below calls the stored procedure of the same name on the tenant database
