@@ -101,7 +101,7 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities context = new TORSATRATenantEntities())
             {
-                var result = context.BillHeaders.Find(id);
+                var result = context.BillHeaders.Find((long)id);
 
                 result.DeletedDateTime = DateTime.Now;
                 result.DeletedUserId = userId;

@@ -89,7 +89,7 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities context = new TORSATRATenantEntities())
             {
-                var result = context.BillLines.Find(id);
+                var result = context.BillLines.Find((long)id);
 
                 result.DeletedDateTime = DateTime.Now;
                 result.DeletedUserId = userId;

@@ -68,7 +68,7 @@ namespace TORSATRA.BL
                 // The incoming object is attached and marked Modified, so every column is written
                 // from it, not just the two set here.
                 item.DeletedDateTime = DateTime.Now;
-                item.CreatedUserId = userId;
+                item.DeletedUserId = userId;
                 context.Entry(item).State = EntityState.Modified;
                 context.SaveChanges();
                 return item;

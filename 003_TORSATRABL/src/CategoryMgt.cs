@@ -66,7 +66,7 @@ namespace TORSATRA.BL
             using (TORSATRATenantEntities context = new TORSATRATenantEntities())
             {
                 item.DeletedDateTime = DateTime.Now;
-                item.CreatedUserId = userId;
+                item.DeletedUserId = userId;
                 context.Entry(item).State = System.Data.Entity.EntityState.Modified;
                 context.SaveChanges();
                 return item;

@@ -118,7 +118,7 @@ namespace TORSATRA.BL
             {
 
                 item.DeletedDateTime = DateTime.Now;
-                item.CreatedUserId = userId;
+                item.DeletedUserId = userId;
                 c.Entry(item).State = System.Data.Entity.EntityState.Modified;
                 c.SaveChanges();
 

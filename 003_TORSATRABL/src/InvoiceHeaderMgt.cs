@@ -107,8 +107,7 @@ namespace TORSATRA.BL
         }
 
         /// <summary>
-        /// Soft-deletes the header and the bill lines whose BillHeaderId equals this id, all in one
-        /// transaction.
+        /// Soft-deletes the header and its invoice lines, all in one transaction.
         /// </summary>
         public InvoiceHeader Delete(int id, string userId)
         {
@@ -124,7 +123,7 @@ namespace TORSATRA.BL
 
                     // Only lines that are not yet deleted are stamped, so earlier deletion times
                     // are kept.
-                    foreach (var line in c.BillLines.Where(x => x.BillHeaderId == item.Id && x.DeletedDateTime == null))
+                    foreach (var line in c.InvoiceLines.Where(x => x.InvoiceHeaderId == item.Id && x.DeletedDateTime == null))
                     {
                         line.DeletedDateTime = DateTime.Now;
                         line.DeletedUserId = userId;

@@ -69,7 +69,7 @@ namespace TORSATRA.BL
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
                 item.DeletedDateTime = DateTime.Now;
-                item.CreatedUserId = userId;
+                item.DeletedUserId = userId;
                 c.Entry(item).State = System.Data.Entity.EntityState.Modified;
                 c.SaveChanges();
                 return item;
