@@ -18,8 +18,8 @@ namespace TORSATRA.BL
             using (TORSATRAMasterEntities context = new TORSATRAMasterEntities())
             {
                 // This transaction covers only this call's own rows. Recursive calls for child
-                // functions open their own context and commit first, so the parent batch can fail
-                // after the children are already saved.
+                // functions open their own context and commit after this one, so a child batch can
+                // fail after the parent is already saved.
                 using (var transaction = context.Database.BeginTransaction())
                 {
                     List<RoleFunctionPermission> entities = new List<RoleFunctionPermission>();
@@ -31,25 +31,25 @@ namespace TORSATRA.BL
                             // twice in the model adds duplicate rows in the same batch.
                             if (!context.RoleFunctionPermissions.Where(x => x.RoleId == model.RoleId && x.FunctionId == function && x.PermissionId == permission && x.DeletedDateTime == null).ToList().Any())
                                 entities.Add(new RoleFunctionPermission { RoleId = model.RoleId, FunctionId = function, PermissionId = permission, CreatedDateTime = DateTime.Now, CreatedUserId = userId });
-
-                            // This sits inside the permission loop, so the whole child subtree is
-                            // walked once for each permission, with all permissions each time.
-                            // With 4 permissions every child is processed 4 times. The extra
-                            // passes add nothing, because existing rows are skipped.
-                            if (model.ApplyAllChildren)
-                            {
-                                // The recursion stops at functions with no live children, and it
-                                // depends on the tree having no cycles.
-                                int[] functions = context.Functions.Where(x => x.ParentId == function && x.DeletedDateTime == null).Select(x => x.Id).ToArray();
-                                this.PostRoleFunctionPermissions(new RoleFunctionPermissionsModel { Functions = functions, Permissions = model.Permissions, RoleId = model.RoleId, ApplyAllChildren = model.ApplyAllChildren }, userId);
-                            }
                         }
                     }
                     context.RoleFunctionPermissions.AddRange(entities);
                     context.SaveChanges();
                     transaction.Commit();
-                    return true;
                 }
+                // Children are granted after this batch commits, each level in its own
+                // transaction: the database takes one writer at a time.
+                if (model.ApplyAllChildren)
+                {
+                    foreach (var function in model.Functions)
+                    {
+                        // The recursion stops at functions with no live children, and it
+                        // depends on the tree having no cycles.
+                        int[] functions = context.Functions.Where(x => x.ParentId == function && x.DeletedDateTime == null).Select(x => x.Id).ToArray();
+                        this.PostRoleFunctionPermissions(new RoleFunctionPermissionsModel { Functions = functions, Permissions = model.Permissions, RoleId = model.RoleId, ApplyAllChildren = model.ApplyAllChildren }, userId);
+                    }
+                }
+                return true;
             }
         }
 
@@ -77,19 +77,21 @@ namespace TORSATRA.BL
                                     context.Entry(entity).State = EntityState.Modified;
                                 }
                             }
-                            // As in the grant path, children are revoked in their own committed
-                            // transactions before this one saves.
-                            if (model.ApplyAllChildren)
-                            {
-                                int[] functions = context.Functions.Where(x => x.ParentId == function && x.DeletedDateTime == null).Select(x => x.Id).ToArray();
-                                this.DeleteRoleFunctionPermissions(new RoleFunctionPermissionsModel { Functions = functions, Permissions = model.Permissions, RoleId = model.RoleId, ApplyAllChildren = model.ApplyAllChildren }, userId);
-                            }
                         }
                     }
                     context.SaveChanges();
                     transaction.Commit();
-                    return true;
                 }
+                // As in the grant path, children are revoked after this batch commits.
+                if (model.ApplyAllChildren)
+                {
+                    foreach (var function in model.Functions)
+                    {
+                        int[] functions = context.Functions.Where(x => x.ParentId == function && x.DeletedDateTime == null).Select(x => x.Id).ToArray();
+                        this.DeleteRoleFunctionPermissions(new RoleFunctionPermissionsModel { Functions = functions, Permissions = model.Permissions, RoleId = model.RoleId, ApplyAllChildren = model.ApplyAllChildren }, userId);
+                    }
+                }
+                return true;
             }
         }
     }
