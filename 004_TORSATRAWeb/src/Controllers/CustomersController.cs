@@ -1,5 +1,6 @@
 using TORSATRA.BL;
 using TORSATRA.Entity.TORSATRATenant;
+using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;
 using Microsoft.AspNet.Identity;
 using System.Collections.Generic;

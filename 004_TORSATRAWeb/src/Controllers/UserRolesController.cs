@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 using Kendo.Mvc.Extensions;
 using Kendo.Mvc.UI;
 using TORSATRA.Entity.TORSATRAMaster;
