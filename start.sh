@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts TORSATRA: builds the web application, creates the databases in App_Data from the scripts
 # when they are missing, and serves it with fastcgi-mono-server4 behind nginx on 127.0.0.1.
-# Settings: TORSATRA_PORT (default 8080), TORSATRA_FASTCGI_PORT (default 9000). Ctrl-C stops both.
+# Settings: TORSATRA_PORT (default 8080), TORSATRA_FASTCGI_PORT (default 9000), TORSATRA_DATA (the
+# databases' folder, default 004_TORSATRAWeb/src/App_Data). Ctrl-C stops both.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
@@ -10,10 +11,11 @@ fastcgi_port="${TORSATRA_FASTCGI_PORT:-9000}"
 web="$root/004_TORSATRAWeb/src"
 
 dotnet build "$root/004_TORSATRAWeb/004_TORSATRAWeb.csproj" -nologo -v q
-mkdir -p "$web/App_Data"
+export TORSATRA_DATA="${TORSATRA_DATA:-$web/App_Data}"
+mkdir -p "$TORSATRA_DATA"
 for name in TORSATRAMaster TORSATRATenant; do
-    if [ ! -f "$web/App_Data/$name.db" ]; then
-        sqlite3 "$web/App_Data/$name.db" < "$root/002_TORSATRAEntity/src/$name/$name.sql"
+    if [ ! -f "$TORSATRA_DATA/$name.db" ]; then
+        sqlite3 "$TORSATRA_DATA/$name.db" < "$root/002_TORSATRAEntity/src/$name/$name.sql"
     fi
 done
 

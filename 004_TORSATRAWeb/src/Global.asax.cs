@@ -16,7 +16,8 @@ namespace TORSATRA.Web
     {
         protected void Application_Start()
         {
-            AppDomain.CurrentDomain.SetData("DataDirectory", Server.MapPath("~/App_Data"));
+            // The databases' folder: the TORSATRA_DATA setting of the start script, else App_Data.
+            AppDomain.CurrentDomain.SetData("DataDirectory", Environment.GetEnvironmentVariable("TORSATRA_DATA") ?? Server.MapPath("~/App_Data"));
             GlobalConfiguration.Configure(WebApiConfig.Register);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
         }

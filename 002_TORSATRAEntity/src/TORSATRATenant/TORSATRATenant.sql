@@ -376,3 +376,9 @@ INSERT INTO "ChequeStatus" ("Id", "ShortName", "FullName", "CreatedDateTime", "C
     (2, 'Banked', 'Banked', '2020-01-01 00:00:00', 'seed'),
     (3, 'Cleared', 'Cleared', '2020-01-01 00:00:00', 'seed'),
     (4, 'Bounced', 'Bounced', '2020-01-01 00:00:00', 'seed');
+
+-- Products: the item form picks from them, and no page or service of the program adds any.
+INSERT INTO "Product" ("Id", "ShortName", "FullName", "CreatedDateTime", "CreatedUserId") VALUES
+    (1, 'Cream', 'Cream crackers', '2020-01-01 00:00:00', 'seed'),
+    (2, 'Marie', 'Marie biscuits', '2020-01-01 00:00:00', 'seed'),
+    (3, 'Tea', 'Tea', '2020-01-01 00:00:00', 'seed');

@@ -42,13 +42,15 @@ namespace TORSATRA.Web.Controllers
         }
 
         /// <summary>
-        /// Wraps the submitted area in a one-item DataSourceResult so the grid can read it back.
-        /// The Location header uses the id as submitted.
+        /// Saves the submitted area and wraps it in a one-item DataSourceResult so the grid can read
+        /// it back.
         /// </summary>
         public HttpResponseMessage PostArea(Area area)
         {
             if (ModelState.IsValid)
             {
+                db.Areas.Add(area);
+                db.SaveChanges();
                 DataSourceResult result = new DataSourceResult()
                 {
                     Data = new Area[1] { area },

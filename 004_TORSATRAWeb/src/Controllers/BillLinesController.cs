@@ -40,7 +40,8 @@ namespace TORSATRA.Web.Controllers
                 GoodReturn = x.GoodReturn,
                 Discount = x.Discount,
                 Deduction = x.Deduction,
-                Amount = x.Amount
+                Amount = x.Amount,
+                GoodReturnReferenceBillHeaderId = x.GoodReturnReferenceBillHeaderId
             }).OrderByDescending(x => x.Id).ToDataSourceResult(request);
         }
 
@@ -71,12 +72,14 @@ namespace TORSATRA.Web.Controllers
                 Sale = x.Sale,
                 FreeIssue = x.FreeIssue,
                 GoodReturn = x.GoodReturn,
+                Damage = x.Damage,
                 Expire = x.Expire,
                 Discount = x.Discount,
                 Deduction = x.Deduction,
                 uid = x.uid,
                 Amount = x.Amount,
-                Value = x.Value
+                Value = x.Value,
+                GoodReturnReferenceBillHeaderId = x.GoodReturnReferenceBillHeaderId
             }).ToList();
         }
         /// <summary>
@@ -96,6 +99,7 @@ namespace TORSATRA.Web.Controllers
                 Sale = x.Sale,
                 FreeIssue = x.FreeIssue,
                 GoodReturn = x.GoodReturn,
+                Damage = x.Damage,
                 Expire = x.Expire,
                 Discount = x.Discount,
                 Deduction = x.Deduction,

@@ -51,6 +51,7 @@ namespace TORSATRA.Web.Controllers
                 BranchId = x.BranchId,
                 BranchCode = x.BranchCode,
                 BranchName = x.BranchName,
+                CheckNo = x.CheckNo,
                 Date = x.Date,
                 PayeeName = x.PayeeName,
                 PayeeOnly = x.PayeeOnly,

@@ -42,9 +42,10 @@ namespace TORSATRA.Web.Controllers
                 Number = x.Number,
                 ChequeDate = x.ChequeDate,
                 Amount = x.Amount,
+                CustomerId = x.CustomerId,
                 ChequeStatusId = x.ChequeStatusId,
                 UtilizedAmount = x.UtilizedAmount
-            }).ToDataSourceResult(request);
+            }).OrderByDescending(x => x.ChequeDate).ToDataSourceResult(request);
         }
 
         public List<Cheque> GetAll()
@@ -57,6 +58,7 @@ namespace TORSATRA.Web.Controllers
                 Number = x.Number,
                 ChequeDate = x.ChequeDate,
                 Amount = x.Amount,
+                CustomerId = x.CustomerId,
                 ChequeStatusId = x.ChequeStatusId,
                 UtilizedAmount = x.UtilizedAmount
             }).ToList();

@@ -29,7 +29,7 @@ namespace TORSATRA.Web.Controllers
 
         public DataSourceResult GetEntities([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))] DataSourceRequest request, int entityId)
         {
-            return new EntityMgt().GetAll().Select(x => new TORSATRA.Entity.TORSATRAMaster.Entity()
+            return new EntityMgt().GetAll().Where(x => x.Id == entityId).Select(x => new TORSATRA.Entity.TORSATRAMaster.Entity()
             {
                 Id = x.Id,
                 Name = x.Name,

@@ -70,5 +70,13 @@ namespace TORSATRA.Web.Controllers
                 return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ModelState);
             }
         }
+
+        /// <summary>
+        /// Edits the invoice; sent with Finalized set, it finalizes the invoice into stock lots.
+        /// </summary>
+        public InvoiceHeader PutInvoiceHeader(InvoiceHeader InvoiceHeader)
+        {
+            return new InvoiceHeaderMgt().Update(InvoiceHeader, User.Identity.GetUserId());
+        }
     }
 }

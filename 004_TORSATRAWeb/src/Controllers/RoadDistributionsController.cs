@@ -90,5 +90,13 @@ namespace TORSATRA.Web.Controllers
         }
         
 
+
+        /// <summary>
+        /// Saves a sheet row's balance, loading and unloading; a finalized row stays as it was.
+        /// </summary>
+        public RoadDistribution PutRoadDistribution(RoadDistribution roadDistribution)
+        {
+            return new RoadDistributionMgt().Update(roadDistribution);
+        }
     }
 }

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TORSATRA.Tests
+{
+    /// <summary>
+    /// The application as a user meets it: started with the README's start script on its own ports
+    /// and with fresh databases, once for all the web tests.
+    /// </summary>
+    public class WebApp : IDisposable
+    {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
+        public readonly string Url = "http://127.0.0.1:18080/";
+        public readonly string Data = Path.Combine(Path.GetTempPath(), "torsatra-web-" + Guid.NewGuid().ToString("N"));
+        readonly Process server;
+
+        public WebApp()
+        {
+            Directory.CreateDirectory(Data);
+            var start = new ProcessStartInfo("bash", "-c \"exec ./start.sh > '" + Data + "/server.log' 2>&1\"") { WorkingDirectory = Root, UseShellExecute = false };
+            start.EnvironmentVariables["TORSATRA_PORT"] = "18080";
+            start.EnvironmentVariables["TORSATRA_FASTCGI_PORT"] = "19000";
+            start.EnvironmentVariables["TORSATRA_DATA"] = Data;
+            server = Process.Start(start);
+            using (var client = new HttpClient())
+            {
+                for (var i = 0; i < 180; i++)
+                {
+                    try
+                    {
+                        if (client.GetAsync(Url + "Account/LogOn").Result.StatusCode == HttpStatusCode.OK)
+                        {
+                            return;
+                        }
+                    }
+                    catch (AggregateException)
+                    {
+                    }
+                    Thread.Sleep(1000);
+                }
+            }
+            throw new Exception("The application did not start: " + File.ReadAllText(Path.Combine(Data, "server.log")));
+        }
+
+        /// <summary>A second company with its own tenant database built from the script.</summary>
+        public string NewTenantDatabase(string name)
+        {
+            var file = Path.Combine(Data, name + ".db");
+            using (var connection = new SQLiteConnection("data source=" + file))
+            {
+                connection.Open();
+                new SQLiteCommand(File.ReadAllText(Path.Combine(Root, "002_TORSATRAEntity/src/TORSATRATenant/TORSATRATenant.sql")), connection).ExecuteNonQuery();
+            }
+            return "data source=|DataDirectory|" + name + ".db";
+        }
+
+        public object Scalar(string database, string sql)
+        {
+            using (var connection = new SQLiteConnection("data source=" + Path.Combine(Data, database + ".db")))
+            {
+                connection.Open();
+                return new SQLiteCommand(sql, connection).ExecuteScalar();
+            }
+        }
+
+        public void Dispose()
+        {
+            Process.Start("kill", "-TERM " + server.Id).WaitForExit();
+            server.WaitForExit(30000);
+        }
+    }
+
+    [CollectionDefinition("web")]
+    public class WebCollection : ICollectionFixture<WebApp>
+    {
+    }
+
+    /// <summary>
+    /// A browser session: its own cookies, signed in or not.
+    /// </summary>
+    public class Browser
+    {
+        readonly HttpClient client;
+        readonly string url;
+
+        public Browser(WebApp app)
+        {
+            url = app.Url;
+            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
+        }
+
+        public HttpResponseMessage SignIn(string user = "admin", string password = "Admin@123", int? entityId = null)
+        {
+            return Send(HttpMethod.Post, "Account/LogOn", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                { "UserName", user }, { "Password", password }, { "EntityId", entityId?.ToString() ?? "" },
+            }));
+        }
+
+        public HttpResponseMessage Send(HttpMethod method, string path, HttpContent content = null)
+        {
+            return client.SendAsync(new HttpRequestMessage(method, url + path) { Content = content }).Result;
+        }
+
+        public string Text(HttpResponseMessage response)
+        {
+            return response.Content.ReadAsStringAsync().Result;
+        }
+
+        JToken Json(HttpResponseMessage response)
+        {
+            var text = Text(response);
+            Assert.True(response.IsSuccessStatusCode, (int)response.StatusCode + " " + text);
+            return JToken.Parse(text);
+        }
+
+        public JToken Get(string path)
+        {
+            return Json(Send(HttpMethod.Get, "api/" + path));
+        }
+
+        public JToken Post(string path, object body = null)
+        {
+            return Json(Send(HttpMethod.Post, "api/" + path, Body(body)));
+        }
+
+        public JToken Put(string path, object body)
+        {
+            return Json(Send(HttpMethod.Put, "api/" + path, Body(body)));
+        }
+
+        public JToken Delete(string path, object body = null)
+        {
+            return Json(Send(HttpMethod.Delete, "api/" + path, Body(body)));
+        }
+
+        static HttpContent Body(object body)
+        {
+            return new StringContent(body == null ? "" : JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+        }
+    }
+}
