@@ -25,7 +25,7 @@ namespace TORSATRA.Tests
             Assert.Equal("CP-1234", new VehicleMgt().GetById(vehicle.Id).No);
             Assert.Equal(new[] { "Cash", "Credit", "Cheque", "Card" }, new PaymentMethodMgt().GetAll().Select(x => x.ShortName));
             Assert.Contains(new ChequeStatusMgt().GetAll(), x => x.ShortName == "Held");
-            Assert.Single(new ProductMgt().GetAll());
+            Assert.Equal(4, new ProductMgt().GetAll().Count);
             Assert.Single(new CategoryMgt().GetAll());
             Assert.Single(new UnitOfMeasureMgt().GetAll());
 
@@ -51,7 +51,7 @@ namespace TORSATRA.Tests
 
             using (var db = new TORSATRATenantEntities())
             {
-                foreach (var row in new dynamic[] { db.Brands.Single(), db.Categories.Single(), db.Products.Single(), db.Customers.Single() })
+                foreach (var row in new dynamic[] { db.Brands.Single(), db.Categories.Single(), db.Products.Single(x => x.ShortName == "P"), db.Customers.Single() })
                 {
                     Assert.Equal("creator", (string)row.CreatedUserId);
                     Assert.Equal("deleter", (string)row.DeletedUserId);

@@ -59,17 +59,6 @@ namespace TORSATRA.Web
         }
 
         /// <summary>
-        /// Web API requests get the session too: the tenant context reads the chosen company from it.
-        /// </summary>
-        protected void Application_PostAuthorizeRequest()
-        {
-            if (Request.AppRelativeCurrentExecutionFilePath.StartsWith("~/api", StringComparison.OrdinalIgnoreCase))
-            {
-                Context.SetSessionStateBehavior(SessionStateBehavior.Required);
-            }
-        }
-
-        /// <summary>
         /// A signed-in user whose session has expired gets the company of the ticket back, so the
         /// tenant context never falls back to the default database.
         /// </summary>

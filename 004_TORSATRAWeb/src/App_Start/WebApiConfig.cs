@@ -1,4 +1,8 @@
+using System.Web;
 using System.Web.Http;
+using System.Web.Http.WebHost;
+using System.Web.Routing;
+using System.Web.SessionState;
 using Newtonsoft.Json;
 
 namespace TORSATRA.Web
@@ -11,10 +15,10 @@ namespace TORSATRA.Web
         /// </summary>
         public static void Register(HttpConfiguration config)
         {
-            config.Routes.MapHttpRoute(
+            RouteTable.Routes.MapHttpRoute(
                 name: "DefaultApi",
                 routeTemplate: "api/{controller}/{action}/{id}",
-                defaults: new { id = RouteParameter.Optional });
+                defaults: new { id = RouteParameter.Optional }).RouteHandler = new SessionRouteHandler();
 
             // JSON only. Entities come back as EF proxies with navigations, so loops are cut and
             // lazy loads after the context is gone are skipped rather than failing the reply.
@@ -23,6 +27,24 @@ namespace TORSATRA.Web
             json.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
             json.Error = (sender, args) => args.ErrorContext.Handled =
                 args.ErrorContext.Error is System.ObjectDisposedException || args.ErrorContext.Error.InnerException is System.ObjectDisposedException;
+        }
+    }
+
+    /// <summary>
+    /// Web API requests get the session: the tenant context reads the chosen company from it.
+    /// </summary>
+    public class SessionRouteHandler : IRouteHandler
+    {
+        public IHttpHandler GetHttpHandler(RequestContext requestContext)
+        {
+            return new SessionControllerHandler(requestContext.RouteData);
+        }
+    }
+
+    public class SessionControllerHandler : HttpControllerHandler, IRequiresSessionState
+    {
+        public SessionControllerHandler(RouteData routeData) : base(routeData)
+        {
         }
     }
 }
