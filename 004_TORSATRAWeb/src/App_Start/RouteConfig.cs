@@ -11,7 +11,7 @@ namespace TORSATRA.Web
             routes.MapRoute(
                 name: "Default",
                 url: "{controller}/{action}/{id}",
-                defaults: new { controller = "Account", action = "LogOn", id = UrlParameter.Optional });
+                defaults: new { controller = "Area", action = "Index", id = UrlParameter.Optional });
         }
     }
 }

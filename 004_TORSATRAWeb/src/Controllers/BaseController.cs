@@ -67,7 +67,8 @@ namespace TORSATRA.Web.Controllers
             {
                 Dictionary<string, string> queryParams = new Dictionary<string, string>();
                 string queryString = controller.Request.Url.ToString();
-                if (queryString.Contains('?'))
+                // Only the encrypted "?p=" form is decrypted; plain parameters are left to model binding.
+                if (queryString.Contains("?p="))
                 {
                     queryString = queryString.Substring(queryString.IndexOf('?') + 1);
                     queryString = CustomEncryption.Decrypt(queryString.Substring(2), controller.loggedUser.Salt);
@@ -756,7 +757,7 @@ namespace TORSATRA.Web.Controllers
         public List<SelectableEnum<VistaDataType>> GetDataTypesList()
         {
             var dataTypes = new List<VistaDataType>((VistaDataType[])Enum.GetValues(typeof(VistaDataType)));
-            dataTypes.Remove(VistaDataType.NONE);
+            dataTypes.Remove(VistaDataType.None);
             var result = (from vdt in dataTypes
                          select new SelectableEnum<VistaDataType>(vdt, false)
                             ).ToList();
@@ -900,10 +901,8 @@ namespace TORSATRA.Web.Controllers
                         controller.loggedUser = FacadeManager.UserInterface.GetProfile();
                     if (String.IsNullOrEmpty(controller.loggedUser.Salt))
                         controller.loggedUser.Salt = CustomEncryption.GetRandomSalt(controller.loggedUser.UserName);
-                    _validator = new ValidateAntiForgeryTokenAttribute()
-                                 {
-                                     Salt = controller.loggedUser.Salt
-                                 };
+                    // MVC 5 refuses a salt on its attribute; Validate checks the salt itself.
+                    _validator = new ValidateAntiForgeryTokenAttribute();
                 }
 
                 try
@@ -1005,6 +1004,28 @@ namespace TORSATRA.Web.Controllers
             {
                 return new HttpAntiForgeryException("A required anti-forgery token was not supplied or was invalid.");
             }
+        }
+
+        /// <summary>
+        /// Writes the anti-forgery cookie and returns the form field that ValidateAntiForgeryTokenWrapper
+        /// checks, salted with the signed-in user's salt.
+        /// </summary>
+        public static MvcHtmlString AntiForgeryToken(HttpContextBase context)
+        {
+            var user = FacadeManager.UserInterface.GetProfile();
+            if (String.IsNullOrEmpty(user.Salt))
+                user.Salt = CustomEncryption.GetRandomSalt(user.UserName);
+            var serializer = new AntiForgeryDataSerializer();
+            string cookieName = AntiForgeryData.GetAntiForgeryTokenName(context.Request.ApplicationPath);
+            HttpCookie cookie = context.Request.Cookies[cookieName];
+            AntiForgeryData cookieToken = cookie != null && !String.IsNullOrEmpty(cookie.Value) ? serializer.Deserialize(cookie.Value) : AntiForgeryData.NewToken();
+            context.Response.Cookies.Set(new HttpCookie(cookieName, serializer.Serialize(cookieToken)) { HttpOnly = true });
+            var formToken = new AntiForgeryData(cookieToken) { Salt = user.Salt, Username = AntiForgeryData.GetUsername(context.User) };
+            var input = new TagBuilder("input");
+            input.MergeAttribute("type", "hidden");
+            input.MergeAttribute("name", AntiForgeryData.GetAntiForgeryTokenName(null));
+            input.MergeAttribute("value", serializer.Serialize(formToken));
+            return MvcHtmlString.Create(input.ToString(TagRenderMode.SelfClosing));
         }
 
         internal sealed class AntiForgeryData

@@ -7,7 +7,6 @@ namespace TORSATRA.Web.Controllers
     using TORSATRA.FaultContracts;
     using TORSATRA.Utils;
     using MinoTia.Tracing;
-    using TORSATRA.Web.Filters;
     using System.Reflection;
     using System.ServiceModel;
 

@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace TORSATRA.Utils
+{
+    /// <summary>
+    /// Encrypts link parameters with a per-user salt, so a link works only in the session that
+    /// made it. The text is hexadecimal, which routing and URLs leave as it is.
+    /// </summary>
+    public static class CustomEncryption
+    {
+        static readonly byte[] secret = Guid.NewGuid().ToByteArray();
+
+        public static string GetRandomSalt(string userName)
+        {
+            var bytes = new byte[16];
+            using (var random = RandomNumberGenerator.Create())
+            {
+                random.GetBytes(bytes);
+            }
+            return userName + ":" + Convert.ToBase64String(bytes);
+        }
+
+        public static string Encrypt(string plain, string salt)
+        {
+            using (var aes = Create(salt))
+            using (var output = new MemoryStream())
+            {
+                using (var crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
+                {
+                    var bytes = Encoding.UTF8.GetBytes(plain);
+                    crypto.Write(bytes, 0, bytes.Length);
+                }
+                return BitConverter.ToString(output.ToArray()).Replace("-", "");
+            }
+        }
+
+        public static string Decrypt(string cipher, string salt)
+        {
+            var bytes = new byte[cipher.Length / 2];
+            for (var i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(cipher.Substring(i * 2, 2), 16);
+            }
+            using (var aes = Create(salt))
+            using (var decryptor = aes.CreateDecryptor())
+            {
+                return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
+            }
+        }
+
+        static Aes Create(string salt)
+        {
+            var aes = Aes.Create();
+            using (var derive = new Rfc2898DeriveBytes(secret, Encoding.UTF8.GetBytes(salt ?? string.Empty), 1000))
+            {
+                aes.Key = derive.GetBytes(32);
+                aes.IV = derive.GetBytes(16);
+            }
+            return aes;
+        }
+    }
+}

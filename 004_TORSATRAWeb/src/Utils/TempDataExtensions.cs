@@ -1,0 +1,20 @@
+using System.Web.Mvc;
+
+namespace TORSATRA.Utils
+{
+    /// <summary>
+    /// TempData entries keyed by their type's name.
+    /// </summary>
+    public static class TempDataExtensions
+    {
+        public static void Put<T>(this TempDataDictionary tempData, T value)
+        {
+            tempData[typeof(T).FullName] = value;
+        }
+
+        public static T Get<T>(this TempDataDictionary tempData)
+        {
+            return (T)tempData[typeof(T).FullName];
+        }
+    }
+}
