@@ -3,7 +3,6 @@ using System.Linq;
 using System.Web.Mvc;
 using TORSATRA.BL;
 using System.Linq.Expressions;
-using TORSATRA.Entity.TORSATRASecurity;
 
 namespace TORSATRA.Web.Controllers
 {

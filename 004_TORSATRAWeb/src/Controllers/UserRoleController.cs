@@ -1,16 +1,11 @@
 using TORSATRA.Entity;
 using Kendo.Mvc.UI;
-using Telerik.Reporting.Cache.File;
-using Telerik.Reporting.Services;
-using Telerik.Reporting.Services.WebApi;
 using System;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.UI;
 using TORSATRA.Entity.Model;
 using Kendo.Mvc.Extensions;
-using Microsoft.AspNet.Identity.Owin;
-using TORSATRA.BL.BusLogic;
 
 namespace TORSATRA.Web.Controllers
 {

@@ -7,7 +7,6 @@ using Kendo.Mvc.UI;
 using Kendo.Mvc.Extensions;
 using System.ComponentModel.DataAnnotations;
 using TORSATRA.BL;
-using TORSATRA.Entity.TORSATRASecurity;
 using TORSATRA.Entity.TORSATRATenant;
 
 namespace TORSATRA.Web.Controllers
