@@ -41,8 +41,8 @@ namespace TORSATRA.Tests
             var browser = SignedIn();
             var page = browser.Text(browser.Send(HttpMethod.Get, ""));
             Assert.Contains("<span id=\"facility\">Head Office</span>", page);
-            Assert.Contains("Areas/GetAreas?page=", page);
-            Assert.Contains("Areas/PostArea", page);
+            Assert.Contains("grid('list', 'Areas/GetAreas'", page);
+            Assert.Contains("submitTo($('add'), 'POST', 'Areas/PostArea'", page);
         }
 
         [Fact]
