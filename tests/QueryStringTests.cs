@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Security.Claims;
 using System.Web;
@@ -16,21 +15,19 @@ namespace TORSATRA.Tests
     /// Links with parameters carry them encrypted as "?p=", with the session's salt; every page
     /// decrypts them before its action runs.
     /// </summary>
-    public class QueryStringTests
+    public class QueryStringTests : TestDatabase
     {
         [Fact]
         public void An_encrypted_link_decrypts_to_its_values()
         {
-            var context = new HttpContext(new HttpRequest("", "http://localhost/Area", ""), new HttpResponse(new StringWriter()));
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("q", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            context.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, "admin") }, "Test"));
-            HttpContext.Current = context;
+            var admin = new Claim(ClaimTypes.Name, "admin");
+            var first = Request("http://localhost/Area", null, admin);
+            HttpContext.Current = first;
             var profile = FacadeManager.UserInterface.GetProfile();
             profile.Salt = "admin:salt";
+            // the next request of the same session follows the link
             var link = "http://localhost/Area?p=" + BaseController.EncryptQueryString(new[] { "headerId", "note" }, new[] { "5", "a&b" }, profile.Salt);
-            HttpContext.Current = new HttpContext(new HttpRequest("", link, link.Substring(link.IndexOf('?') + 1)), new HttpResponse(new StringWriter())) { User = context.User };
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, SessionStateUtility.GetHttpSessionStateFromContext(context));
+            HttpContext.Current = Request(link, SessionStateUtility.GetHttpSessionStateFromContext(first), admin);
 
             var controller = new AreaController();
             controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new RouteData(), controller);

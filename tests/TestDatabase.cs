@@ -57,13 +57,23 @@ namespace TORSATRA.Tests
         {
             HttpContext.Current = null;
             var entity = new EntityMgt().GetByUserRoles(userId, entityId);
-            var context = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
-            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
-                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            context.User = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, userId) }, "Test"));
-            configSystem.SetValue(null, clientConfigSystem);
+            var context = Request("http://localhost/", null, new Claim(ClaimTypes.NameIdentifier, userId));
             HttpContext.Current = context;
             context.Session[TORSATRA.Entity.Key.Entity] = entity;
+        }
+
+        /// <summary>
+        /// A request for the URL, of a user with the given claims, in the session (a new one when null).
+        /// </summary>
+        protected static HttpContext Request(string url, IHttpSessionState session, params Claim[] claims)
+        {
+            var query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "";
+            var context = new HttpContext(new HttpRequest("", url, query), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(context, session ?? new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            context.User = new ClaimsPrincipal(new ClaimsIdentity(claims, "Test"));
+            configSystem.SetValue(null, clientConfigSystem);
+            return context;
         }
     }
 }
