@@ -33,11 +33,6 @@ namespace TORSATRA.Tests
             return text;
         }
 
-        int Create(string path, object body)
-        {
-            var data = browser.Post(path, body)["Data"][0];
-            return data.Type == JTokenType.Object ? (int)data["Id"] : (int)data;
-        }
 
         [Fact]
         public void The_master_data_pages_list_and_add_through_their_services()
@@ -46,9 +41,9 @@ namespace TORSATRA.Tests
             {
                 Assert.Contains("grid('list', '", Page(page));
             }
-            var area = Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
+            var area = browser.Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
             Assert.Contains("\"Name\":\"A" + tag + "\"", Page("Customer"));
-            var brand = Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
+            var brand = browser.Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
             Assert.Contains("\"Name\":\"B" + tag + "\"", Page("Item"));
             Assert.Contains("submitTo($('add'), 'POST', 'Items/PostItem'", Page("Item"));
             Assert.Contains("\"Name\":\"Cream\"", Page("Item"));
@@ -58,13 +53,13 @@ namespace TORSATRA.Tests
         [Fact]
         public void A_bill_saved_from_the_bill_form_is_listed_with_its_total()
         {
-            var area = Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
-            var customer = Create("Customers/PostCustomer", new { AreaId = area, ShortName = "C" + tag, FullName = "Customer" });
-            var vehicle = Create("Vehicles/PostVehicle", new { No = "V" + tag, Description = "Lorry" });
-            var unit = Create("UnitOfMeasures/PostUnitOfMeasure", new { ShortName = "g", FullName = "gram" });
-            var brand = Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
-            var category = Create("Categories/PostCategory", new { ShortName = "Tea", FullName = "Tea" });
-            var item = Create("Items/PostItem", new { BrandId = brand, CategoryId = category, ProductId = 3, UOMId = unit, UOMValue = 100, UnitsPerCase = 24, PurchasePrice = 40, SalesPrice = 50, WholesalePrice = 45 });
+            var area = browser.Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
+            var customer = browser.Create("Customers/PostCustomer", new { AreaId = area, ShortName = "C" + tag, FullName = "Customer" });
+            var vehicle = browser.Create("Vehicles/PostVehicle", new { No = "V" + tag, Description = "Lorry" });
+            var unit = browser.Create("UnitOfMeasures/PostUnitOfMeasure", new { ShortName = "g", FullName = "gram" });
+            var brand = browser.Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
+            var category = browser.Create("Categories/PostCategory", new { ShortName = "Tea", FullName = "Tea" });
+            var item = browser.Create("Items/PostItem", new { BrandId = brand, CategoryId = category, ProductId = 3, UOMId = unit, UOMValue = 100, UnitsPerCase = 24, PurchasePrice = 40, SalesPrice = 50, WholesalePrice = 45 });
 
             var index = Page("Bill");
             Assert.Contains("B" + tag + " Tea Tea 100.000g 50.00|45.00", index);
@@ -92,26 +87,26 @@ namespace TORSATRA.Tests
             // a customer's cheque from the cheque page's form
             Assert.Contains("name=\"CustomerId\" value=\"" + customer + "\"", Page("Cheque/_Cheque?id=0&customerId=" + customer));
             Assert.Contains("\"Name\":\"C" + tag + "\"", Page("Cheque"));
-            var cheque = Create("Cheques/PostCheque", new { CustomerId = customer, Bank = "BOC", Branch = "Kandy", Number = "Q" + tag, ChequeDate = "2024-05-03", Amount = 100, ChequeStatusId = 1 });
+            var cheque = browser.Create("Cheques/PostCheque", new { CustomerId = customer, Bank = "BOC", Branch = "Kandy", Number = "Q" + tag, ChequeDate = "2024-05-03", Amount = 100, ChequeStatusId = 1 });
             Assert.Contains("Q" + tag, Page("Cheque/_Cheque?id=" + cheque + "&customerId=" + customer));
         }
 
         [Fact]
         public void The_stock_pages_take_invoices_to_lots_and_the_sheet_to_finalizing()
         {
-            var unit = Create("UnitOfMeasures/PostUnitOfMeasure", new { ShortName = "g", FullName = "gram" });
-            var brand = Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
-            var category = Create("Categories/PostCategory", new { ShortName = "Tea", FullName = "Tea" });
-            var item = Create("Items/PostItem", new { BrandId = brand, CategoryId = category, ProductId = 3, UOMId = unit, UOMValue = 100, UnitsPerCase = 24, PurchasePrice = 40, SalesPrice = 50, WholesalePrice = 45 });
+            var unit = browser.Create("UnitOfMeasures/PostUnitOfMeasure", new { ShortName = "g", FullName = "gram" });
+            var brand = browser.Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
+            var category = browser.Create("Categories/PostCategory", new { ShortName = "Tea", FullName = "Tea" });
+            var item = browser.Create("Items/PostItem", new { BrandId = brand, CategoryId = category, ProductId = 3, UOMId = unit, UOMValue = 100, UnitsPerCase = 24, PurchasePrice = 40, SalesPrice = 50, WholesalePrice = 45 });
             Assert.Contains("\"Value\":\"B" + tag + " Tea Tea", Page("Invoice"));
-            var invoice = Create("InvoiceHeaders/PostInvoiceHeader", new { InvoiceNo = "I" + tag, Date = "2024-05-01" });
-            Create("InvoiceLines/PostInvoiceLine", new { ItemId = item, Case = 1, Piece = 0, FreeCase = 0, FreePiese = 0, InvoiceHeaderId = invoice });
+            var invoice = browser.Create("InvoiceHeaders/PostInvoiceHeader", new { InvoiceNo = "I" + tag, Date = "2024-05-01" });
+            browser.Create("InvoiceLines/PostInvoiceLine", new { ItemId = item, Case = 1, Piece = 0, FreeCase = 0, FreePiese = 0, InvoiceHeaderId = invoice });
             browser.Put("InvoiceHeaders/PutInvoiceHeader", new { Id = invoice, InvoiceNo = "I" + tag, Date = "2024-05-01", Finalized = true });
             Assert.Contains("Lots/GetAllByItemId?itemId=" + item, Page("Lot/_LotByItem?itemId=" + item));
             Assert.Equal(24, (int)browser.Get("Lots/GetAllByItemId?itemId=" + item)["Data"].Single()["Quantity"]);
 
             Assert.Contains("\"Name\":\"B" + tag + " Tea Tea", Page("RoadDistribution"));
-            var vehicle = Create("Vehicles/PostVehicle", new { No = "V" + tag, Description = "Lorry" });
+            var vehicle = browser.Create("Vehicles/PostVehicle", new { No = "V" + tag, Description = "Lorry" });
             var row = browser.Get("RoadDistributions/GetRoadDistributions?date=2024-05-02&vehicleId=" + vehicle + "&showAllItems=true&pageSize=1000")["Data"].Single(x => (int)x["ItemId"] == item);
             row["LoadingPiece"] = 10;
             browser.Put("RoadDistributions/PutRoadDistribution", row);
@@ -124,7 +119,7 @@ namespace TORSATRA.Tests
         {
             var page = Page("ChequeBook");
             Assert.Contains("{\"Id\":2,\"Name\":\"Kandy\",\"BankId\":1}", page);
-            var id = Create("ChequeBooks/PostCheque", new { BankId = 1, BranchId = 2, Date = "2024-05-02", PayeeName = "P" + tag, PayeeOnly = true, Amount = 25, CheckNo = "N" + tag });
+            var id = browser.Create("ChequeBooks/PostCheque", new { BankId = 1, BranchId = 2, Date = "2024-05-02", PayeeName = "P" + tag, PayeeOnly = true, Amount = 25, CheckNo = "N" + tag });
             Assert.Equal("Twenty Five Rupees Only", (string)browser.Get("ChequeBooks/GetCheque/" + id)["AmountInWords"]);
         }
 

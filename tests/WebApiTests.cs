@@ -24,26 +24,22 @@ namespace TORSATRA.Tests
             Assert.Equal(HttpStatusCode.Found, browser.SignIn().StatusCode);
         }
 
-        int Create(string path, object body)
-        {
-            return (int)browser.Post(path, body)["Data"][0]["Id"];
-        }
 
         int Item()
         {
-            var brand = Create("Brands/PostBrand", new { ShortName = "Tiger" + tag, FullName = "Tiger" });
-            var category = Create("Categories/PostCategory", new { ShortName = "Biscuit", FullName = "Biscuits" });
-            var unit = Create("UnitOfMeasures/PostUnitOfMeasure", new { ShortName = "g", FullName = "gram" });
-            return Create("Items/PostItem", new { BrandId = brand, CategoryId = category, ProductId = 1, UOMId = unit, UOMValue = 500, UnitsPerCase = 12, PurchasePrice = 8, SalesPrice = 10, WholesalePrice = 9 });
+            var brand = browser.Create("Brands/PostBrand", new { ShortName = "Tiger" + tag, FullName = "Tiger" });
+            var category = browser.Create("Categories/PostCategory", new { ShortName = "Biscuit", FullName = "Biscuits" });
+            var unit = browser.Create("UnitOfMeasures/PostUnitOfMeasure", new { ShortName = "g", FullName = "gram" });
+            return browser.Create("Items/PostItem", new { BrandId = brand, CategoryId = category, ProductId = 1, UOMId = unit, UOMValue = 500, UnitsPerCase = 12, PurchasePrice = 8, SalesPrice = 10, WholesalePrice = 9 });
         }
 
         [Fact]
         public void Master_data_is_created_read_and_listed()
         {
-            var area = Create("Areas/PostArea", new { ShortName = "K" + tag, FullName = "Kandy " + tag });
+            var area = browser.Create("Areas/PostArea", new { ShortName = "K" + tag, FullName = "Kandy " + tag });
             Assert.Equal("Kandy " + tag, (string)browser.Get("Areas/GetArea/" + area)["FullName"]);
             Assert.Contains(browser.Get("Areas/GetAll"), x => (int)x["Id"] == area);
-            var customer = Create("Customers/PostCustomer", new { AreaId = area, ShortName = "Silva" + tag, FullName = "Silva Stores" });
+            var customer = browser.Create("Customers/PostCustomer", new { AreaId = area, ShortName = "Silva" + tag, FullName = "Silva Stores" });
             Assert.Equal("K" + tag, (string)browser.Get("Customers/GetCustomer/" + customer)["AreaName"]);
             Assert.Contains(browser.Get("Customers/GetCustomers")["Data"], x => (int)x["Id"] == customer);
 
@@ -59,7 +55,7 @@ namespace TORSATRA.Tests
             };
             foreach (var c in created)
             {
-                var id = Create(c.Item1 + "/" + c.Item2, c.Item5);
+                var id = browser.Create(c.Item1 + "/" + c.Item2, c.Item5);
                 Assert.True(id > 0, c.Item1);
                 Assert.Equal(id, (int)browser.Get(c.Item1 + "/" + c.Item4 + "/" + id)["Id"]);
                 Assert.Contains(browser.Get(c.Item1 + "/" + c.Item3)["Data"], x => (int)x["Id"] == id);
@@ -75,9 +71,9 @@ namespace TORSATRA.Tests
         /// <summary>A customer, a vehicle and an item, and a bill of theirs on the given day.</summary>
         JToken Bill(string day, out int customer, out int vehicle, out int item)
         {
-            var area = Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
-            customer = Create("Customers/PostCustomer", new { AreaId = area, ShortName = "C" + tag, FullName = "Customer" });
-            vehicle = Create("Vehicles/PostVehicle", new { No = "V" + tag, Description = "Lorry" });
+            var area = browser.Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
+            customer = browser.Create("Customers/PostCustomer", new { AreaId = area, ShortName = "C" + tag, FullName = "Customer" });
+            vehicle = browser.Create("Vehicles/PostVehicle", new { No = "V" + tag, Description = "Lorry" });
             item = Item();
             var id = (long)browser.Post("Bills/PostBill", new
             {
@@ -114,7 +110,7 @@ namespace TORSATRA.Tests
             int customer, vehicle, item;
             var bill = Bill("2024-03-05", out customer, out vehicle, out item);
             browser.Post("BillPayments/PostBillPayment", new { BillHeaderId = bill["Id"], PaymentMethodId = 1, Amount = 6, PaymentDate = "2024-03-06" });
-            var cheque = (int)browser.Post("Cheques/PostCheque", new { CustomerId = customer, Bank = "BOC", Branch = "Kandy", Number = "N" + tag, ChequeDate = "2024-03-10", ChequeStatusId = 1, Amount = 100 })["Data"][0];
+            var cheque = browser.Create("Cheques/PostCheque", new { CustomerId = customer, Bank = "BOC", Branch = "Kandy", Number = "N" + tag, ChequeDate = "2024-03-10", ChequeStatusId = 1, Amount = 100 });
             browser.Post("BillPayments/PostBillPayment?chequeId=" + cheque, new { BillHeaderId = bill["Id"], PaymentMethodId = 3, Amount = 50, PaymentDate = "2024-03-06" });
 
             Assert.Equal(76m, (decimal)browser.Get("BillHeaders/GetBillHeader/" + bill["Id"])["PaidAmount"]);
@@ -128,7 +124,7 @@ namespace TORSATRA.Tests
         [Fact]
         public void Cheque_book_entries_take_the_bank_and_the_amount_in_words()
         {
-            var id = Create("ChequeBooks/PostCheque", new { Date = "2024-03-05", Amount = 1234.5, PayeeName = "P" + tag, BankId = 1, BranchId = 1, CheckNo = "C" + tag, PayeeOnly = true });
+            var id = browser.Create("ChequeBooks/PostCheque", new { Date = "2024-03-05", Amount = 1234.5, PayeeName = "P" + tag, BankId = 1, BranchId = 1, CheckNo = "C" + tag, PayeeOnly = true });
             var entry = browser.Get("ChequeBooks/GetAll").Single(x => (int)x["Id"] == id);
             Assert.Equal("C" + tag, (string)entry["CheckNo"]);
             Assert.Equal("Bank of Ceylon", (string)entry["BankName"]);
@@ -139,8 +135,8 @@ namespace TORSATRA.Tests
         public void An_invoice_is_finalized_into_lots()
         {
             var item = Item();
-            var header = Create("InvoiceHeaders/PostInvoiceHeader", new { InvoiceNo = "I" + tag, Date = "2024-03-01" });
-            var line = Create("InvoiceLines/PostInvoiceLine", new { InvoiceHeaderId = header, ItemId = item, Case = 3, Piece = 5, FreeCase = 0, FreePiese = 2 });
+            var header = browser.Create("InvoiceHeaders/PostInvoiceHeader", new { InvoiceNo = "I" + tag, Date = "2024-03-01" });
+            var line = browser.Create("InvoiceLines/PostInvoiceLine", new { InvoiceHeaderId = header, ItemId = item, Case = 3, Piece = 5, FreeCase = 0, FreePiese = 2 });
             Assert.Equal(line, (int)browser.Get("InvoiceLines/GetInvoiceLines?headerId=" + header)["Data"].Single()["Id"]);
             browser.Put("InvoiceHeaders/PutInvoiceHeader", new { Id = header, InvoiceNo = "I" + tag, Date = "2024-03-01", Finalized = true });
 
@@ -148,7 +144,7 @@ namespace TORSATRA.Tests
             var lot = browser.Get("Lots/GetAllByItemId?itemId=" + item)["Data"].Single();
             Assert.Equal(41, (int)lot["Quantity"]);
             Assert.Equal(2, (int)lot["FreeQuantity"]);
-            var manual = Create("Lots/PostLot", new { InvoiceLineId = line, ItemId = item, Case = 1, Quantity = 12 });
+            var manual = browser.Create("Lots/PostLot", new { InvoiceLineId = line, ItemId = item, Case = 1, Quantity = 12 });
             Assert.Equal(12, (int)browser.Get("Lots/GetLot/" + manual)["Quantity"]);
         }
 
@@ -165,8 +161,8 @@ namespace TORSATRA.Tests
             Assert.Equal(12, (int)saved["LoadingQuantity"]);
 
             Assert.False((bool)browser.Post("RoadDistributions/CheckUnFinalized?date=2024-04-01&vehicleId=" + vehicle));
-            var header = Create("InvoiceHeaders/PostInvoiceHeader", new { InvoiceNo = "I" + tag, Date = "2024-03-01" });
-            Create("InvoiceLines/PostInvoiceLine", new { InvoiceHeaderId = header, ItemId = item, Case = 2 });
+            var header = browser.Create("InvoiceHeaders/PostInvoiceHeader", new { InvoiceNo = "I" + tag, Date = "2024-03-01" });
+            browser.Create("InvoiceLines/PostInvoiceLine", new { InvoiceHeaderId = header, ItemId = item, Case = 2 });
             browser.Put("InvoiceHeaders/PutInvoiceHeader", new { Id = header, InvoiceNo = "I" + tag, Date = "2024-03-01", Finalized = true });
             Assert.True((bool)browser.Post("RoadDistributions/Finalize?date=2024-04-01&vehicleId=" + vehicle));
             Assert.Equal(new DateTime(2024, 4, 1), (DateTime)browser.Post("RoadDistributions/LastFinalized?vehicleId=" + vehicle));
@@ -189,12 +185,12 @@ namespace TORSATRA.Tests
         [Fact]
         public void Companies_roles_permissions_and_users_are_managed()
         {
-            var company = Create("Entities/PostEntity", new { Name = "E" + tag, ConnectionString = "data source=none.db", DatabaseName = "E" + tag });
+            var company = browser.Create("Entities/PostEntity", new { Name = "E" + tag, ConnectionString = "data source=none.db", DatabaseName = "E" + tag });
             Assert.Equal("E" + tag, (string)browser.Get("Entities/GetEntities?entityId=" + company)["Data"].Single()["Name"]);
             var role = (string)browser.Post("Roles/PostRole", new { Name = "R" + tag })["Data"][0]["Id"];
             Assert.Equal("R" + tag, (string)browser.Get("Roles/GetRole/" + role)["Name"]);
             Assert.Contains(browser.Get("Permissions/GetPermissions")["Data"], x => (string)x["Name"] == "View");
-            Create("Permissions/PostPermission", new { Name = "P" + tag, Description = "Print" });
+            browser.Create("Permissions/PostPermission", new { Name = "P" + tag, Description = "Print" });
             var roots = browser.Get("Functions/GetFunctionByParentId?id=");
             Assert.Equal("Master Data", (string)roots[0]["Name"]);
 
@@ -218,11 +214,11 @@ namespace TORSATRA.Tests
         {
             foreach (var name in new[] { "b", "c", "a", "x" })
             {
-                Create("Vehicles/PostVehicle", new { No = name + tag, Description = name == "x" ? "Van" : "Lorry" });
+                browser.Create("Brands/PostBrand", new { ShortName = name + tag, FullName = name == "x" ? "Van" : "Lorry" });
             }
-            var page = browser.Get("Vehicles/GetVehicles?page=2&pageSize=1&sort=No-desc&filter=No~endswith~'" + tag + "'~and~Description~eq~'Lorry'");
+            var page = browser.Get("Brands/GetBrands?page=2&pageSize=1&sort=ShortName-desc&filter=ShortName~endswith~'" + tag + "'~and~FullName~eq~'Lorry'");
             Assert.Equal(3, (int)page["Total"]);
-            Assert.Equal("b" + tag, (string)page["Data"].Single()["No"]);
+            Assert.Equal("b" + tag, (string)page["Data"].Single()["ShortName"]);
         }
 
         [Fact]
@@ -239,7 +235,7 @@ namespace TORSATRA.Tests
         [Fact]
         public void The_chosen_company_is_the_database_written()
         {
-            var company = Create("Entities/PostEntity", new { Name = "Second" + tag, ConnectionString = app.NewTenantDatabase("Second" + tag), DatabaseName = "Second" + tag });
+            var company = browser.Create("Entities/PostEntity", new { Name = "Second" + tag, ConnectionString = app.NewTenantDatabase("Second" + tag), DatabaseName = "Second" + tag });
             var other = new Browser(app);
             other.SignIn(entityId: company);
             var id = (int)other.Post("Areas/PostArea", new { ShortName = "Z" + tag, FullName = "Zone" })["Data"][0]["Id"];

@@ -134,6 +134,13 @@ namespace TORSATRA.Tests
             return Json(Send(HttpMethod.Post, "api/" + path, Body(body)));
         }
 
+        /// <summary>Creates through a service; its reply carries the new row, or just its id.</summary>
+        public int Create(string path, object body)
+        {
+            var data = Post(path, body)["Data"][0];
+            return data.Type == JTokenType.Object ? (int)data["Id"] : (int)data;
+        }
+
         public JToken Put(string path, object body)
         {
             return Json(Send(HttpMethod.Put, "api/" + path, Body(body)));
