@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TORSATRA.Tests
