@@ -17,7 +17,7 @@ namespace TORSATRA.Tests
     /// Gives each test fresh master and tenant databases built from the schema scripts, and a web
     /// request signed in as the seeded SAdmin with the seeded company in its session, as after sign-in.
     /// </summary>
-    public abstract class TestDatabase
+    public abstract class TestDatabase : IDisposable
     {
         public const string AdminId = "a1d5e8f0-0000-4000-8000-000000000001";
         protected readonly string Folder;
@@ -36,6 +36,12 @@ namespace TORSATRA.Tests
         // that one fails outside a web server: the tests keep the application's own configuration.
         static readonly FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
         static readonly object clientConfigSystem = configSystem.GetValue(null);
+
+        public void Dispose()
+        {
+            HttpContext.Current = null;
+            Directory.Delete(Folder, true);
+        }
 
         void Build(string name)
         {

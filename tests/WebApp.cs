@@ -77,6 +77,7 @@ namespace TORSATRA.Tests
         {
             Process.Start("kill", "-TERM " + server.Id).WaitForExit();
             server.WaitForExit(30000);
+            Directory.Delete(Data, true);
         }
     }
 
