@@ -20,6 +20,8 @@ for name in TORSATRAMaster TORSATRATenant; do
 done
 
 run=$(mktemp -d)
+# Its own temp folder, so Mono's ASP.NET compilations are not shared with another copy on this machine.
+export TMPDIR="$run"
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
 error_log $run/error.log;

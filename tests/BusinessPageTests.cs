@@ -40,6 +40,10 @@ namespace TORSATRA.Tests
             {
                 Assert.Contains("grid('list', '", Page(page));
             }
+            // the permissions grid reads only what its service returns; the form still takes a description
+            Assert.Contains("grid('list', 'Permissions/GetPermissions', [['Name',", Page("Permission"));
+            Assert.DoesNotContain("['Description',", Page("Permission"));
+            Assert.Contains("<input name=\"Description\"", Page("Permission"));
             var area = browser.Create("Areas/PostArea", new { ShortName = "A" + tag, FullName = "Area" });
             Assert.Contains("\"Name\":\"A" + tag + "\"", Page("Customer"));
             var brand = browser.Create("Brands/PostBrand", new { ShortName = "B" + tag, FullName = "Brand" });
@@ -136,17 +140,22 @@ namespace TORSATRA.Tests
             browser.Post("RoleFunctionPermissions/PostRoleFunctionPermissions", new { RoleId = role, ApplyAllChildren = false, Functions = new[] { 2 }, Permissions = new[] { 1, 2 } });
             var area = browser.Get("Functions/GetFunctionByParentIdRoleId?id=1&roleId=" + role).Single(f => (int)f["Id"] == 2);
             Assert.True((bool)area["hasView"] && (bool)area["hasAdd"]);
+
+            // the seeded user of no company is mapped into it with a role, and then signs in
+            Assert.Contains(browser.Get("Users/GetAllNonCompanyUsers?entityId=1")["Data"], u => (string)u["UserName"] == "sales");
+            var sales = new Browser(app);
+            Assert.Contains("No company is open to this user.", sales.Text(sales.SignIn("sales", "Sales@123")));
+            browser.Post("UserRoles/PostUserRole?entityId=1&userId=a1d5e8f0-0000-4000-8000-000000000003&roleId=0f3b9a52-6c1e-4d8a-9b1f-5a2e7c4d0004");
+            Assert.Equal(HttpStatusCode.Found, sales.SignIn("sales", "Sales@123").StatusCode);
+            Assert.Contains("Areas/GetAreas", sales.Text(sales.Send(HttpMethod.Get, "")));
         }
 
         [Fact]
         public void The_company_page_is_for_super_admins_only()
         {
             Assert.Contains("href=\"/Entity\"", browser.Text(browser.Send(HttpMethod.Get, "")));
-            app.Scalar("TORSATRAMaster", "INSERT INTO User (Id, UserName, PasswordHash, EmailConfirmed, PhoneNumberConfirmed, TwoFactorEnabled, LockoutEnabled, AccessFailedCount) " +
-                "SELECT 'clerk-id', 'clerk', PasswordHash, 0, 0, 0, 0, 0 FROM User WHERE UserName = 'admin' AND NOT EXISTS (SELECT 1 FROM User WHERE UserName = 'clerk')");
-            app.Scalar("TORSATRAMaster", "INSERT INTO UserRole (UserId, RoleId, EntityId) SELECT 'clerk-id', '0f3b9a52-6c1e-4d8a-9b1f-5a2e7c4d0004', 1 WHERE NOT EXISTS (SELECT 1 FROM UserRole WHERE UserId = 'clerk-id')");
             var clerk = new Browser(app);
-            clerk.SignIn("clerk");
+            clerk.SignIn("clerk", "Clerk@123");
             Assert.DoesNotContain("href=\"/Entity\"", clerk.Text(clerk.Send(HttpMethod.Get, "")));
             var refused = clerk.Send(HttpMethod.Get, "Entity");
             Assert.Equal(HttpStatusCode.Found, refused.StatusCode);
