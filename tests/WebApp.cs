@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -111,6 +113,45 @@ namespace TORSATRA.Tests
         public HttpResponseMessage Send(HttpMethod method, string path, HttpContent content = null)
         {
             return client.SendAsync(new HttpRequestMessage(method, url + path) { Content = content }).Result;
+        }
+
+        /// <summary>The page last opened by Open or Submit.</summary>
+        public string Page { get; private set; }
+
+        /// <summary>Opens a page as a user does, following redirects; the error page fails the test.</summary>
+        public string Open(string path)
+        {
+            return Follow(Send(HttpMethod.Get, path));
+        }
+
+        /// <summary>Submits a form of the page last opened, with its anti-forgery field: "name=value" each.</summary>
+        public string Submit(string action, params string[] fields)
+        {
+            var token = Regex.Match(Page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            var form = fields.Select(f => new KeyValuePair<string, string>(f.Substring(0, f.IndexOf('=')), f.Substring(f.IndexOf('=') + 1)))
+                .Concat(new[] { new KeyValuePair<string, string>("__RequestVerificationToken", token) });
+            return Follow(Send(HttpMethod.Post, action, new FormUrlEncodedContent(form)));
+        }
+
+        /// <summary>Where the link of that text on the page last opened leads.</summary>
+        public string Link(string text)
+        {
+            var match = Regex.Match(Page, "<a href=\"/([^\"]*)\">" + Regex.Escape(text) + "</a>");
+            Assert.True(match.Success, "no link " + text);
+            return WebUtility.HtmlDecode(match.Groups[1].Value);
+        }
+
+        string Follow(HttpResponseMessage response)
+        {
+            while (response.StatusCode == HttpStatusCode.Found)
+            {
+                var to = new Uri(new Uri(url), response.Headers.Location).PathAndQuery.TrimStart('/');
+                response = Send(HttpMethod.Get, to);
+                Assert.False(to.StartsWith("Exception"), Text(response));
+            }
+            Page = Text(response);
+            Assert.True(response.StatusCode == HttpStatusCode.OK, (int)response.StatusCode + " " + Page);
+            return Page;
         }
 
         public string Text(HttpResponseMessage response)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MinoTia.HL7.ITS;
 
 namespace TORSATRA.Facade.Data
@@ -13,22 +14,45 @@ namespace TORSATRA.Facade.Data
     }
 
     /// <summary>
-    /// A facility; its id's extension is a GUID.
+    /// A facility; its id's extension is a GUID. The state of its address is kept in the county.
     /// </summary>
     public class Facility : Place
     {
         public string Code { get; set; }
+        public string SiteNumber { get; set; }
+        public bool IsAlive { get; set; }
         public VistaSite VistaSite { get; set; }
+        public AD Address1 { get; set; }
+        public AD Address2 { get; set; }
+        public ST PersonContactName { get; set; }
+        public TEL PersonContactEmail { get; set; }
+        public TEL PersonContactPhone { get; set; }
     }
 
     /// <summary>
-    /// The VistA site a facility belongs to.
+    /// The VistA site a facility belongs to, in its VISN.
     /// </summary>
     public class VistaSite
     {
         public II Id { get; set; }
         public string Name { get; set; }
         public string Code { get; set; }
+        public string Number { get; set; }
+        public Visn Visn { get; set; }
+    }
+
+    public class Region : Place
+    {
+        public int Number { get; set; }
+    }
+
+    /// <summary>
+    /// A VISN (veterans integrated service network) of a region.
+    /// </summary>
+    public class Visn : Place
+    {
+        public string Number { get; set; }
+        public Region Region { get; set; }
     }
 
     public class Division
@@ -38,16 +62,36 @@ namespace TORSATRA.Facade.Data
     }
 
     /// <summary>
-    /// A user's profile: who, in which domain, at which facility; Salt keys the encrypted links
-    /// and the anti-forgery tokens of the session.
+    /// A user's profile: who, in which domain, at which facility, in which roles (each role a
+    /// StrictDecision Yes or No); Salt keys the encrypted links and the anti-forgery tokens of the
+    /// session.
     /// </summary>
     public class User
     {
         public II Id { get; set; }
         public string UserName { get; set; }
         public string Domain { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string Email { get; set; }
         public string Salt { get; set; }
         public Facility Facility { get; set; }
+        public Facility DefaultFacility { get; set; }
+        public VistaSite VistaSite { get; set; }
+        public Visn Visn { get; set; }
+        public Region Region { get; set; }
+        public bool IsSuperUser { get; set; }
+        public CD SupportUser { get; set; }
+        public CD NationalUser { get; set; }
+        public CD GuestUser { get; set; }
+        public CD RegionalUser { get; set; }
+        public CD VisnUser { get; set; }
+        public CD SiteUser { get; set; }
+        public CD EMSUser { get; set; }
+        public CD EMSSupervisorUser { get; set; }
+        public CD AdminUser { get; set; }
+        public CD ReadAccess { get; set; }
+        public CD WriteAccess { get; set; }
     }
 
     /// <summary>
@@ -60,10 +104,55 @@ namespace TORSATRA.Facade.Data
         public bool WriteAccess { get; set; }
     }
 
+    /// <summary>
+    /// A user's access at one facility, as the facility lists its users.
+    /// </summary>
+    public class UserOperations
+    {
+        public string UserId { get; set; }
+        public string UserName { get; set; }
+        public bool TorsatraRead { get; set; }
+        public bool TorsatraWrite { get; set; }
+    }
+
     public class FacilitySettings
     {
         /// <summary>The code of the facility's entry in the TimeZone vocabulary.</summary>
         public CD FacilitySiteTimeZone { get; set; }
+        public int LocalTimeAdjust { get; set; }
+        public string TORSATRAServerTimeZone { get; set; }
+        public string WardPrefix { get; set; }
+        public string ADTPrefix { get; set; }
+        public string WardSuffix { get; set; }
+        public string ADTSuffix { get; set; }
+        public string EMSMailSender { get; set; }
+        public string EventMailSender { get; set; }
+        public string SiteAlias1 { get; set; }
+        public string SiteAlias2 { get; set; }
+        public string SiteAlias3 { get; set; }
+        /// <summary>The sister-site groups the facility is in (facility ids).</summary>
+        public IList<SisterSitesGroup> SisterSitesGroups { get; set; }
+        public int IntegratedSiteSisterGroupId { get; set; }
+        /// <summary>The ids of the integrated sister sites, joined by ", ".</summary>
+        public string IntegratedSiteSisterList { get; set; }
+        public CD IntegratedFacility { get; set; }
+        public CD AutoRemovalWaitingList { get; set; }
+        public string MedicalCenterID { get; set; }
+        public string EMSDefaultUserName { get; set; }
+        /// <summary>Encrypted with Encryptor.</summary>
+        public string EMSDefaultPassword { get; set; }
+        public string KioskDefaultUserName { get; set; }
+        /// <summary>Encrypted with Encryptor.</summary>
+        public string KioskDefaultPassword { get; set; }
+    }
+
+    /// <summary>
+    /// A VistA site's time settings.
+    /// </summary>
+    public class VistASettings
+    {
+        public int LocalTimeAdjust { get; set; }
+        public CD SiteTimeZone { get; set; }
     }
 
     /// <summary>
@@ -75,9 +164,92 @@ namespace TORSATRA.Facade.Data
         public string SiteCodeList { get; set; }
     }
 
+    /// <summary>
+    /// A report of the report server; Url opens it in the report viewer with its parameters.
+    /// </summary>
+    public class ReportInfo
+    {
+        public string Name { get; set; }
+        public string ReportServerUrl { get; set; }
+        public string ReportPath { get; set; }
+        public IDictionary<string, string> Parameters { get; set; }
+
+        public string Url
+        {
+            get
+            {
+                return "~/Reports/ReportViewer.aspx?p=" + TORSATRA.Web.Controllers.Shared.ReportUtil.Encrypt(new TORSATRA.Web.Controllers.Shared.ReportUtil { ReportServerUrl = ReportServerUrl, ReportPath = ReportPath, ReportName = Name, Parameters = new Dictionary<string, string>(Parameters ?? new Dictionary<string, string>()) });
+            }
+        }
+    }
+
+    /// <summary>
+    /// A request to transfer a patient to another facility.
+    /// </summary>
+    public class Transfer
+    {
+        public II Id { get; set; }
+        public Patient Patient { get; set; }
+        public Facility FacilityFrom { get; set; }
+        public CD Speciality { get; set; }
+        public string CurrentLocation { get; set; }
+        public string Diagnosis { get; set; }
+        public DateTime? RequestedDate { get; set; }
+        public DateTime? DispositionDate { get; set; }
+        public bool IsNationalWaitList { get; set; }
+    }
+
+    /// <summary>
+    /// A patient waiting in a community hospital, as the national view lists them.
+    /// </summary>
+    public class TransferInfo
+    {
+        public II Id { get; set; }
+        public string PatientName { get; set; }
+        public int RegionNumber { get; set; }
+        public string VisnNumber { get; set; }
+        public string FacilityCode { get; set; }
+        public string Speciality { get; set; }
+        public string CurrentLocation { get; set; }
+        public string Diagnosis { get; set; }
+        public DateTime? RequestedDate { get; set; }
+        public bool IsNationalWaitList { get; set; }
+    }
+
+    /// <summary>
+    /// The patients of a VISN waiting in community hospitals, counted per requested day.
+    /// </summary>
+    public class DateView
+    {
+        public string VisnNumber { get; set; }
+        public DateTime RequestedDate { get; set; }
+        public int PatientsCount { get; set; }
+    }
+
+    /// <summary>
+    /// An icon of the icon library, with its image as base64 text.
+    /// </summary>
+    public class IconInfo
+    {
+        public int IconId { get; set; }
+        public string IconName { get; set; }
+        public int OrderIndex { get; set; }
+        public bool Active { get; set; }
+        /// <summary>'P' for a patient icon, 'R' for a room or bed icon.</summary>
+        public char PatientOrRoomBed { get; set; }
+        public string Group { get; set; }
+        public string Subgroup { get; set; }
+        public CD IconType { get; set; }
+        public string ImageBytes { get; set; }
+        public string ImageName { get; set; }
+        public string MouseOverText { get; set; }
+    }
+
     public class Patient
     {
         public II Id { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
         public string AdmittingDiagnosis { get; set; }
     }
 
@@ -107,5 +279,11 @@ namespace TORSATRA.Facade.Data.Util
     {
         STANDARD_COMMENTS,
         TimeZone,
+        StrictDecision,
+        State,
+        VistaDivision,
+        Integer_015,
+        WaitingTimes,
+        WaitingView,
     }
 }

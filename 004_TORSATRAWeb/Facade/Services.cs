@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using MinoTia.HL7.ITS;
 using TORSATRA.Facade.Data;
@@ -15,6 +16,27 @@ namespace TORSATRA.Facade
         User GetUser(string id);
         bool CheckTORSATRAReadPermission(User user, II facilityId);
         bool CheckTORSATRAWritePermission(User user, II facilityId);
+        /// <summary>Fills in the user's names and e-mail from the domain's directory.</summary>
+        void FillUserData(User user);
+        /// <summary>The user's access at those of the facilities where the user may read or write.</summary>
+        List<PermissionFacility> GetFacilitiesForReadAndWrite(string userName, List<Facility> facilities);
+        /// <summary>Replaces the user's access with the rows given.</summary>
+        void SaveUserData(User user, List<PermissionFacility> permissions);
+        /// <summary>Sets the user's access at one facility.</summary>
+        void SaveUserData(User user, PermissionFacility permission);
+        /// <summary>The users with access at the facility.</summary>
+        IList<UserOperations> GetUserOperations(II facilityId);
+        IList<string> GetUserDomains();
+        /// <summary>The domain's users whose name contains the text; all of them for no text.</summary>
+        IList<User> SearchUsers(string domain, string searchText);
+        /// <summary>Grants the read and write access given.</summary>
+        void AddUserOperations(string userName, List<PermissionFacility> permissions);
+        /// <summary>Takes back the read and write access given.</summary>
+        void RemoveUserOperations(string userName, List<PermissionFacility> permissions);
+        /// <summary>Records a session's sign-in at a facility of a VISN.</summary>
+        void InsertLoggedUser(string sessionId, string userName, Facility facility, Visn visn);
+        /// <summary>The signed-in sessions per VISN, keyed by the VISN id's extension in lower case.</summary>
+        IDictionary<string, int> GetLoggedUsersCount(string domain, string visnNumber);
     }
 
     /// <summary>Facilities and the places around them.</summary>
@@ -22,6 +44,16 @@ namespace TORSATRA.Facade
     {
         Facility GetFacility(II id);
         Facility GetFacilityByCode(string code);
+        IList<Facility> GetFacilities();
+        IEnumerable<Facility> GetFacilitiesByVisn(II visnId);
+        IList<VistaSite> GetVistaSites();
+        IList<Region> GetRegions();
+        Region GetRegion(II id);
+        IList<Visn> GetVisns(II regionId);
+        IList<Visn> GetVisns();
+        Visn GetVisn(II id);
+        /// <summary>Saves the facility's record and the VISN of its VistA site.</summary>
+        void SaveFacility(Facility facility);
     }
 
     /// <summary>Settings of facilities, users and the VistA integration.</summary>
@@ -31,11 +63,20 @@ namespace TORSATRA.Facade
         User GetUserProfile(string userName, string domain);
         IList<VistASite> GetVistaSites(string domain);
         IEnumerable<JobCalendar> GetDefinedCalendars(string domain);
+        /// <summary>Saves the facility's settings; its sister-site groups are saved with SaveSisterSites.</summary>
+        void SaveFacilitySettings(II facilityId, FacilitySettings settings);
+        void SaveVistASettings(VistASettings settings, II vistaSiteId);
+        IList<SisterSitesGroup> GetSisterSites();
+        /// <summary>Saves a group over the group of that record number, or as a new group for 0.</summary>
+        void SaveSisterSites(int recordNumber, SisterSitesGroup group);
+        void SaveUserProfile(User user);
     }
 
     public interface IVocabularyFacade
     {
         CDList GetVocabulary(Vocabulary name);
+        /// <summary>The concepts of a vocabulary that belong to a VistA site, by the site's code.</summary>
+        IEnumerable<CD> GetVocabularyByVistaCode(Vocabulary name, string vistaSiteCode);
     }
 
     /// <summary>The patient flows: waiting lists.</summary>
@@ -49,5 +90,18 @@ namespace TORSATRA.Facade
     public interface IADTFacade
     {
         WaitingListItem GetWaitingListItem(II id, string patientExtension);
+        /// <summary>
+        /// The transfer requests waiting, with no disposition (current), or requested since the date;
+        /// a null region, VISN or specialty code does not filter.
+        /// </summary>
+        IList<TransferInfo> GetPatientsInCommunityHospitalsStandardView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate);
+        /// <summary>The same requests counted per VISN and requested day.</summary>
+        IList<DateView> GetPatientsInCommunityHospitalsDateView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate);
+    }
+
+    /// <summary>The reports of the report server.</summary>
+    public interface IReportsFacade
+    {
+        IEnumerable<ReportInfo> GetOtherReports();
     }
 }

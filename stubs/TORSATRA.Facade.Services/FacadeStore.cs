@@ -15,11 +15,26 @@ namespace TORSATRA.Facade.Services
     public class FacadeStore
     {
         public string Domain { get; set; }
+        public List<Region> Regions { get; set; }
+        /// <summary>Each VISN's region by its id.</summary>
+        public List<Visn> Visns { get; set; }
+        /// <summary>The VistA sites (entity); each site's VISN by its id.</summary>
+        public List<VistaSite> Sites { get; set; }
+        /// <summary>Each facility's VistA site by its id.</summary>
         public List<Facility> Facilities { get; set; }
         public Dictionary<string, FacilitySettings> FacilitySettings { get; set; }
         public List<Division> Divisions { get; set; }
+        public List<SisterSitesGroup> SisterSites { get; set; }
+        public Dictionary<string, VistASettings> VistASettings { get; set; }
+        /// <summary>The domain's directory of users.</summary>
+        public List<User> Users { get; set; }
         public User DefaultProfile { get; set; }
+        /// <summary>The saved profiles; each profile's facility by its id.</summary>
         public List<User> Profiles { get; set; }
+        /// <summary>The VISN extension of each signed-in session.</summary>
+        public Dictionary<string, string> LoggedUsers { get; set; }
+        public List<Transfer> Transfers { get; set; }
+        public List<ReportInfo> Reports { get; set; }
         /// <summary>Read and write access per user name ("Default" for users with no entry).</summary>
         public Dictionary<string, List<PermissionFacility>> Permissions { get; set; }
         public Dictionary<string, CDList> Vocabularies { get; set; }
@@ -68,6 +83,69 @@ namespace TORSATRA.Facade.Services
             {
                 write(this);
             }
+        }
+
+        /// <summary>A copy of the facility with its VistA site, VISN and region.</summary>
+        public Facility FullFacility(II id)
+        {
+            var facility = Copy(Facilities.FirstOrDefault(x => Same(x.Id, id)));
+            if (facility != null && facility.VistaSite != null)
+            {
+                facility.VistaSite = FullSite(facility.VistaSite.Id);
+            }
+            return facility;
+        }
+
+        public VistaSite FullSite(II id)
+        {
+            var site = Copy(Sites.FirstOrDefault(x => Same(x.Id, id)));
+            if (site != null && site.Visn != null)
+            {
+                site.Visn = FullVisn(site.Visn.Id);
+            }
+            return site;
+        }
+
+        public Visn FullVisn(II id)
+        {
+            var visn = Copy(Visns.FirstOrDefault(x => Same(x.Id, id)));
+            if (visn != null && visn.Region != null)
+            {
+                visn.Region = Copy(Regions.FirstOrDefault(x => Same(x.Id, visn.Region.Id)));
+            }
+            return visn;
+        }
+
+        /// <summary>
+        /// A copy of the user's saved profile, or of the default profile under the user's name; its
+        /// places are those of its facility.
+        /// </summary>
+        public User FullProfile(string userName)
+        {
+            var profile = Copy(Profiles.FirstOrDefault(x => string.Equals(x.UserName, userName, StringComparison.OrdinalIgnoreCase)));
+            if (profile == null)
+            {
+                profile = Copy(DefaultProfile);
+                profile.Id = new II(Domain, userName);
+                profile.UserName = userName;
+            }
+            profile.Facility = FullFacility(profile.Facility.Id);
+            profile.DefaultFacility = profile.DefaultFacility == null ? Copy(profile.Facility) : FullFacility(profile.DefaultFacility.Id);
+            profile.VistaSite = profile.Facility.VistaSite;
+            profile.Visn = profile.VistaSite.Visn;
+            profile.Region = profile.Visn.Region;
+            return profile;
+        }
+
+        /// <summary>The user's own access rows, or the default profile's for a user with none.</summary>
+        public List<PermissionFacility> PermissionsOf(string userName)
+        {
+            List<PermissionFacility> permissions;
+            if (!Permissions.TryGetValue(userName.ToLowerInvariant(), out permissions))
+            {
+                Permissions.TryGetValue(DefaultProfile.UserName, out permissions);
+            }
+            return permissions ?? new List<PermissionFacility>();
         }
 
         public static bool Same(II left, II right)

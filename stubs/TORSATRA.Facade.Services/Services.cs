@@ -11,6 +11,7 @@ using TORSATRA.Facade.Data.Util;
 using TORSATRA.Facade.Fault;
 using TORSATRA.FaultContracts;
 using TORSATRA.ServicesWrapper.Proxy.WF;
+using TORSATRA.Utils;
 using TORSATRA.VistaIntegration.FacadeContracts;
 
 namespace TORSATRA.Facade.Services
@@ -27,7 +28,8 @@ namespace TORSATRA.Facade.Services
 
         /// <summary>
         /// The signed-in user's stored profile, or a copy of the default profile under the user's
-        /// name; kept in the session so every call of the session gets the same object.
+        /// name, with the session's salt; kept in the session so every call of the session gets the
+        /// same object.
         /// </summary>
         public User GetProfile()
         {
@@ -41,13 +43,8 @@ namespace TORSATRA.Facade.Services
             var profile = session == null ? null : session[SessionKey] as User;
             if (profile == null || profile.UserName != userName)
             {
-                profile = store.Read(s => s.Profiles.FirstOrDefault(x => string.Equals(x.UserName, userName, StringComparison.OrdinalIgnoreCase)));
-                if (profile == null)
-                {
-                    profile = GetDefaultUserProfile();
-                    profile.Id = new II(store.Domain, userName);
-                    profile.UserName = userName;
-                }
+                profile = store.Read(s => s.FullProfile(userName));
+                profile.Salt = CustomEncryption.GetRandomSalt(userName);
                 if (session != null)
                 {
                     session[SessionKey] = profile;
@@ -63,7 +60,7 @@ namespace TORSATRA.Facade.Services
 
         public User GetUser(string id)
         {
-            return store.Read(s => s.Profiles.FirstOrDefault(x => x.Id.extension == id));
+            return store.Read(s => s.Users.FirstOrDefault(x => x.Id.extension == id));
         }
 
         public bool CheckTORSATRAReadPermission(User user, II facilityId)
@@ -80,15 +77,114 @@ namespace TORSATRA.Facade.Services
 
         PermissionFacility Permission(User user, II facilityId)
         {
-            return store.Read(s =>
+            return store.Read(s => s.PermissionsOf(user.UserName).FirstOrDefault(x => FacadeStore.Same(x.Facility.Id, facilityId)));
+        }
+
+        public void FillUserData(User user)
+        {
+            var entry = store.Read(s => s.Users.FirstOrDefault(x => string.Equals(x.UserName, user.UserName, StringComparison.OrdinalIgnoreCase)));
+            if (entry != null)
             {
-                List<PermissionFacility> permissions;
-                if (!s.Permissions.TryGetValue(user.UserName.ToLowerInvariant(), out permissions))
+                user.FirstName = entry.FirstName;
+                user.LastName = entry.LastName;
+                user.Email = entry.Email;
+            }
+        }
+
+        public List<PermissionFacility> GetFacilitiesForReadAndWrite(string userName, List<Facility> facilities)
+        {
+            var permissions = store.Read(s => s.PermissionsOf(userName));
+            return facilities.SelectMany(f => permissions.Where(p => FacadeStore.Same(p.Facility.Id, f.Id) && (p.ReadAccess || p.WriteAccess))
+                .Select(p => new PermissionFacility { Facility = FacadeStore.Copy(f), ReadAccess = p.ReadAccess, WriteAccess = p.WriteAccess })).ToList();
+        }
+
+        public void SaveUserData(User user, List<PermissionFacility> permissions)
+        {
+            store.Write(s => s.Permissions[user.UserName.ToLowerInvariant()] = (permissions ?? new List<PermissionFacility>())
+                .Where(p => p.ReadAccess || p.WriteAccess)
+                .Select(p => new PermissionFacility { Facility = new Facility { Id = p.Facility.Id }, ReadAccess = p.ReadAccess, WriteAccess = p.WriteAccess }).ToList());
+        }
+
+        public void SaveUserData(User user, PermissionFacility permission)
+        {
+            var permissions = store.Read(s => s.PermissionsOf(user.UserName)).Where(p => !FacadeStore.Same(p.Facility.Id, permission.Facility.Id)).ToList();
+            permissions.Add(permission);
+            SaveUserData(user, permissions);
+        }
+
+        public IList<UserOperations> GetUserOperations(II facilityId)
+        {
+            return store.Read(s => s.Permissions.Where(x => x.Key != s.DefaultProfile.UserName)
+                .SelectMany(x => x.Value.Where(p => FacadeStore.Same(p.Facility.Id, facilityId)).Select(p => new UserOperations
                 {
-                    s.Permissions.TryGetValue(s.DefaultProfile.UserName, out permissions);
-                }
-                return permissions == null ? null : permissions.FirstOrDefault(x => FacadeStore.Same(x.Facility.Id, facilityId));
+                    UserId = s.Users.Where(u => string.Equals(u.UserName, x.Key, StringComparison.OrdinalIgnoreCase)).Select(u => u.Id.extension).FirstOrDefault() ?? x.Key,
+                    UserName = x.Key,
+                    TorsatraRead = p.ReadAccess,
+                    TorsatraWrite = p.WriteAccess,
+                })).OrderBy(x => x.UserName).ToList());
+        }
+
+        public IList<string> GetUserDomains()
+        {
+            return new List<string> { store.Read(s => s.Domain) };
+        }
+
+        public IList<User> SearchUsers(string domain, string searchText)
+        {
+            return store.Read(s => s.Users.Where(x => x.Domain == domain && (string.IsNullOrEmpty(searchText)
+                || new[] { x.UserName, x.FirstName, x.LastName }.Any(n => n != null && n.IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0))).ToList());
+        }
+
+        public void AddUserOperations(string userName, List<PermissionFacility> permissions)
+        {
+            ChangeOperations(userName, permissions, (stored, given) =>
+            {
+                stored.ReadAccess |= given.ReadAccess;
+                stored.WriteAccess |= given.WriteAccess;
             });
+        }
+
+        public void RemoveUserOperations(string userName, List<PermissionFacility> permissions)
+        {
+            ChangeOperations(userName, permissions, (stored, given) =>
+            {
+                stored.ReadAccess &= !given.ReadAccess;
+                stored.WriteAccess &= !given.WriteAccess;
+            });
+        }
+
+        /// <summary>Changes the user's own row at each facility given; rows with no access go.</summary>
+        void ChangeOperations(string userName, List<PermissionFacility> permissions, Action<PermissionFacility, PermissionFacility> change)
+        {
+            store.Write(s =>
+            {
+                List<PermissionFacility> rows;
+                if (!s.Permissions.TryGetValue(userName.ToLowerInvariant(), out rows))
+                {
+                    rows = s.Permissions[userName.ToLowerInvariant()] = new List<PermissionFacility>();
+                }
+                foreach (var given in permissions)
+                {
+                    var stored = rows.FirstOrDefault(x => FacadeStore.Same(x.Facility.Id, given.Facility.Id));
+                    if (stored == null)
+                    {
+                        rows.Add(stored = new PermissionFacility { Facility = new Facility { Id = given.Facility.Id } });
+                    }
+                    change(stored, given);
+                }
+                rows.RemoveAll(x => !x.ReadAccess && !x.WriteAccess);
+            });
+        }
+
+        public void InsertLoggedUser(string sessionId, string userName, Facility facility, Visn visn)
+        {
+            store.Write(s => s.LoggedUsers[sessionId] = visn == null ? string.Empty : visn.Id.extension.ToLowerInvariant());
+        }
+
+        public IDictionary<string, int> GetLoggedUsersCount(string domain, string visnNumber)
+        {
+            return store.Read(s => s.Visns.Where(v => visnNumber == null || v.Number == visnNumber)
+                .ToDictionary(v => v.Id.extension.ToLowerInvariant(), v => s.LoggedUsers.Values.Count(x => x == v.Id.extension.ToLowerInvariant())));
         }
     }
 
@@ -103,12 +199,63 @@ namespace TORSATRA.Facade.Services
 
         public Facility GetFacility(II id)
         {
-            return store.Read(s => s.Facilities.FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
+            return store.Read(s => s.FullFacility(id));
         }
 
         public Facility GetFacilityByCode(string code)
         {
-            return store.Read(s => s.Facilities.FirstOrDefault(x => string.Equals(x.Code, code, StringComparison.OrdinalIgnoreCase)));
+            return store.Read(s => s.Facilities.Where(x => string.Equals(x.Code, code, StringComparison.OrdinalIgnoreCase)).Select(x => s.FullFacility(x.Id)).FirstOrDefault());
+        }
+
+        public IList<Facility> GetFacilities()
+        {
+            return store.Read(s => s.Facilities.Select(x => s.FullFacility(x.Id)).ToList());
+        }
+
+        public IEnumerable<Facility> GetFacilitiesByVisn(II visnId)
+        {
+            return GetFacilities().Where(x => x.VistaSite != null && x.VistaSite.Visn != null && FacadeStore.Same(x.VistaSite.Visn.Id, visnId)).ToList();
+        }
+
+        public IList<VistaSite> GetVistaSites()
+        {
+            return store.Read(s => s.Sites.Select(x => s.FullSite(x.Id)).ToList());
+        }
+
+        public IList<Region> GetRegions()
+        {
+            return store.Read(s => s.Regions);
+        }
+
+        public Region GetRegion(II id)
+        {
+            return store.Read(s => s.Regions.FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
+        }
+
+        public IList<Visn> GetVisns(II regionId)
+        {
+            return GetVisns().Where(x => x.Region != null && FacadeStore.Same(x.Region.Id, regionId)).ToList();
+        }
+
+        public IList<Visn> GetVisns()
+        {
+            return store.Read(s => s.Visns.Select(x => s.FullVisn(x.Id)).ToList());
+        }
+
+        public Visn GetVisn(II id)
+        {
+            return store.Read(s => s.FullVisn(id));
+        }
+
+        public void SaveFacility(Facility facility)
+        {
+            store.Write(s =>
+            {
+                var stored = FacadeStore.Copy(facility);
+                stored.VistaSite = new VistaSite { Id = facility.VistaSite.Id };
+                s.Facilities[s.Facilities.FindIndex(x => FacadeStore.Same(x.Id, facility.Id))] = stored;
+                s.Sites.First(x => FacadeStore.Same(x.Id, facility.VistaSite.Id)).Visn = facility.VistaSite.Visn == null ? null : new Visn { Id = facility.VistaSite.Visn.Id };
+            });
         }
     }
 
@@ -121,19 +268,70 @@ namespace TORSATRA.Facade.Services
             this.store = store;
         }
 
+        /// <summary>The facility's settings with the sister-site groups it is in.</summary>
         public FacilitySettings GetFacilitySettings(II facilityId)
         {
             return store.Read(s =>
             {
                 FacilitySettings settings;
-                return facilityId != null && s.FacilitySettings.TryGetValue(facilityId.extension.ToLowerInvariant(), out settings) ? settings : null;
+                if (facilityId == null || !s.FacilitySettings.TryGetValue(facilityId.extension.ToLowerInvariant(), out settings))
+                {
+                    return null;
+                }
+                settings = FacadeStore.Copy(settings);
+                settings.SisterSitesGroups = s.SisterSites.Where(g => g.SiteCodeList.Split(',').Any(x => string.Equals(x.Trim(), facilityId.extension, StringComparison.OrdinalIgnoreCase))).ToList();
+                return settings;
             });
         }
 
+        public void SaveFacilitySettings(II facilityId, FacilitySettings settings)
+        {
+            var stored = FacadeStore.Copy(settings);
+            stored.SisterSitesGroups = null;
+            store.Write(s => s.FacilitySettings[facilityId.extension.ToLowerInvariant()] = stored);
+        }
+
+        public void SaveVistASettings(VistASettings settings, II vistaSiteId)
+        {
+            var stored = FacadeStore.Copy(settings);
+            store.Write(s => s.VistASettings[vistaSiteId.extension.ToLowerInvariant()] = stored);
+        }
+
+        public IList<SisterSitesGroup> GetSisterSites()
+        {
+            return store.Read(s => s.SisterSites.OrderBy(x => x.RecordNumber).ToList());
+        }
+
+        public void SaveSisterSites(int recordNumber, SisterSitesGroup group)
+        {
+            var stored = FacadeStore.Copy(group);
+            store.Write(s =>
+            {
+                s.SisterSites.RemoveAll(x => x.RecordNumber == (recordNumber == 0 ? group.RecordNumber : recordNumber));
+                s.SisterSites.Add(stored);
+            });
+        }
+
+        /// <summary>The user's saved profile, or the default profile under the user's name.</summary>
         public User GetUserProfile(string userName, string domain)
         {
-            return store.Read(s => s.Profiles.FirstOrDefault(x => x.UserName == userName && x.Domain == domain)
-                ?? (s.DefaultProfile.UserName == userName ? s.DefaultProfile : null));
+            return store.Read(s => domain == s.Domain ? s.FullProfile(userName) : null);
+        }
+
+        public void SaveUserProfile(User user)
+        {
+            new UserService(store).FillUserData(user);
+            var stored = FacadeStore.Copy(user);
+            stored.Facility = new Facility { Id = user.Facility.Id };
+            stored.DefaultFacility = null;
+            stored.VistaSite = null;
+            stored.Visn = null;
+            stored.Region = null;
+            store.Write(s =>
+            {
+                s.Profiles.RemoveAll(x => string.Equals(x.UserName, user.UserName, StringComparison.OrdinalIgnoreCase));
+                s.Profiles.Add(stored);
+            });
         }
 
         public IList<VistASite> GetVistaSites(string domain)
@@ -163,6 +361,11 @@ namespace TORSATRA.Facade.Services
                 CDList list;
                 return s.Vocabularies.TryGetValue(name.ToString(), out list) ? list : new CDList();
             });
+        }
+
+        public IEnumerable<CD> GetVocabularyByVistaCode(Vocabulary name, string vistaSiteCode)
+        {
+            return GetVocabulary(name).Where(x => x.code.StartsWith(vistaSiteCode + "_", StringComparison.OrdinalIgnoreCase)).ToList();
         }
     }
 
@@ -202,6 +405,52 @@ namespace TORSATRA.Facade.Services
         {
             return store.Read(s => s.WaitingList.FirstOrDefault(x => (id != null && FacadeStore.Same(x.Id, id))
                 || (x.Patient != null && x.Patient.Id != null && x.Patient.Id.extension == patientExtension)));
+        }
+
+        public IList<TransferInfo> GetPatientsInCommunityHospitalsStandardView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate)
+        {
+            return store.Read(s => s.Transfers.Select(t => new { Transfer = t, Visn = s.FullFacility(t.FacilityFrom.Id).VistaSite.Visn, Code = s.Facilities.First(f => FacadeStore.Same(f.Id, t.FacilityFrom.Id)).Code })
+                .Where(x => (!onlyNational || x.Transfer.IsNationalWaitList)
+                    && (regionNumber == null || x.Visn.Region.Number.ToString() == regionNumber)
+                    && (visnNumber == null || x.Visn.Number == visnNumber)
+                    && (speciality == null || speciality.code == null || (x.Transfer.Speciality != null && x.Transfer.Speciality.code == speciality.code))
+                    && (current ? x.Transfer.DispositionDate == null : x.Transfer.RequestedDate >= fromDate))
+                .OrderBy(x => x.Transfer.RequestedDate)
+                .Select(x => new TransferInfo
+                {
+                    Id = x.Transfer.Id,
+                    PatientName = x.Transfer.Patient.LastName + ", " + x.Transfer.Patient.FirstName,
+                    RegionNumber = x.Visn.Region.Number,
+                    VisnNumber = x.Visn.Number,
+                    FacilityCode = x.Code,
+                    Speciality = x.Transfer.Speciality == null ? null : x.Transfer.Speciality.displayName,
+                    CurrentLocation = x.Transfer.CurrentLocation,
+                    Diagnosis = x.Transfer.Diagnosis,
+                    RequestedDate = x.Transfer.RequestedDate,
+                    IsNationalWaitList = x.Transfer.IsNationalWaitList,
+                }).ToList());
+        }
+
+        public IList<DateView> GetPatientsInCommunityHospitalsDateView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate)
+        {
+            return GetPatientsInCommunityHospitalsStandardView(onlyNational, regionNumber, visnNumber, speciality, current, fromDate)
+                .GroupBy(x => new { x.VisnNumber, Date = x.RequestedDate.GetValueOrDefault().Date })
+                .Select(x => new DateView { VisnNumber = x.Key.VisnNumber, RequestedDate = x.Key.Date, PatientsCount = x.Count() }).ToList();
+        }
+    }
+
+    public class ReportsService : IReportsFacade
+    {
+        readonly FacadeStore store;
+
+        public ReportsService(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public IEnumerable<ReportInfo> GetOtherReports()
+        {
+            return store.Read(s => s.Reports);
         }
     }
 }

@@ -91,3 +91,19 @@ namespace TORSATRA.ServicesWrapper.Proxy.WF
     {
     }
 }
+
+namespace TORSATRA.ServicesWrapper.BMService
+{
+    public static class TORSATRAFactory
+    {
+        public static BedManagerCacheClient BedManagerCacheClientFromWCF { get; } = new BedManagerCacheClient();
+    }
+
+    /// <summary>The bed manager's cache; the stand-in reads its store directly, so there is nothing to refresh.</summary>
+    public class BedManagerCacheClient
+    {
+        public void RefreshCache()
+        {
+        }
+    }
+}

@@ -5,6 +5,8 @@ using System.Web.Mvc;
 using System.Web.Security;
 using TORSATRA.Authentication;
 using TORSATRA.BL;
+using TORSATRA.Facade;
+using TORSATRA.ServicesWrapper.Security;
 using TORSATRA.Web.Models;
 
 namespace TORSATRA.Web.Controllers
@@ -33,6 +35,9 @@ namespace TORSATRA.Web.Controllers
                 {
                     SignIn(user.Id, user.UserName, entity.Id, model.RememberMe);
                     Session[TORSATRA.Entity.Key.Entity] = entity;
+                    // The national view counts the signed-in sessions per VISN.
+                    var profile = FacadeManager.ConfigurationInterface.GetUserProfile(user.UserName, SecurityFactory.InstanceWindows.GetCurrentDomain());
+                    FacadeManager.UserInterface.InsertLoggedUser(Session.SessionID, user.UserName, profile.Facility, profile.Visn);
                     if (Url.IsLocalUrl(returnUrl))
                     {
                         return Redirect(returnUrl);

@@ -8,7 +8,7 @@ using TORSATRA.Web.App_GlobalResource;
 using TORSATRA.Web.Models;
 using TORSATRA.Web.Models.Shared;
 using Microsoft.Web.Mvc;
-using InfoWorld.HL7.ITS;
+using MinoTia.HL7.ITS;
 using TORSATRA.Utils;
 using TORSATRA.Web.Views;
 
@@ -27,8 +27,8 @@ namespace TORSATRA.Web.Controllers
             // Every action follows the same pattern: record the start time, then trace entry and,
             // in finally, trace exit. The exit trace runs even when the body throws.
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -39,8 +39,8 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -48,8 +48,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult AddEditUser(string p)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             AdminUserAddEditViewModel model = new AdminUserAddEditViewModel();
@@ -80,8 +80,8 @@ namespace TORSATRA.Web.Controllers
             return View(model);
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -90,8 +90,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult AddEditUser(AdminUserAddEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -104,7 +104,7 @@ namespace TORSATRA.Web.Controllers
                 return this.RedirectToAction<AccountController>(act => act.LogOff());
 
             if(!String.IsNullOrEmpty(model.ButtonReturnToRegional))
-                return this.RedirectToAction<NationalAndRegionalController>(act => act.Index(null));
+                return this.RedirectToAction<NationalAndRegionalController>(act => act.Index((string)null));
 
             model.LoggedUser = loggedUser;
 
@@ -164,16 +164,16 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private void GetUserPermissions(AdminUserAddEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             //get the sites wich the user has access
@@ -250,8 +250,8 @@ namespace TORSATRA.Web.Controllers
                                                                                         }).ToList();
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -357,8 +357,8 @@ namespace TORSATRA.Web.Controllers
         private void FillAddEditUserModel(AdminUserAddEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             model.StrictDecisions = FacadeManager.VocabularyInterface.GetVocabulary(TORSATRA.Facade.Data.Util.Vocabulary.StrictDecision);
@@ -387,8 +387,8 @@ namespace TORSATRA.Web.Controllers
                 model.FacilityId = model.Facilities.FirstOrDefault().Id.extension;
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -396,8 +396,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult SisterSiteAddEdit(string p)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             AdminSisterSiteAddEditViewModel model = new AdminSisterSiteAddEditViewModel();
@@ -409,8 +409,8 @@ namespace TORSATRA.Web.Controllers
             return View(model);
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -419,8 +419,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult SisterSiteAddEdit(AdminSisterSiteAddEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -459,16 +459,16 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private void FillSisterSiteViewModel(AdminSisterSiteAddEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             IList<SisterSitesGroup> sites = GetSisterSites();
@@ -482,16 +482,16 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private void SetDefaultSisterSitesGroup(AdminSisterSiteAddEditViewModel model, int? id)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
             try {
 
             if(id != null)
@@ -518,16 +518,16 @@ namespace TORSATRA.Web.Controllers
             }
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private IList<SisterSitesGroup> GetSisterSites()
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
             try {
 
             IList<SisterSitesGroup> sites = new List<SisterSitesGroup>();
@@ -538,8 +538,8 @@ namespace TORSATRA.Web.Controllers
             return sites;
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -547,8 +547,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult FacilityEdit(string p)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             AdminFacilityEditViewModel model = new AdminFacilityEditViewModel();
@@ -683,16 +683,16 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private IList<FacilitySisterSitesGroupViewModel> BuildIntegratedSitesList(FacilitySettings facilitySettings, string facilityCode)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -744,8 +744,8 @@ namespace TORSATRA.Web.Controllers
             return sites;
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -753,8 +753,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult AddUserOperations(string p)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -776,8 +776,8 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -786,8 +786,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult SearchUsers(AddUserOperationsModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -807,24 +807,24 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private static UserOperations ToUserOperations(User user)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
                 // The conversion always marks both TorsatraRead and TorsatraWrite true.
                 return new UserOperations() { UserId = user.Id.extension, TorsatraRead = true, TorsatraWrite = true, UserName = user.UserName };
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -833,8 +833,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult AddUserOperations(AddUserOperationsModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -855,16 +855,16 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private ActionResult RemoveUsers(AdminFacilityEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -887,8 +887,8 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -897,8 +897,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult RemoveUserOperations(RemoveUserOperationsModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
 
@@ -934,8 +934,8 @@ namespace TORSATRA.Web.Controllers
             return this.RedirectToAction(act => act.FacilityEdit(EncryptQueryString(new string[] { "id" }, new string[] { model.FacilityId }, loggedUser.Salt)));
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -946,15 +946,15 @@ namespace TORSATRA.Web.Controllers
         private CD CreateStrictDecisionCD(bool value)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             return (value ? new CD {code = "Yes", displayName = "Yes"} : new CD {code = "No", displayName = "No"});
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -963,8 +963,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult FacilityEdit(AdminFacilityEditViewModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             if(!string.IsNullOrEmpty(model.BtnSelectFacilityEdit))
@@ -1247,8 +1247,8 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -1256,8 +1256,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult ClearCache()
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             // This refreshes the bed manager cache over WCF, clears the EVS images and clears the
@@ -1273,16 +1273,16 @@ namespace TORSATRA.Web.Controllers
 
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
         private Site CreateSite(Facility f)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
             return new Site
@@ -1292,8 +1292,8 @@ namespace TORSATRA.Web.Controllers
             };
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -1301,8 +1301,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult SelectUser()
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
                 SelectUserModel model = new SelectUserModel();
@@ -1315,8 +1315,8 @@ namespace TORSATRA.Web.Controllers
                 return View(model);
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -1325,8 +1325,8 @@ namespace TORSATRA.Web.Controllers
         public ActionResult SearchUser(SelectUserModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
                 model.Domains = FacadeManager.UserInterface.GetUserDomains();
@@ -1336,8 +1336,8 @@ namespace TORSATRA.Web.Controllers
                 return View("SelectUser", model);
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 
@@ -1346,15 +1346,15 @@ namespace TORSATRA.Web.Controllers
         public ActionResult SelectUser(SelectUserModel model)
         {
             DateTime start = DateTime.UtcNow;
-            if (InfoWorld.Tracing.IWTrace.IsEntryEnabled)
-                InfoWorld.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
+            if (MinoTia.Tracing.IWTrace.IsEntryEnabled)
+                MinoTia.Tracing.IWTrace.Entry(System.Reflection.MethodInfo.GetCurrentMethod(), start);
 
             try {
                 return this.RedirectToAction(act => act.AddEditUser(EncryptQueryString(new string[] { "id" }, new string[] { model.SelectedUserId }, loggedUser.Salt)));
             }
             finally {
-                if (InfoWorld.Tracing.IWTrace.IsExitEnabled)
-                    InfoWorld.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
+                if (MinoTia.Tracing.IWTrace.IsExitEnabled)
+                    MinoTia.Tracing.IWTrace.Exit(System.Reflection.MethodInfo.GetCurrentMethod(), DateTime.UtcNow, start);
             }
         }
 

@@ -14,5 +14,6 @@ namespace TORSATRA.Facade
         public static IVocabularyFacade VocabularyInterface { get; } = new VocabularyService(FacadeStore.Current);
         public static IWorkflowFacade WorkflowInterface { get; } = new WorkflowService(FacadeStore.Current);
         public static IADTFacade ADTInterface { get; } = new ADTService(FacadeStore.Current);
+        public static IReportsFacade ReportsInterface { get; } = new ReportsService(FacadeStore.Current);
     }
 }

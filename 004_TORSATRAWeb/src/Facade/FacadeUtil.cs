@@ -19,7 +19,7 @@ namespace TORSATRA.Facade
                 return TimeZoneInfo.Local;
             }
             var zone = FacadeManager.VocabularyInterface.GetVocabulary(Vocabulary.TimeZone).FirstOrDefault(x => x.code == settings.FacilitySiteTimeZone.code);
-            return zone == null ? TimeZoneInfo.Local : TimeZoneInfo.FindSystemTimeZoneById(zone.displayName);
+            return zone == null ? TimeZoneInfo.Local : TimeZoneUtil.FindTimeZone(zone.displayName);
         }
     }
 }

@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using System.Web;
 using MinoTia.HL7.ITS;
 using TORSATRA.Web.Models;
-using MinoTia.EVS.CTSM.Properties;
-using MinoTia.HL7.COCT.MT.Person;
-using MinoTia.HL7.COCT.MT.Location;
 using MinoTia.EVS.CTSMAPI;
-using MinoTia.HL7.COCT.MT.Entity;
 using TORSATRA.Facade.Data;
 
 namespace TORSATRA.Web.Models

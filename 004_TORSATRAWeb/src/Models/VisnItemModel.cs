@@ -1,6 +1,5 @@
 using System.Web;
 using MinoTia.EVS.CTSMAPI;
-using MinoTia.EVS.CTSM.Properties;
 using MinoTia.HL7.ITS;
 using TORSATRA.Facade.Data;
 

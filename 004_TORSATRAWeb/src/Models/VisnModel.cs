@@ -1,6 +1,4 @@
 using System.Web;
-using MinoTia.HL7.COCT.MT.Entity;
-using MinoTia.HL7.COCT.MT.Location;
 using MinoTia.HL7.ITS;
 using TORSATRA.Facade.Data;
 

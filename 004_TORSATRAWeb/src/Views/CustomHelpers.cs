@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using MinoTia.EVS.CTSMAPI;
 using TORSATRA.Facade.Data;
 using TORSATRA.Web.Controllers.Shared;
-using MinoTia.EVS.CTSM.Properties;
 using System.Collections;
 using Microsoft.Web.Mvc;
 using System.Linq.Expressions;

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Web;
+using System.Web.Hosting;
+using MinoTia.HL7.ITS;
+
+namespace TORSATRA.Utils
+{
+    public static class Utilities
+    {
+        /// <summary>Internet Explorer 7 or older, which shows no base64 images.</summary>
+        public static bool IsIE7Browser()
+        {
+            var browser = HttpContext.Current.Request.Browser;
+            return browser.Browser == "IE" && browser.MajorVersion <= 7;
+        }
+
+        /// <summary>Deletes the image files written for the pages, so they are written anew.</summary>
+        public static void ClearEVSImages()
+        {
+            var folder = HostingEnvironment.MapPath(ImageConverter.ImageFolder);
+            if (Directory.Exists(folder))
+            {
+                foreach (var file in Directory.GetFiles(folder))
+                {
+                    File.Delete(file);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Writes images kept as base64 text into files of the web root, once each, for the pages.
+    /// </summary>
+    public static class ImageConverter
+    {
+        internal const string ImageFolder = "~/Images/EVS/";
+
+        public static string GetImageRelativePath()
+        {
+            return VirtualPathUtility.ToAbsolute(ImageFolder);
+        }
+
+        public static void GetImageFromByteArray(string imageBytes, string fileName)
+        {
+            var folder = HostingEnvironment.MapPath(ImageFolder);
+            var file = Path.Combine(folder, Path.GetFileName(fileName));
+            if (!File.Exists(file))
+            {
+                Directory.CreateDirectory(folder);
+                File.WriteAllBytes(file, Convert.FromBase64String(imageBytes));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Passwords kept in the settings, encrypted.
+    /// </summary>
+    public static class Encryptor
+    {
+        const string Salt = "Encryptor";
+
+        public static string Encrypt(string plain)
+        {
+            return CustomEncryption.Encrypt(plain, Salt);
+        }
+
+        public static string Decrypt(string cipher)
+        {
+            return CustomEncryption.Decrypt(cipher, Salt);
+        }
+    }
+
+    /// <summary>
+    /// Orders numbers written as text by their value ("2" before "10"); other text as text.
+    /// </summary>
+    public class NumericComparer : IComparer<string>
+    {
+        public int Compare(string x, string y)
+        {
+            long left, right;
+            if (long.TryParse(x, out left) && long.TryParse(y, out right))
+            {
+                return left.CompareTo(right);
+            }
+            return string.Compare(x, y, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    /// <summary>
+    /// The StrictDecision answers of a coded value.
+    /// </summary>
+    public static class CDExtensions
+    {
+        public static bool IsYes(this CD value)
+        {
+            return value != null && string.Equals(value.code, "Yes", StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsNo(this CD value)
+        {
+            return value != null && string.Equals(value.code, "No", StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}
+
+namespace TORSATRA.Utils
+{
+    /// <summary>
+    /// The choices of the time pickers: hours, minutes and seconds, two digits each.
+    /// </summary>
+    public static class TimeLists
+    {
+        public static readonly List<string> HourList = Enumerable.Range(0, 24).Select(x => x.ToString("00")).ToList();
+        public static readonly List<string> MinuteList = Enumerable.Range(0, 60).Select(x => x.ToString("00")).ToList();
+        public static readonly List<string> SecondList = MinuteList;
+    }
+}
