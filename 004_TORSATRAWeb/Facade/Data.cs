@@ -245,6 +245,35 @@ namespace TORSATRA.Facade.Data
         public string MouseOverText { get; set; }
     }
 
+    /// <summary>
+    /// An icon as a facility configures it: the icon's defaults, and the facility's own texts,
+    /// order and state (Facility is null while the facility has none).
+    /// </summary>
+    public class IconDetail
+    {
+        public int Id { get; set; }
+        public int IconFlagId { get; set; }
+        public string IconName { get; set; }
+        public string ShortDescription { get; set; }
+        public string ImageBytes { get; set; }
+        public string ImageBytesInactive { get; set; }
+        public string ImageName { get; set; }
+        public int OrderIndex { get; set; }
+        public bool IsAssociated { get; set; }
+        public Place Facility { get; set; }
+        public bool FacilityActive { get; set; }
+        public string FacilityComment { get; set; }
+        public string FacilityDescription { get; set; }
+        public string FacilityIconName { get; set; }
+        public string FacilityMouseOverText { get; set; }
+        public int FacilityOrderIndex { get; set; }
+        public char FacilityPatientOrRoomBed { get; set; }
+        public string EnteredBy { get; set; }
+        public DateTime EnteredDate { get; set; }
+        public string LastEditBy { get; set; }
+        public DateTime LastEditDate { get; set; }
+    }
+
     public class Patient
     {
         public II Id { get; set; }
@@ -285,5 +314,8 @@ namespace TORSATRA.Facade.Data.Util
         Integer_015,
         WaitingTimes,
         WaitingView,
+        WaitingArea,
+        DepartmentReasonsForNotPerforming,
+        ConceptDomain,
     }
 }

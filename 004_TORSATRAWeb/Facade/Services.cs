@@ -70,6 +70,9 @@ namespace TORSATRA.Facade
         /// <summary>Saves a group over the group of that record number, or as a new group for 0.</summary>
         void SaveSisterSites(int recordNumber, SisterSitesGroup group);
         void SaveUserProfile(User user);
+        /// <summary>The domain's scrolling marquee (HTML).</summary>
+        string GetMarquee(string domain);
+        void SaveMarquee(string html, string domain);
     }
 
     public interface IVocabularyFacade
@@ -77,6 +80,14 @@ namespace TORSATRA.Facade
         CDList GetVocabulary(Vocabulary name);
         /// <summary>The concepts of a vocabulary that belong to a VistA site, by the site's code.</summary>
         IEnumerable<CD> GetVocabularyByVistaCode(Vocabulary name, string vistaSiteCode);
+        /// <summary>The WaitingArea vocabulary.</summary>
+        IList<CD> GetWaitingAreas();
+        /// <summary>Adds a concept to the vocabulary its code system name names.</summary>
+        void InsertConcept(CD concept);
+        void UpdateConcept(CD concept);
+        void DeleteConcept(CD concept);
+        /// <summary>The bed-unavailable reasons, each with its "Type" property.</summary>
+        IEnumerable<CDWithProperties> GetReasons();
     }
 
     /// <summary>The patient flows: waiting lists.</summary>
@@ -97,6 +108,20 @@ namespace TORSATRA.Facade
         IList<TransferInfo> GetPatientsInCommunityHospitalsStandardView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate);
         /// <summary>The same requests counted per VISN and requested day.</summary>
         IList<DateView> GetPatientsInCommunityHospitalsDateView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate);
+    }
+
+    /// <summary>The icons of the whiteboards and bed boards, as each facility configures them.</summary>
+    public interface IIconFacade
+    {
+        /// <summary>The icons a facility configures, with its names, states and order.</summary>
+        List<IconInfo> GetSiteConfigurableIcons(Guid facilityId);
+        IconInfo GetIconByCode(string code);
+        /// <summary>Saves the order of the icons at the facility; gives the icons in their new order.</summary>
+        List<IconInfo> UpdateIconOrderBulk(List<IconInfo> icons, Facility facility);
+        /// <summary>The icon's defaults with the facility's settings, or the defaults alone for no facility.</summary>
+        IconDetail GetIconDetail(int iconId, Facility facility);
+        void CreateIconDetail(IconDetail detail);
+        void UpdateIconDetail(IconDetail detail);
     }
 
     /// <summary>The reports of the report server.</summary>

@@ -22,6 +22,24 @@ namespace MinoTia.Tracing
         {
             Trace.WriteLine(string.Format("{0:o} exit {1}.{2} after {3} ms", end, method.DeclaringType, method.Name, (end - start).TotalMilliseconds));
         }
+
+        /// <summary>Traces the entry now, when method tracing is on.</summary>
+        public static void Entry(MethodBase method)
+        {
+            if (IsEntryEnabled)
+            {
+                Trace.WriteLine(string.Format("{0:o} enter {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
+            }
+        }
+
+        /// <summary>Traces the exit now, when method tracing is on.</summary>
+        public static void Exit(MethodBase method)
+        {
+            if (IsExitEnabled)
+            {
+                Trace.WriteLine(string.Format("{0:o} exit {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
+            }
+        }
     }
 
     public static class Tracer

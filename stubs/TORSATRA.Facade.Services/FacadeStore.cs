@@ -37,7 +37,14 @@ namespace TORSATRA.Facade.Services
         public List<ReportInfo> Reports { get; set; }
         /// <summary>Read and write access per user name ("Default" for users with no entry).</summary>
         public Dictionary<string, List<PermissionFacility>> Permissions { get; set; }
-        public Dictionary<string, CDList> Vocabularies { get; set; }
+        /// <summary>The concepts of each vocabulary by its name; the bed-unavailable reasons under "UnavailableReason".</summary>
+        public Dictionary<string, List<CDWithProperties>> Vocabularies { get; set; }
+        /// <summary>The icon catalogue with each icon's defaults.</summary>
+        public List<IconInfo> Icons { get; set; }
+        /// <summary>The facilities' own settings of icons: the icon's id with the facility.</summary>
+        public List<IconDetail> IconDetails { get; set; }
+        /// <summary>The scrolling marquee of each domain.</summary>
+        public Dictionary<string, string> Marquees { get; set; }
         public List<VistASite> VistaSites { get; set; }
         public List<JobCalendar> Calendars { get; set; }
         public List<WaitingListItem> WaitingList { get; set; }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.Web;
 using MinoTia.HL7.ITS;
+using Newtonsoft.Json;
 using TORSATRA.Facade.Data;
 using TORSATRA.Facade.Data.Util;
 using TORSATRA.Facade.Fault;
@@ -318,6 +319,20 @@ namespace TORSATRA.Facade.Services
             return store.Read(s => domain == s.Domain ? s.FullProfile(userName) : null);
         }
 
+        public string GetMarquee(string domain)
+        {
+            return store.Read(s =>
+            {
+                string html;
+                return s.Marquees.TryGetValue(domain, out html) ? html : string.Empty;
+            });
+        }
+
+        public void SaveMarquee(string html, string domain)
+        {
+            store.Write(s => s.Marquees[domain] = html);
+        }
+
         public void SaveUserProfile(User user)
         {
             new UserService(store).FillUserData(user);
@@ -347,6 +362,8 @@ namespace TORSATRA.Facade.Services
 
     public class VocabularyService : IVocabularyFacade
     {
+        /// <summary>The code system name of the bed-unavailable reasons, under which they are kept.</summary>
+        const string Reasons = "UnavailableReason";
         readonly FacadeStore store;
 
         public VocabularyService(FacadeStore store)
@@ -356,16 +373,57 @@ namespace TORSATRA.Facade.Services
 
         public CDList GetVocabulary(Vocabulary name)
         {
+            var key = name == Vocabulary.DepartmentReasonsForNotPerforming ? Reasons : name.ToString();
             return store.Read(s =>
             {
-                CDList list;
-                return s.Vocabularies.TryGetValue(name.ToString(), out list) ? list : new CDList();
+                var list = new CDList();
+                List<CDWithProperties> concepts;
+                if (s.Vocabularies.TryGetValue(key, out concepts))
+                {
+                    list.AddRange(concepts);
+                }
+                return list;
             });
         }
 
         public IEnumerable<CD> GetVocabularyByVistaCode(Vocabulary name, string vistaSiteCode)
         {
             return GetVocabulary(name).Where(x => x.code.StartsWith(vistaSiteCode + "_", StringComparison.OrdinalIgnoreCase)).ToList();
+        }
+
+        public IList<CD> GetWaitingAreas()
+        {
+            return GetVocabulary(Vocabulary.WaitingArea);
+        }
+
+        public void InsertConcept(CD concept)
+        {
+            store.Write(s => s.Vocabularies[concept.codeSystemName].Add(Stored(concept)));
+        }
+
+        public void UpdateConcept(CD concept)
+        {
+            store.Write(s =>
+            {
+                var concepts = s.Vocabularies[concept.codeSystemName];
+                concepts[concepts.FindIndex(x => x.code == concept.code)] = Stored(concept);
+            });
+        }
+
+        public void DeleteConcept(CD concept)
+        {
+            store.Write(s => s.Vocabularies[concept.codeSystemName].RemoveAll(x => x.code == concept.code));
+        }
+
+        public IEnumerable<CDWithProperties> GetReasons()
+        {
+            return store.Read(s => s.Vocabularies[Reasons]);
+        }
+
+        /// <summary>A copy of the concept, with its properties if it has any.</summary>
+        static CDWithProperties Stored(CD concept)
+        {
+            return JsonConvert.DeserializeObject<CDWithProperties>(JsonConvert.SerializeObject(concept));
         }
     }
 
@@ -436,6 +494,120 @@ namespace TORSATRA.Facade.Services
             return GetPatientsInCommunityHospitalsStandardView(onlyNational, regionNumber, visnNumber, speciality, current, fromDate)
                 .GroupBy(x => new { x.VisnNumber, Date = x.RequestedDate.GetValueOrDefault().Date })
                 .Select(x => new DateView { VisnNumber = x.Key.VisnNumber, RequestedDate = x.Key.Date, PatientsCount = x.Count() }).ToList();
+        }
+    }
+
+    /// <summary>
+    /// The icon catalogue; a facility's own names, states and order override an icon's defaults.
+    /// </summary>
+    public class IconService : IIconFacade
+    {
+        /// <summary>The group of the icons that each facility configures.</summary>
+        const string SiteConfigurable = "SITE_CONFIGURABLE";
+        readonly FacadeStore store;
+
+        public IconService(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public List<IconInfo> GetSiteConfigurableIcons(Guid facilityId)
+        {
+            var facility = new II(null, facilityId.ToString());
+            return store.Read(s => s.Icons.Where(x => x.Group == SiteConfigurable).Select(x => AtFacility(s, x, facility)).OrderBy(x => x.OrderIndex).ToList());
+        }
+
+        public IconInfo GetIconByCode(string code)
+        {
+            return store.Read(s => s.Icons.FirstOrDefault(x => x.IconType != null && x.IconType.code == code));
+        }
+
+        public List<IconInfo> UpdateIconOrderBulk(List<IconInfo> icons, Facility facility)
+        {
+            store.Write(s =>
+            {
+                foreach (var icon in icons)
+                {
+                    var detail = Detail(s, icon.IconId, facility.Id);
+                    if (detail == null)
+                    {
+                        detail = Defaults(s.Icons.First(x => x.IconId == icon.IconId));
+                        detail.Facility = new Place { Id = facility.Id, Name = facility.Name };
+                        s.IconDetails.Add(detail);
+                    }
+                    detail.FacilityOrderIndex = icon.OrderIndex;
+                }
+            });
+            return GetSiteConfigurableIcons(Guid.Parse(facility.Id.extension));
+        }
+
+        public IconDetail GetIconDetail(int iconId, Facility facility)
+        {
+            return store.Read(s =>
+            {
+                var detail = Defaults(s.Icons.First(x => x.IconId == iconId));
+                var own = facility == null ? null : Detail(s, iconId, facility.Id);
+                if (own != null)
+                {
+                    own = FacadeStore.Copy(own);
+                    own.IconName = detail.IconName;
+                    own.ShortDescription = detail.ShortDescription;
+                    own.ImageBytes = detail.ImageBytes;
+                    own.ImageName = detail.ImageName;
+                    own.OrderIndex = detail.OrderIndex;
+                }
+                return own ?? detail;
+            });
+        }
+
+        public void CreateIconDetail(IconDetail detail)
+        {
+            var stored = FacadeStore.Copy(detail);
+            store.Write(s => s.IconDetails.Add(stored));
+        }
+
+        public void UpdateIconDetail(IconDetail detail)
+        {
+            var stored = FacadeStore.Copy(detail);
+            store.Write(s => s.IconDetails[s.IconDetails.FindIndex(x => x.Id == detail.Id && FacadeStore.Same(x.Facility.Id, detail.Facility.Id))] = stored);
+        }
+
+        static IconDetail Detail(FacadeStore s, int iconId, II facilityId)
+        {
+            return s.IconDetails.FirstOrDefault(x => x.Id == iconId && FacadeStore.Same(x.Facility.Id, facilityId));
+        }
+
+        /// <summary>The icon's defaults, as no facility has changed them.</summary>
+        static IconDetail Defaults(IconInfo icon)
+        {
+            return new IconDetail
+            {
+                Id = icon.IconId,
+                IconFlagId = icon.IconId,
+                IconName = icon.IconName,
+                ShortDescription = icon.IconName,
+                ImageBytes = icon.ImageBytes,
+                ImageName = icon.ImageName,
+                OrderIndex = icon.OrderIndex,
+                FacilityActive = icon.Active,
+                FacilityPatientOrRoomBed = icon.PatientOrRoomBed,
+            };
+        }
+
+        /// <summary>A copy of the icon with the facility's own name, state and order, where it has them.</summary>
+        static IconInfo AtFacility(FacadeStore s, IconInfo icon, II facilityId)
+        {
+            var result = FacadeStore.Copy(icon);
+            var own = Detail(s, icon.IconId, facilityId);
+            if (own != null)
+            {
+                result.IconName = string.IsNullOrEmpty(own.FacilityIconName) ? icon.IconName : own.FacilityIconName;
+                result.MouseOverText = string.IsNullOrEmpty(own.FacilityMouseOverText) ? icon.MouseOverText : own.FacilityMouseOverText;
+                result.Active = own.FacilityActive;
+                result.OrderIndex = own.FacilityOrderIndex > 0 ? own.FacilityOrderIndex : icon.OrderIndex;
+                result.PatientOrRoomBed = own.FacilityPatientOrRoomBed;
+            }
+            return result;
         }
     }
 

@@ -71,17 +71,33 @@ namespace TORSATRA.Web.Controllers
                 if (queryString.Contains("?p="))
                 {
                     queryString = queryString.Substring(queryString.IndexOf('?') + 1);
-                    queryString = CustomEncryption.Decrypt(queryString.Substring(2), controller.loggedUser.Salt);
-                    string[] paramValues = queryString.Split('&');
-                    string kvString;
-                    foreach (string param in paramValues)
-                    {
-                        kvString = param.Replace("@amp;", "&");
-                        queryParams.Add(kvString.Substring(0, kvString.IndexOf('=')), kvString.Substring(kvString.IndexOf('=') + 1));
-                    }
+                    queryParams = DecryptQueryString(queryString.Substring(2), controller.loggedUser.Salt);
                 }
                 return queryParams;
             }
+
+            /// <summary>The parameters that EncryptQueryString put into p.</summary>
+            internal static Dictionary<string, string> DecryptQueryString(string p, string salt)
+            {
+                Dictionary<string, string> queryParams = new Dictionary<string, string>();
+                string queryString = CustomEncryption.Decrypt(p, salt);
+                string[] paramValues = queryString.Split('&');
+                string kvString;
+                foreach (string param in paramValues)
+                {
+                    kvString = param.Replace("@amp;", "&");
+                    queryParams.Add(kvString.Substring(0, kvString.IndexOf('=')), kvString.Substring(kvString.IndexOf('=') + 1));
+                }
+                return queryParams;
+            }
+        }
+
+        /// <summary>
+        /// Reads the parameters of an encrypted p into QueryStrings, as the filter does for "?p=".
+        /// </summary>
+        protected void UpdateQueryStrings(string p)
+        {
+            QueryStrings = LoggedUserFilterAttribute.DecryptQueryString(p, loggedUser.Salt);
         }
 
         protected sealed override void OnException(ExceptionContext filterContext)

@@ -1,6 +1,6 @@
 using System;
 using System.Web.Mvc;
-using InfoWorld.Tracing;
+using MinoTia.Tracing;
 using System.Reflection;
 using TORSATRA.Facade;
 using TORSATRA.Web.Models;

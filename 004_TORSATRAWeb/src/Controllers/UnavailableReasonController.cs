@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Mvc;
 using System.Reflection;
-using MinoTia.Security;
 using TORSATRA.Web.Models;
 using TORSATRA.Facade;
 using TORSATRA.Facade.Data.Util;

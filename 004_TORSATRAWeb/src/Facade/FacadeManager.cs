@@ -15,5 +15,6 @@ namespace TORSATRA.Facade
         public static IWorkflowFacade WorkflowInterface { get; } = new WorkflowService(FacadeStore.Current);
         public static IADTFacade ADTInterface { get; } = new ADTService(FacadeStore.Current);
         public static IReportsFacade ReportsInterface { get; } = new ReportsService(FacadeStore.Current);
+        public static IIconFacade IconInterface { get; } = new IconService(FacadeStore.Current);
     }
 }
