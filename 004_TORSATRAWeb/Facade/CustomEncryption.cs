@@ -25,7 +25,18 @@ namespace TORSATRA.Utils
 
         public static string Encrypt(string plain, string salt)
         {
-            using (var aes = Create(salt))
+            return Encrypt(plain, salt, secret);
+        }
+
+        public static string Decrypt(string cipher, string salt)
+        {
+            return Decrypt(cipher, salt, secret);
+        }
+
+        /// <summary>With the caller's key, for text that must be read again after a restart.</summary>
+        public static string Encrypt(string plain, string salt, byte[] key)
+        {
+            using (var aes = Create(salt, key))
             using (var output = new MemoryStream())
             {
                 using (var crypto = new CryptoStream(output, aes.CreateEncryptor(), CryptoStreamMode.Write))
@@ -37,24 +48,24 @@ namespace TORSATRA.Utils
             }
         }
 
-        public static string Decrypt(string cipher, string salt)
+        public static string Decrypt(string cipher, string salt, byte[] key)
         {
             var bytes = new byte[cipher.Length / 2];
             for (var i = 0; i < bytes.Length; i++)
             {
                 bytes[i] = Convert.ToByte(cipher.Substring(i * 2, 2), 16);
             }
-            using (var aes = Create(salt))
+            using (var aes = Create(salt, key))
             using (var decryptor = aes.CreateDecryptor())
             {
                 return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(bytes, 0, bytes.Length));
             }
         }
 
-        static Aes Create(string salt)
+        static Aes Create(string salt, byte[] key)
         {
             var aes = Aes.Create();
-            using (var derive = new Rfc2898DeriveBytes(secret, Encoding.UTF8.GetBytes(salt ?? string.Empty), 1000))
+            using (var derive = new Rfc2898DeriveBytes(key, Encoding.UTF8.GetBytes(salt ?? string.Empty), 1000))
             {
                 aes.Key = derive.GetBytes(32);
                 aes.IV = derive.GetBytes(16);

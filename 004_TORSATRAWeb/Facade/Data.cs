@@ -61,6 +61,72 @@ namespace TORSATRA.Facade.Data
         public string Name { get; set; }
     }
 
+    public class Ward
+    {
+        public II Id { get; set; }
+        public string Name { get; set; }
+        public IList<Division> DivisionList { get; set; }
+    }
+
+    public class Bed
+    {
+        public II Id { get; set; }
+        public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// A request to clean a bed, accepted and then completed by an EMS staff member (whose name is
+    /// kept HTML-encoded).
+    /// </summary>
+    public class BedClean
+    {
+        public II Id { get; set; }
+        public Bed Bed { get; set; }
+        public Ward Ward { get; set; }
+        /// <summary>How it was asked for: "Manual", "Manual STAT" (urgent) or "Automatic".</summary>
+        public string TypeOfRequest { get; set; }
+        public DateTime RequestedDate { get; set; }
+        public string AcceptedBy { get; set; }
+        public DateTime? AcceptedDate { get; set; }
+        public string CompletedBy { get; set; }
+        public DateTime? CompletedDate { get; set; }
+        public string LastEditedBy { get; set; }
+        public DateTime? LastEditDate { get; set; }
+    }
+
+    /// <summary>
+    /// A bed-clean request as the EMS worklist shows it.
+    /// </summary>
+    public class BedCleanInfo
+    {
+        public II Id { get; set; }
+        public string AcceptedBy { get; set; }
+        public string WardName { get; set; }
+        public string TypeOfRequest { get; set; }
+        public Bed Bed { get; set; }
+    }
+
+    /// <summary>
+    /// A member of a facility's EMS (bed-cleaning) staff, who confirms with a PIN.
+    /// </summary>
+    public class EmsStaff
+    {
+        /// <summary>The extension is a number; "-1" for a new one.</summary>
+        public II Id { get; set; }
+        public string UserName { get; set; }
+        public string Pin { get; set; }
+        public Facility Facility { get; set; }
+    }
+
+    /// <summary>
+    /// A module of the application and whether a facility uses it (StrictDecision Yes or No).
+    /// </summary>
+    public class Module
+    {
+        public string Code { get; set; }
+        public CD CurrentlyInUse { get; set; }
+    }
+
     /// <summary>
     /// A user's profile: who, in which domain, at which facility, in which roles (each role a
     /// StrictDecision Yes or No); Salt keys the encrypted links and the anti-forgery tokens of the

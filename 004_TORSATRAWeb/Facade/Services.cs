@@ -37,6 +37,15 @@ namespace TORSATRA.Facade
         void InsertLoggedUser(string sessionId, string userName, Facility facility, Visn visn);
         /// <summary>The signed-in sessions per VISN, keyed by the VISN id's extension in lower case.</summary>
         IDictionary<string, int> GetLoggedUsersCount(string domain, string visnNumber);
+        /// <summary>The facility's EMS staff.</summary>
+        List<EmsStaff> FilterEmsStaff(Facility facility);
+        EmsStaff GetEmsStaff(II id);
+        /// <summary>Adds the staff member under a new number.</summary>
+        void CreateEmsStaff(EmsStaff staff);
+        void UpdateEmsStaff(EmsStaff staff);
+        void DeleteEmsStaff(II id);
+        /// <summary>The domain's users in the role at the facility.</summary>
+        IEnumerable<User> GetUsersByRoleAndFacility(string role, II facilityId);
     }
 
     /// <summary>Facilities and the places around them.</summary>
@@ -54,6 +63,7 @@ namespace TORSATRA.Facade
         Visn GetVisn(II id);
         /// <summary>Saves the facility's record and the VISN of its VistA site.</summary>
         void SaveFacility(Facility facility);
+        IList<Ward> GetWardsByFacility(II facilityId);
     }
 
     /// <summary>Settings of facilities, users and the VistA integration.</summary>
@@ -73,6 +83,8 @@ namespace TORSATRA.Facade
         /// <summary>The domain's scrolling marquee (HTML).</summary>
         string GetMarquee(string domain);
         void SaveMarquee(string html, string domain);
+        /// <summary>The application's modules and whether the facility uses each.</summary>
+        IEnumerable<Module> GetModules(string domain, II facilityId);
     }
 
     public interface IVocabularyFacade
@@ -108,6 +120,16 @@ namespace TORSATRA.Facade
         IList<TransferInfo> GetPatientsInCommunityHospitalsStandardView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate);
         /// <summary>The same requests counted per VISN and requested day.</summary>
         IList<DateView> GetPatientsInCommunityHospitalsDateView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate);
+    }
+
+    /// <summary>Beds and their cleaning.</summary>
+    public interface IBedFacade
+    {
+        /// <summary>The open bed-clean requests of the wards that nobody or that user has accepted.</summary>
+        List<BedCleanInfo> FilterBedCleanAssignedAndPending(List<Ward> wards, string encodedUserName, II facilityId);
+        BedClean GetBedCleanById(II id, II facilityId);
+        /// <summary>Tells the facility's EMS mail sender's recipients that a bed was cleaned.</summary>
+        void SendCleanDirtyBedNotifications(BedClean bedClean);
     }
 
     /// <summary>The icons of the whiteboards and bed boards, as each facility configures them.</summary>

@@ -9,6 +9,7 @@ using System.Web.Security;
 using System.Web.SessionState;
 using TORSATRA.Authentication;
 using TORSATRA.BL;
+using TORSATRA.Facade;
 
 namespace TORSATRA.Web
 {
@@ -20,6 +21,14 @@ namespace TORSATRA.Web
             AppDomain.CurrentDomain.SetData("DataDirectory", Environment.GetEnvironmentVariable("TORSATRA_DATA") ?? Server.MapPath("~/App_Data"));
             GlobalConfiguration.Configure(WebApiConfig.Register);
             RouteConfig.RegisterRoutes(RouteTable.Routes);
+        }
+
+        /// <summary>
+        /// A session that ends is no longer counted as signed in at a VISN.
+        /// </summary>
+        public static void SessionEnd(HttpSessionState session)
+        {
+            FacadeManager.UserInterface.InsertLoggedUser(session.SessionID, null, null, null);
         }
 
         /// <summary>

@@ -34,6 +34,15 @@ namespace TORSATRA.Facade.Services
         /// <summary>The VISN extension of each signed-in session.</summary>
         public Dictionary<string, string> LoggedUsers { get; set; }
         public List<Transfer> Transfers { get; set; }
+        public List<EmsStaff> EmsStaff { get; set; }
+        /// <summary>The user names in each role, by role and facility id.</summary>
+        public Dictionary<string, Dictionary<string, List<string>>> RoleMembers { get; set; }
+        /// <summary>The modules of each facility, by its id.</summary>
+        public Dictionary<string, List<Module>> Modules { get; set; }
+        /// <summary>The wards of each facility, by its id.</summary>
+        public Dictionary<string, List<Ward>> Wards { get; set; }
+        /// <summary>The bed-clean requests; each request's ward by its id.</summary>
+        public List<BedClean> BedCleans { get; set; }
         public List<ReportInfo> Reports { get; set; }
         /// <summary>Read and write access per user name ("Default" for users with no entry).</summary>
         public Dictionary<string, List<PermissionFacility>> Permissions { get; set; }
@@ -153,6 +162,13 @@ namespace TORSATRA.Facade.Services
                 Permissions.TryGetValue(DefaultProfile.UserName, out permissions);
             }
             return permissions ?? new List<PermissionFacility>();
+        }
+
+        /// <summary>What the store keeps by facility: its entry for the facility's id, or a new one.</summary>
+        public static T ByFacility<T>(Dictionary<string, T> entries, II facilityId) where T : new()
+        {
+            T entry;
+            return entries.TryGetValue(facilityId.extension.ToLowerInvariant(), out entry) ? entry : new T();
         }
 
         public static bool Same(II left, II right)

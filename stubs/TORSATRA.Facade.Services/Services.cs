@@ -182,6 +182,47 @@ namespace TORSATRA.Facade.Services
             store.Write(s => s.LoggedUsers[sessionId] = visn == null ? string.Empty : visn.Id.extension.ToLowerInvariant());
         }
 
+        public List<EmsStaff> FilterEmsStaff(Facility facility)
+        {
+            return store.Read(s => s.EmsStaff.Where(x => FacadeStore.Same(x.Facility.Id, facility.Id)).ToList());
+        }
+
+        public EmsStaff GetEmsStaff(II id)
+        {
+            return store.Read(s => s.EmsStaff.FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
+        }
+
+        public void CreateEmsStaff(EmsStaff staff)
+        {
+            store.Write(s =>
+            {
+                var stored = FacadeStore.Copy(staff);
+                stored.Id = new II(s.Domain, (s.EmsStaff.Select(x => int.Parse(x.Id.extension)).DefaultIfEmpty(0).Max() + 1).ToString());
+                s.EmsStaff.Add(stored);
+            });
+        }
+
+        public void UpdateEmsStaff(EmsStaff staff)
+        {
+            var stored = FacadeStore.Copy(staff);
+            store.Write(s => s.EmsStaff[s.EmsStaff.FindIndex(x => FacadeStore.Same(x.Id, staff.Id))] = stored);
+        }
+
+        public void DeleteEmsStaff(II id)
+        {
+            store.Write(s => s.EmsStaff.RemoveAll(x => FacadeStore.Same(x.Id, id)));
+        }
+
+        public IEnumerable<User> GetUsersByRoleAndFacility(string role, II facilityId)
+        {
+            return store.Read(s =>
+            {
+                Dictionary<string, List<string>> members;
+                var names = s.RoleMembers.TryGetValue(role, out members) ? FacadeStore.ByFacility(members, facilityId) : new List<string>();
+                return s.Users.Where(x => names.Contains(x.UserName, StringComparer.OrdinalIgnoreCase)).ToList();
+            });
+        }
+
         public IDictionary<string, int> GetLoggedUsersCount(string domain, string visnNumber)
         {
             return store.Read(s => s.Visns.Where(v => visnNumber == null || v.Number == visnNumber)
@@ -246,6 +287,11 @@ namespace TORSATRA.Facade.Services
         public Visn GetVisn(II id)
         {
             return store.Read(s => s.FullVisn(id));
+        }
+
+        public IList<Ward> GetWardsByFacility(II facilityId)
+        {
+            return store.Read(s => FacadeStore.ByFacility(s.Wards, facilityId));
         }
 
         public void SaveFacility(Facility facility)
@@ -331,6 +377,11 @@ namespace TORSATRA.Facade.Services
         public void SaveMarquee(string html, string domain)
         {
             store.Write(s => s.Marquees[domain] = html);
+        }
+
+        public IEnumerable<Module> GetModules(string domain, II facilityId)
+        {
+            return store.Read(s => FacadeStore.ByFacility(s.Modules, facilityId));
         }
 
         public void SaveUserProfile(User user)
@@ -494,6 +545,34 @@ namespace TORSATRA.Facade.Services
             return GetPatientsInCommunityHospitalsStandardView(onlyNational, regionNumber, visnNumber, speciality, current, fromDate)
                 .GroupBy(x => new { x.VisnNumber, Date = x.RequestedDate.GetValueOrDefault().Date })
                 .Select(x => new DateView { VisnNumber = x.Key.VisnNumber, RequestedDate = x.Key.Date, PatientsCount = x.Count() }).ToList();
+        }
+    }
+
+    public class BedService : IBedFacade
+    {
+        readonly FacadeStore store;
+
+        public BedService(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public List<BedCleanInfo> FilterBedCleanAssignedAndPending(List<Ward> wards, string encodedUserName, II facilityId)
+        {
+            return store.Read(s => s.BedCleans.Where(x => x.CompletedDate == null && wards.Any(w => FacadeStore.Same(w.Id, x.Ward.Id))
+                    && (string.IsNullOrEmpty(x.AcceptedBy) || string.Equals(x.AcceptedBy, encodedUserName, StringComparison.OrdinalIgnoreCase)))
+                .Select(x => new BedCleanInfo { Id = x.Id, AcceptedBy = x.AcceptedBy, Bed = x.Bed, TypeOfRequest = x.TypeOfRequest, WardName = wards.First(w => FacadeStore.Same(w.Id, x.Ward.Id)).Name }).ToList());
+        }
+
+        public BedClean GetBedCleanById(II id, II facilityId)
+        {
+            return store.Read(s => s.BedCleans.FirstOrDefault(x => FacadeStore.Same(x.Id, id) && FacadeStore.ByFacility(s.Wards, facilityId).Any(w => FacadeStore.Same(w.Id, x.Ward.Id))));
+        }
+
+        /// <summary>There is no mail server here: the notification is traced.</summary>
+        public void SendCleanDirtyBedNotifications(BedClean bedClean)
+        {
+            System.Diagnostics.Trace.WriteLine(string.Format("Bed {0} was cleaned by {1} at {2:u}.", bedClean.Bed.Name, bedClean.CompletedBy, bedClean.CompletedDate));
         }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for the clients of the facility side's back-end services (not available): the
-// security and enterprise-information factories and the waiting-list workflow client, working on
-// the in-memory FacadeStore.
+// security and enterprise-information factories, the waiting-list workflow client and the bed
+// manager's clients, working on the in-memory FacadeStore.
 using System;
 using System.Linq;
 using System.ServiceModel;
@@ -28,6 +28,17 @@ namespace TORSATRA.ServicesWrapper.EIS
     public class EISFactory
     {
         public static EISFactory InstanceWindows { get; } = new EISFactory();
+
+        /// <summary>The same service as InstanceWindows.</summary>
+        public static EISFactory Instance
+        {
+            get { return InstanceWindows; }
+        }
+
+        public Facility GetFacilityByCode(string code)
+        {
+            return new EntityService(FacadeStore.Current).GetFacilityByCode(code);
+        }
 
         public Division GetDivision(II id)
         {
@@ -97,6 +108,44 @@ namespace TORSATRA.ServicesWrapper.BMService
     public static class TORSATRAFactory
     {
         public static BedManagerCacheClient BedManagerCacheClientFromWCF { get; } = new BedManagerCacheClient();
+        public static BedManagerOperationsClient BedManagerOperationsClient { get; } = new BedManagerOperationsClient(FacadeStore.Current);
+    }
+
+    /// <summary>A bed-clean request as the bed manager's operations take it; its dates in UTC.</summary>
+    public class BedCleaningOperation
+    {
+        public string Id { get; set; }
+        public string AcceptedBy { get; set; }
+        public DateTime? AcceptedDate { get; set; }
+        public string CompletedBy { get; set; }
+        public DateTime? CompletedDate { get; set; }
+        public string LastEditedBy { get; set; }
+        public DateTime? LastEditDate { get; set; }
+    }
+
+    /// <summary>The bed manager's operations, writing to the store that the bed services read.</summary>
+    public class BedManagerOperationsClient
+    {
+        readonly FacadeStore store;
+
+        public BedManagerOperationsClient(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public void UpdateBedCleaningOperation(BedCleaningOperation operation)
+        {
+            store.Write(s =>
+            {
+                var stored = s.BedCleans.First(x => x.Id.extension == operation.Id);
+                stored.AcceptedBy = operation.AcceptedBy;
+                stored.AcceptedDate = operation.AcceptedDate;
+                stored.CompletedBy = operation.CompletedBy;
+                stored.CompletedDate = operation.CompletedDate;
+                stored.LastEditedBy = operation.LastEditedBy;
+                stored.LastEditDate = operation.LastEditDate;
+            });
+        }
     }
 
     /// <summary>The bed manager's cache; the stand-in reads its store directly, so there is nothing to refresh.</summary>

@@ -161,11 +161,13 @@ INSERT INTO "Role" ("Id", "Name") VALUES
 INSERT INTO "Entity" ("Id", "OwnerUserId", "Name", "ConnectionString", "DatabaseName", "CreatedDateTime", "CreatedUserId") VALUES
     (1, 'a1d5e8f0-0000-4000-8000-000000000001', 'TORSATRA Distributors', 'data source=|DataDirectory|TORSATRATenant.db', 'TORSATRATenant', '2020-01-01 00:00:00', 'seed');
 
--- Passwords "Admin@123", "Clerk@123" and "Sales@123" (ASP.NET Identity 2 hashes); sales is in no company.
+-- Passwords "Admin@123", "Clerk@123", "Sales@123" and "Ems@123" (ASP.NET Identity 2 hashes); sales is
+-- in no company; ems is the EMS default account of Kandy Depot (facility side).
 INSERT INTO "User" ("Id", "Email", "EmailConfirmed", "PasswordHash", "SecurityStamp", "PhoneNumberConfirmed", "TwoFactorEnabled", "LockoutEnabled", "AccessFailedCount", "UserName") VALUES
     ('a1d5e8f0-0000-4000-8000-000000000001', 'admin@torsatra.local', 1, 'AK947GRmzU8fA8dM4OVIntkkspeSwp5yIc6dbGi05Y28dsKc6iSK3lw0hCH0E0chDA==', 'b3c1f7d2-seed', 0, 0, 0, 0, 'admin'),
     ('a1d5e8f0-0000-4000-8000-000000000002', 'clerk@torsatra.local', 1, 'AG35qMR8d3SQmHoxeOrzLPVV8C+2USwmn/yi8pg0Y97qE1H1iFHW56eNNGtgAukZPQ==', 'b3c1f7d2-seed', 0, 0, 0, 0, 'clerk'),
-    ('a1d5e8f0-0000-4000-8000-000000000003', 'sales@torsatra.local', 1, 'AH/PlPSmHnX4EUO0yn1f+Rlb353VgRYKh9ksEVAVevHIoT2GgxKXjXoLOV9OEQ2cPQ==', 'b3c1f7d2-seed', 0, 0, 0, 0, 'sales');
+    ('a1d5e8f0-0000-4000-8000-000000000003', 'sales@torsatra.local', 1, 'AH/PlPSmHnX4EUO0yn1f+Rlb353VgRYKh9ksEVAVevHIoT2GgxKXjXoLOV9OEQ2cPQ==', 'b3c1f7d2-seed', 0, 0, 0, 0, 'sales'),
+    ('a1d5e8f0-0000-4000-8000-000000000004', 'ems@torsatra.local', 1, 'ANfUwXobz4MtAQbuyDzucgXUFETP+Alq03Gyv7VRdy0yYOzgTNIYiLRJbJa47GVJEw==', 'b3c1f7d2-seed', 0, 0, 0, 0, 'ems');
 
 INSERT INTO "UserRole" ("UserId", "RoleId", "EntityId") VALUES
     ('a1d5e8f0-0000-4000-8000-000000000001', '0f3b9a52-6c1e-4d8a-9b1f-5a2e7c4d0001', 1),

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Security.Principal;
+using System.Web;
 using System.Security.Cryptography;
 using System.Web.Security;
 using TORSATRA.Entity.TORSATRAMaster;
@@ -21,7 +23,14 @@ namespace TORSATRA.Authentication
             using (var context = new TORSATRAMasterEntities())
             {
                 var user = context.Users.FirstOrDefault(x => x.UserName == username);
-                return user != null && VerifyHashedPassword(user.PasswordHash, password);
+                if (user == null || !VerifyHashedPassword(user.PasswordHash, password))
+                {
+                    return false;
+                }
+                // The user is the request's user from here on, so the facility services give the
+                // user's profile before the sign-in cookie comes back (the EMS logon asks at once).
+                HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(username, "Forms"), new string[0]);
+                return true;
             }
         }
 

@@ -185,7 +185,7 @@ namespace TORSATRA.Web.Controllers
                 }
 
                 input.Facility = FacadeManager.EntityInterface.GetFacilityByCode(input.FacilityCode);
-                DateTime dateTimeNow = TimeZoneInfo.ConvertTime(DateTime.UtcNow, FacadeUtil.GetFacilityTimeZoneInfoByFacilityId(input.Facility.Id));
+                DateTime dateTimeNow = TimeZoneInfo.ConvertTime(DateTime.UtcNow, FacadeUtil.GetFacilityTimeZoneInfo(input.Facility.Id));
                 AntiXssEncoder xss = new AntiXssEncoder();
 
                 if (!string.IsNullOrEmpty(input.ButtonAcceptBedClean))

@@ -13,7 +13,6 @@ using System.Web.Security;
 using TORSATRA.Authentication;
 using System.Web.SessionState;
 using TORSATRA.ServicesWrapper.EIS;
-using TORSATRA.Utils.Security;
 using TORSATRA.Web.Models;
 using Microsoft.Web.Mvc;
 
@@ -39,7 +38,7 @@ namespace TORSATRA.Web.Controllers
                     else
                     {
                         input.EMSUserList = new List<EmsStaff>();
-                        List<Module> moduleList = FacadeManager.ConfigurationInterface.GetModules(input.Facility.Id.root, input.Facility.Id).ToList(); 
+                        List<TORSATRA.Facade.Data.Module> moduleList = FacadeManager.ConfigurationInterface.GetModules(input.Facility.Id.root, input.Facility.Id).ToList(); 
                         if (moduleList.Where(a => a.Code.Equals("BED_CLN", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code.Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             input.DisplayEMSModuleInactive = true;                        
                         else

@@ -10,7 +10,6 @@ using TORSATRA.Facade.Data;
 using TORSATRA.Web.Controllers.Shared;
 using TORSATRA.Web.Models;
 using System.Web.Mvc;
-using TORSATRA.Shared;
 
 namespace TORSATRA.Web.Controllers
 {

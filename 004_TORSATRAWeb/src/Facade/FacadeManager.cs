@@ -16,5 +16,6 @@ namespace TORSATRA.Facade
         public static IADTFacade ADTInterface { get; } = new ADTService(FacadeStore.Current);
         public static IReportsFacade ReportsInterface { get; } = new ReportsService(FacadeStore.Current);
         public static IIconFacade IconInterface { get; } = new IconService(FacadeStore.Current);
+        public static IBedFacade BedInterface { get; } = new BedService(FacadeStore.Current);
     }
 }
