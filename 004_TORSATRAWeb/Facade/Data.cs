@@ -250,18 +250,39 @@ namespace TORSATRA.Facade.Data
     }
 
     /// <summary>
-    /// A request to transfer a patient to another facility.
+    /// Something that happened to a patient, as the workflows record it.
     /// </summary>
-    public class Transfer
+    public class Act
     {
         public II Id { get; set; }
+    }
+
+    /// <summary>
+    /// A request to transfer a patient from a facility, and its disposition: a transfer whose
+    /// Parent is the request.
+    /// </summary>
+    public class Transfer : Act
+    {
+        public Act Parent { get; set; }
         public Patient Patient { get; set; }
         public Facility FacilityFrom { get; set; }
+        public Facility FacilityTo { get; set; }
+        public CD Era { get; set; }
+        public CD Contract { get; set; }
         public CD Speciality { get; set; }
-        public string CurrentLocation { get; set; }
+        public CD Disposition { get; set; }
         public string Diagnosis { get; set; }
+        public string CurrentLocation { get; set; }
+        public string Comment { get; set; }
+        public string DischargeComment { get; set; }
+        public DateTime CreationDate { get; set; }
+        public DateTime Edited { get; set; }
+        public DateTime? CanceledDate { get; set; }
+        public DateTime? AdmissionDate { get; set; }
         public DateTime? RequestedDate { get; set; }
         public DateTime? DispositionDate { get; set; }
+        public string EnteredBy { get; set; }
+        public string LastEditBy { get; set; }
         public bool IsNationalWaitList { get; set; }
     }
 
@@ -340,11 +361,21 @@ namespace TORSATRA.Facade.Data
         public DateTime LastEditDate { get; set; }
     }
 
+    /// <summary>
+    /// A patient; SSN's root is "SSN" and its extension is written 123-45-6789. IENList holds the
+    /// patient's ids in VistA, each rooted in its VistA site's code.
+    /// </summary>
     public class Patient
     {
         public II Id { get; set; }
+        public II SSN { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
+        public string MiddleName { get; set; }
+        public CD Gender { get; set; }
+        public bool IsVistaValidated { get; set; }
+        public string ServiceConnectedPercentage { get; set; }
+        public IList<II> IENList { get; set; }
         public string AdmittingDiagnosis { get; set; }
     }
 
@@ -383,5 +414,10 @@ namespace TORSATRA.Facade.Data.Util
         WaitingArea,
         DepartmentReasonsForNotPerforming,
         ConceptDomain,
+        Contract,
+        ClosingReason,
+        EnrollmentPriority,
+        SpecialtyAdd,
+        HL7AdminstrativeGender,
     }
 }

@@ -46,6 +46,8 @@ namespace TORSATRA.Facade
         void DeleteEmsStaff(II id);
         /// <summary>The domain's users in the role at the facility.</summary>
         IEnumerable<User> GetUsersByRoleAndFacility(string role, II facilityId);
+        /// <summary>Those of the facilities where the user may read.</summary>
+        List<Facility> GetFacilitiesWithReadAccess(User user, List<Facility> facilities);
     }
 
     /// <summary>Facilities and the places around them.</summary>
@@ -64,6 +66,17 @@ namespace TORSATRA.Facade
         /// <summary>Saves the facility's record and the VISN of its VistA site.</summary>
         void SaveFacility(Facility facility);
         IList<Ward> GetWardsByFacility(II facilityId);
+        VistaSite GetVistaSite(II id);
+        /// <summary>The patient of that SSN (root "SSN", extension 123-45-6789), or null.</summary>
+        Patient GetPatientBySsn(II ssn);
+        Patient GetPatientById(II id);
+        /// <summary>The patients by the initial of the last name and the last four digits of the SSN ("S1234").</summary>
+        IList<Patient> GetPatientsByLastNameInitialAndLastFourSSN(string search);
+        /// <summary>The patients whose last name starts with the text.</summary>
+        IList<Patient> GetPatientsByLastName(string lastName);
+        /// <summary>Adds the patient under a new id.</summary>
+        void CreatePatient(Patient patient);
+        void UpdatePatient(Patient patient);
     }
 
     /// <summary>Settings of facilities, users and the VistA integration.</summary>
@@ -107,12 +120,20 @@ namespace TORSATRA.Facade
     {
         void CreateWaitingListItem(WaitingListItem item, Facility facility);
         void ModifyWaitingListItem(WaitingListItem item, Facility facility);
+        /// <summary>Starts a transfer request from the facility; gives its new id.</summary>
+        II CreateTransferRequest(Transfer transfer, Facility facilityFrom);
+        /// <summary>Changes the request's patient, places, dates and texts.</summary>
+        void UpdateTransferRequest(Transfer transfer, Facility facilityFrom);
+        /// <summary>Records the disposition of the request that is the transfer's Parent.</summary>
+        void CreateTransferEvent(Transfer disposition, Facility facility);
     }
 
     /// <summary>Admissions, discharges and transfers.</summary>
     public interface IADTFacade
     {
         WaitingListItem GetWaitingListItem(II id, string patientExtension);
+        /// <summary>The transfer request with its patient and disposition.</summary>
+        Transfer GetTransferById(II id, User user);
         /// <summary>
         /// The transfer requests waiting, with no disposition (current), or requested since the date;
         /// a null region, VISN or specialty code does not filter.

@@ -33,6 +33,8 @@ namespace TORSATRA.Facade.Services
         public List<User> Profiles { get; set; }
         /// <summary>The VISN extension of each signed-in session.</summary>
         public Dictionary<string, string> LoggedUsers { get; set; }
+        public List<Patient> Patients { get; set; }
+        /// <summary>The transfer requests; each request's patient and facilities by their ids.</summary>
         public List<Transfer> Transfers { get; set; }
         public List<EmsStaff> EmsStaff { get; set; }
         /// <summary>The user names in each role, by role and facility id.</summary>
@@ -130,6 +132,16 @@ namespace TORSATRA.Facade.Services
                 visn.Region = Copy(Regions.FirstOrDefault(x => Same(x.Id, visn.Region.Id)));
             }
             return visn;
+        }
+
+        /// <summary>A copy of the transfer request with its patient and facilities.</summary>
+        public Transfer FullTransfer(Transfer transfer)
+        {
+            var full = Copy(transfer);
+            full.Patient = Copy(Patients.First(x => Same(x.Id, transfer.Patient.Id)));
+            full.FacilityFrom = FullFacility(transfer.FacilityFrom.Id);
+            full.FacilityTo = transfer.FacilityTo == null ? null : FullFacility(transfer.FacilityTo.Id);
+            return full;
         }
 
         /// <summary>

@@ -223,6 +223,11 @@ namespace TORSATRA.Facade.Services
             });
         }
 
+        public List<Facility> GetFacilitiesWithReadAccess(User user, List<Facility> facilities)
+        {
+            return facilities.Where(x => CheckTORSATRAReadPermission(user, x.Id)).ToList();
+        }
+
         public IDictionary<string, int> GetLoggedUsersCount(string domain, string visnNumber)
         {
             return store.Read(s => s.Visns.Where(v => visnNumber == null || v.Number == visnNumber)
@@ -292,6 +297,47 @@ namespace TORSATRA.Facade.Services
         public IList<Ward> GetWardsByFacility(II facilityId)
         {
             return store.Read(s => FacadeStore.ByFacility(s.Wards, facilityId));
+        }
+
+        public VistaSite GetVistaSite(II id)
+        {
+            return store.Read(s => s.FullSite(id));
+        }
+
+        public Patient GetPatientBySsn(II ssn)
+        {
+            return store.Read(s => s.Patients.FirstOrDefault(x => x.SSN.extension == ssn.extension));
+        }
+
+        public Patient GetPatientById(II id)
+        {
+            return store.Read(s => s.Patients.FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
+        }
+
+        public IList<Patient> GetPatientsByLastNameInitialAndLastFourSSN(string search)
+        {
+            return store.Read(s => s.Patients.Where(x => x.LastName.StartsWith(search.Substring(0, 1), StringComparison.OrdinalIgnoreCase) && x.SSN.extension.EndsWith(search.Substring(1))).ToList());
+        }
+
+        public IList<Patient> GetPatientsByLastName(string lastName)
+        {
+            return store.Read(s => s.Patients.Where(x => x.LastName.StartsWith(lastName, StringComparison.OrdinalIgnoreCase)).ToList());
+        }
+
+        public void CreatePatient(Patient patient)
+        {
+            var stored = FacadeStore.Copy(patient);
+            store.Write(s =>
+            {
+                stored.Id = new II(s.Domain, Guid.NewGuid().ToString());
+                s.Patients.Add(stored);
+            });
+        }
+
+        public void UpdatePatient(Patient patient)
+        {
+            var stored = FacadeStore.Copy(patient);
+            store.Write(s => s.Patients[s.Patients.FindIndex(x => FacadeStore.Same(x.Id, patient.Id))] = stored);
         }
 
         public void SaveFacility(Facility facility)
@@ -484,10 +530,27 @@ namespace TORSATRA.Facade.Services
     public class WorkflowService : IWorkflowFacade
     {
         readonly TORSATRAWorkflowsWFIWaitingListFlowClient waitingList;
+        readonly TORSATRAWorkflowsWFITransferFlowClient transfers;
 
         public WorkflowService(FacadeStore store)
         {
             waitingList = new TORSATRAWorkflowsWFIWaitingListFlowClient(store);
+            transfers = new TORSATRAWorkflowsWFITransferFlowClient(store);
+        }
+
+        public II CreateTransferRequest(Transfer transfer, Facility facilityFrom)
+        {
+            return transfers.CreateTransferRequest(transfer, facilityFrom);
+        }
+
+        public void UpdateTransferRequest(Transfer transfer, Facility facilityFrom)
+        {
+            transfers.UpdateTransferRequest(transfer, facilityFrom);
+        }
+
+        public void CreateTransferEvent(Transfer disposition, Facility facility)
+        {
+            transfers.CreateTransferEvent(disposition, facility);
         }
 
         public void CreateWaitingListItem(WaitingListItem item, Facility facility)
@@ -516,9 +579,14 @@ namespace TORSATRA.Facade.Services
                 || (x.Patient != null && x.Patient.Id != null && x.Patient.Id.extension == patientExtension)));
         }
 
+        public Transfer GetTransferById(II id, User user)
+        {
+            return store.Read(s => s.Transfers.Where(x => FacadeStore.Same(x.Id, id)).Select(s.FullTransfer).FirstOrDefault());
+        }
+
         public IList<TransferInfo> GetPatientsInCommunityHospitalsStandardView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate)
         {
-            return store.Read(s => s.Transfers.Select(t => new { Transfer = t, Visn = s.FullFacility(t.FacilityFrom.Id).VistaSite.Visn, Code = s.Facilities.First(f => FacadeStore.Same(f.Id, t.FacilityFrom.Id)).Code })
+            return store.Read(s => s.Transfers.Select(s.FullTransfer).Select(t => new { Transfer = t, Visn = t.FacilityFrom.VistaSite.Visn, Code = t.FacilityFrom.Code })
                 .Where(x => (!onlyNational || x.Transfer.IsNationalWaitList)
                     && (regionNumber == null || x.Visn.Region.Number.ToString() == regionNumber)
                     && (visnNumber == null || x.Visn.Number == visnNumber)

@@ -92,9 +92,66 @@ namespace TORSATRA.ServicesWrapper.Proxy.WF
         }
     }
 
-    /// <summary>The transfer workflow's client; the program only names it, in fault messages.</summary>
+    /// <summary>
+    /// The transfer workflow: a request from a facility, edited while it waits, then closed by its
+    /// disposition.
+    /// </summary>
     public class TORSATRAWorkflowsWFITransferFlowClient
     {
+        readonly FacadeStore store;
+
+        public TORSATRAWorkflowsWFITransferFlowClient(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public II CreateTransferRequest(Transfer transfer, Facility facilityFrom)
+        {
+            var stored = FacadeStore.Copy(transfer);
+            stored.Patient = new Patient { Id = transfer.Patient.Id };
+            stored.FacilityFrom = new Facility { Id = facilityFrom.Id };
+            store.Write(s =>
+            {
+                stored.Id = new II(s.Domain, Guid.NewGuid().ToString());
+                s.Transfers.Add(stored);
+            });
+            return FacadeStore.Copy(stored.Id);
+        }
+
+        public void UpdateTransferRequest(Transfer transfer, Facility facilityFrom)
+        {
+            store.Write(s =>
+            {
+                var stored = s.Transfers.First(x => FacadeStore.Same(x.Id, transfer.Id));
+                stored.Patient = new Patient { Id = transfer.Patient.Id };
+                stored.FacilityFrom = new Facility { Id = facilityFrom.Id };
+                stored.Era = transfer.Era;
+                stored.Contract = transfer.Contract;
+                stored.Speciality = transfer.Speciality;
+                stored.Diagnosis = transfer.Diagnosis;
+                stored.CurrentLocation = transfer.CurrentLocation;
+                stored.Comment = transfer.Comment;
+                stored.AdmissionDate = transfer.AdmissionDate;
+                stored.RequestedDate = transfer.RequestedDate;
+                stored.IsNationalWaitList = transfer.IsNationalWaitList;
+                stored.Edited = transfer.Edited;
+                stored.LastEditBy = transfer.LastEditBy;
+            });
+        }
+
+        public void CreateTransferEvent(Transfer disposition, Facility facility)
+        {
+            store.Write(s =>
+            {
+                var stored = s.Transfers.First(x => FacadeStore.Same(x.Id, disposition.Parent.Id));
+                stored.Disposition = disposition.Disposition;
+                stored.DispositionDate = disposition.DispositionDate;
+                stored.FacilityTo = disposition.FacilityTo == null ? null : new Facility { Id = disposition.FacilityTo.Id };
+                stored.DischargeComment = disposition.DischargeComment;
+                stored.Edited = disposition.Edited;
+                stored.LastEditBy = disposition.LastEditBy;
+            });
+        }
     }
 
     /// <summary>The bed-unavailable workflow's client; the program only names it, in fault messages.</summary>

@@ -339,7 +339,7 @@ namespace TORSATRA.Web.Controllers
             IList<Patient> patientList = null;
 
             input.LoggedUser = loggedUser;
-            input.PatientSearchText = input.PatientSearchText.Trim();
+            input.PatientSearchText = (input.PatientSearchText ?? string.Empty).Trim();
 
             // Text of two characters or fewer skips every search, so patientList stays null and
             // the "search string too short" error is added at the end.
@@ -620,14 +620,14 @@ namespace TORSATRA.Web.Controllers
                                 this.loggedUser.Salt)));
             }
 
-            // The requesting facility, the chosen admission facility and the stored origin
-            // facility must all be writable before anything is validated or saved.
+            // The requesting facility, the chosen admission facility (when one is chosen) and the
+            // stored origin facility must all be writable before anything is validated or saved.
             if (!FacadeManager.UserInterface.CheckTORSATRAWritePermission(loggedUser, new II(loggedUser.Domain, input.ExtensionFacilityId)))
             {
                 return UnauthorizedWriteRequestResult(FacadeManager.EntityInterface.GetFacility(new II(input.RootFacilityId, input.ExtensionFacilityId)).Name);
             }
 
-            if (!FacadeManager.UserInterface.CheckTORSATRAWritePermission(loggedUser, new II(loggedUser.Domain, input.SelectedAdmissionFacilityId)))
+            if (input.SelectedAdmissionFacilityId != Guid.Empty.ToString() && !FacadeManager.UserInterface.CheckTORSATRAWritePermission(loggedUser, new II(loggedUser.Domain, input.SelectedAdmissionFacilityId)))
             {
                 return UnauthorizedWriteRequestResult(FacadeManager.EntityInterface.GetFacility(new II(loggedUser.Domain, input.SelectedAdmissionFacilityId)).Name);
             }
@@ -1345,6 +1345,8 @@ namespace TORSATRA.Web.Controllers
                 transferId = FacadeManager.WorkflowInterface.CreateTransferRequest(
                     transfer,
                     transfer.FacilityFrom);
+                model.TransferRequestIdRoot = transferId.root;
+                model.TransferRequestIdExtension = transferId.extension;
             }
         }
         finally

@@ -19,6 +19,24 @@ namespace TORSATRA.Utils
             return browser.Browser == "IE" && browser.MajorVersion <= 7;
         }
 
+        /// <summary>
+        /// The parts of a name written "Last, First Middle" (or "First Middle Last"): FirstName,
+        /// LastName and MiddleName, each empty where the name has none.
+        /// </summary>
+        public static Dictionary<string, string> SplitPersonFullName(string fullName)
+        {
+            var name = (fullName ?? string.Empty).Trim();
+            var comma = name.IndexOf(',');
+            var last = comma < 0 ? name.Substring(name.LastIndexOf(' ') + 1) : name.Substring(0, comma).Trim();
+            var rest = (comma < 0 ? name.Substring(0, name.Length - last.Length) : name.Substring(comma + 1)).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            return new Dictionary<string, string>
+            {
+                { "FirstName", rest.Length > 0 ? rest[0] : string.Empty },
+                { "LastName", last },
+                { "MiddleName", string.Join(" ", rest.Skip(1)) },
+            };
+        }
+
         /// <summary>Deletes the image files written for the pages, so they are written anew.</summary>
         public static void ClearEVSImages()
         {
