@@ -178,6 +178,46 @@ namespace TORSATRA.Tests
         }
 
         [Fact]
+        public void The_evacuation_mode_is_switched_on_and_off_with_its_confirmation()
+        {
+            browser.Open(browser.Link("Site options"));
+            Assert.Contains("switch the evacuation mode on", browser.Submit("SiteOptions", "IsEvacuation=true", "ButtonSubmitEvacuation=1"));
+            Assert.Contains("The evacuation mode is on.", browser.Submit("SiteOptions/EvacuationConfirmation", "IsEvacuation=True"));
+            Assert.Contains("The facility is in evacuation mode.", browser.Open("SiteOptions"));
+            Assert.Contains("switch the evacuation mode off", browser.Submit("SiteOptions", "ButtonSubmitEvacuation=1"));
+            Assert.Contains("The evacuation mode is off.", browser.Submit("SiteOptions/EvacuationConfirmation", "IsEvacuation=False"));
+            Assert.Contains("The facility is not in evacuation mode.", browser.Open("SiteOptions"));
+        }
+
+        [Fact]
+        public void A_reset_summary_clears_a_divisions_dnd_beds_and_leaves_its_oos_beds()
+        {
+            browser.Open(browser.Link("Site options"));
+            string[] reset = { "DivisionSelectedId=c3d5e7f9-2a4b-4c6d-8e0f-1a3b5c7d9e2f", "ButtonSubmitResetSummary=1", "FacilityDateTime=2026-12-14T10:00:00" };
+            Assert.Contains("<p id=\"reset\">None Found</p>", browser.Submit("SiteOptions", "DivisionSelectedId=div-hq-2", "ResetSummaryUnavailableSelected=DND", "ButtonSubmitResetSummary=1"));
+            Assert.Contains("<p id=\"reset\">Done</p>", browser.Submit("SiteOptions", reset.Concat(new[] { "ResetSummaryUnavailableSelected=DND" }).ToArray()));
+            Assert.Contains("<p id=\"reset\">None Found</p>", browser.Submit("SiteOptions", reset.Concat(new[] { "ResetSummaryUnavailableSelected=DND" }).ToArray()));
+            Assert.Contains("<p id=\"reset\">Done</p>", browser.Submit("SiteOptions", reset.Concat(new[] { "ResetSummaryUnavailableSelected=OOS" }).ToArray()));
+        }
+
+        [Fact]
+        public void A_users_write_access_at_the_facility_is_saved_and_the_default_user_is_refused()
+        {
+            browser.Open(browser.Link("User configuration at this facility"));
+            Assert.Contains("value=\"cleaner3\"", browser.Submit("UserConfiguration/SearchUser", "SelectedDomain=TORSATRA", "SearchText=cleaner3"));
+            Assert.Contains("cleaner3 at HQ - Head Office", browser.Submit("UserConfiguration/SelectUser", "SelectedUserId=cleaner3"));
+            var user = Profile().Where(f => !f.StartsWith("Data.Id") && !f.StartsWith("Data.UserName") && !f.StartsWith("Data.ReadAccess") && !f.StartsWith("Data.WriteAccess") && f.StartsWith("Data."))
+                .Concat(new[] { "Data.Id.root=TORSATRA", "Data.Id.extension=cleaner3", "Data.UserName=cleaner3" }).ToArray();
+            Assert.Contains("Read Access is required for this facility.", browser.Submit("UserConfiguration", user.Concat(new[] { "Data.ReadAccess.code=No", "Data.WriteAccess.code=No" }).ToArray()));
+            Assert.Contains("were saved", browser.Submit("UserConfiguration", user.Concat(new[] { "Data.ReadAccess.code=Yes", "Data.WriteAccess.code=No" }).ToArray()));
+            browser.Open("UserConfiguration/SelectUser");
+            Assert.Matches("name=\"Data.WriteAccess.code\"><option value=\"Yes\">Yes</option>\\s*<option selected=\"selected\" value=\"No\">", browser.Submit("UserConfiguration/SelectUser", "SelectedUserId=cleaner3"));
+
+            browser.Open("UserConfiguration");
+            Assert.Contains("Select an existing NT User Name.", browser.Submit("UserConfiguration", "Data.UserName=Default", "Data.ReadAccess.code=Yes"));
+        }
+
+        [Fact]
         public void Clearing_the_caches_is_confirmed()
         {
             Assert.Contains("were cleared", browser.Open(browser.Link("Clear caches")));

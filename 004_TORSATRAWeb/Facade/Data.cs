@@ -72,6 +72,57 @@ namespace TORSATRA.Facade.Data
     {
         public II Id { get; set; }
         public string Name { get; set; }
+        /// <summary>The bed's comment for each division that shows it.</summary>
+        public IList<BedComment> CommentList { get; set; }
+    }
+
+    public class BedComment
+    {
+        public Division Division { get; set; }
+        public string Comment { get; set; }
+    }
+
+    /// <summary>
+    /// A bed out of use: its type is DND (do not disturb) or OOS (out of service), with a reason;
+    /// cancelled when the bed is back.
+    /// </summary>
+    public class BedUnavailable : Act
+    {
+        public Act Parent { get; set; }
+        public Bed Bed { get; set; }
+        public Patient Patient { get; set; }
+        public II PatientId { get; set; }
+        public CD Type { get; set; }
+        public CD Reason { get; set; }
+        public VistaSite VistaSite { get; set; }
+        public bool OutOfServiceVistA { get; set; }
+        public string CreatedBy { get; set; }
+        public DateTime? CreationDate { get; set; }
+        public string EditedBy { get; set; }
+        public DateTime? EditedDate { get; set; }
+        public string CanceledBy { get; set; }
+        public DateTime? CanceledDate { get; set; }
+        public DateTime? ExpectedCompletedDate { get; set; }
+    }
+
+    /// <summary>
+    /// A change of a bed's unavailability, as its history keeps it.
+    /// </summary>
+    public class BedUnavailableHistory : BedUnavailable
+    {
+        public string Comment { get; set; }
+        public Division Division { get; set; }
+        public bool IsChangedOnlyComment { get; set; }
+        public bool IsClearAll { get; set; }
+    }
+
+    /// <summary>
+    /// A patient admitted at a facility, in the patient's flow, as an evacuation moves them.
+    /// </summary>
+    public class EvacuationPatient
+    {
+        public Patient Patient { get; set; }
+        public Guid FlowId { get; set; }
     }
 
     /// <summary>
@@ -419,5 +470,8 @@ namespace TORSATRA.Facade.Data.Util
         EnrollmentPriority,
         SpecialtyAdd,
         HL7AdminstrativeGender,
+        VA11_EvacuationMode,
+        WaitingListType,
+        RegionVaFacility,
     }
 }

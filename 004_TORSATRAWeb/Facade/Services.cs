@@ -66,6 +66,9 @@ namespace TORSATRA.Facade
         /// <summary>Saves the facility's record and the VISN of its VistA site.</summary>
         void SaveFacility(Facility facility);
         IList<Ward> GetWardsByFacility(II facilityId);
+        IList<Ward> GetWardsByDivisionId(II divisionId);
+        IList<Division> GetDivisions(II facilityId);
+        Division GetDivisionById(II id);
         VistaSite GetVistaSite(II id);
         /// <summary>The patient of that SSN (root "SSN", extension 123-45-6789), or null.</summary>
         Patient GetPatientBySsn(II ssn);
@@ -98,6 +101,9 @@ namespace TORSATRA.Facade
         void SaveMarquee(string html, string domain);
         /// <summary>The application's modules and whether the facility uses each.</summary>
         IEnumerable<Module> GetModules(string domain, II facilityId);
+        /// <summary>Whether the facility is in evacuation mode.</summary>
+        bool GetIsEvacuation(string domain, string facilityExtension);
+        void SaveIsEvacuation(bool isEvacuation, string domain, string facilityExtension);
     }
 
     public interface IVocabularyFacade
@@ -126,6 +132,8 @@ namespace TORSATRA.Facade
         void UpdateTransferRequest(Transfer transfer, Facility facilityFrom);
         /// <summary>Records the disposition of the request that is the transfer's Parent.</summary>
         void CreateTransferEvent(Transfer disposition, Facility facility);
+        /// <summary>Cancels the bed's unavailability, as the object says by whom and when.</summary>
+        void CancelBedUnavailable(BedUnavailable bedUnavailable, Facility facility);
     }
 
     /// <summary>Admissions, discharges and transfers.</summary>
@@ -134,6 +142,8 @@ namespace TORSATRA.Facade
         WaitingListItem GetWaitingListItem(II id, string patientExtension);
         /// <summary>The transfer request with its patient and disposition.</summary>
         Transfer GetTransferById(II id, User user);
+        /// <summary>The patients admitted in the wards (ids, each followed by a comma).</summary>
+        IList<EvacuationPatient> GetEvacuationPatients(II facilityId, string wardIds);
         /// <summary>
         /// The transfer requests waiting, with no disposition (current), or requested since the date;
         /// a null region, VISN or specialty code does not filter.
@@ -151,6 +161,13 @@ namespace TORSATRA.Facade
         BedClean GetBedCleanById(II id, II facilityId);
         /// <summary>Tells the facility's EMS mail sender's recipients that a bed was cleaned.</summary>
         void SendCleanDirtyBedNotifications(BedClean bedClean);
+        /// <summary>The beds of the wards (ids, each followed by a comma) that are unavailable with that type (DND, OOS).</summary>
+        List<II> GetBedsDNDOrOOS(string wardIds, string unavailableType);
+        Bed GetBed(II id, II vistaSiteId);
+        /// <summary>The bed's unavailability that is not cancelled, or null.</summary>
+        BedUnavailable GetBedUnavailable(II bedId, II facilityId);
+        void InsertBedUnavailableHistory(BedUnavailableHistory history, II facilityId);
+        void UpdateBed(Bed bed);
     }
 
     /// <summary>The icons of the whiteboards and bed boards, as each facility configures them.</summary>

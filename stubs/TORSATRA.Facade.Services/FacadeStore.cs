@@ -23,7 +23,8 @@ namespace TORSATRA.Facade.Services
         /// <summary>Each facility's VistA site by its id.</summary>
         public List<Facility> Facilities { get; set; }
         public Dictionary<string, FacilitySettings> FacilitySettings { get; set; }
-        public List<Division> Divisions { get; set; }
+        /// <summary>The divisions of each facility, by its id.</summary>
+        public Dictionary<string, List<Division>> Divisions { get; set; }
         public List<SisterSitesGroup> SisterSites { get; set; }
         public Dictionary<string, VistASettings> VistASettings { get; set; }
         /// <summary>The domain's directory of users.</summary>
@@ -43,6 +44,15 @@ namespace TORSATRA.Facade.Services
         public Dictionary<string, List<Module>> Modules { get; set; }
         /// <summary>The wards of each facility, by its id.</summary>
         public Dictionary<string, List<Ward>> Wards { get; set; }
+        /// <summary>The beds of each ward, by its id.</summary>
+        public Dictionary<string, List<Bed>> Beds { get; set; }
+        /// <summary>The beds' unavailabilities; each one's bed by its id.</summary>
+        public List<BedUnavailable> BedUnavailables { get; set; }
+        public List<BedUnavailableHistory> BedUnavailableHistory { get; set; }
+        /// <summary>Whether each facility (by its id) is in evacuation mode.</summary>
+        public Dictionary<string, bool> Evacuations { get; set; }
+        /// <summary>The patients admitted in each ward, by its id; each patient by its id.</summary>
+        public Dictionary<string, List<EvacuationPatient>> Admissions { get; set; }
         /// <summary>The bed-clean requests; each request's ward by its id.</summary>
         public List<BedClean> BedCleans { get; set; }
         public List<ReportInfo> Reports { get; set; }
@@ -176,11 +186,11 @@ namespace TORSATRA.Facade.Services
             return permissions ?? new List<PermissionFacility>();
         }
 
-        /// <summary>What the store keeps by facility: its entry for the facility's id, or a new one.</summary>
-        public static T ByFacility<T>(Dictionary<string, T> entries, II facilityId) where T : new()
+        /// <summary>What the store keeps by an id (a facility's, a ward's): its entry for the id, or a new one.</summary>
+        public static T ById<T>(Dictionary<string, T> entries, II id) where T : new()
         {
             T entry;
-            return entries.TryGetValue(facilityId.extension.ToLowerInvariant(), out entry) ? entry : new T();
+            return entries.TryGetValue(id.extension.ToLowerInvariant(), out entry) ? entry : new T();
         }
 
         public static bool Same(II left, II right)

@@ -218,7 +218,7 @@ namespace TORSATRA.Facade.Services
             return store.Read(s =>
             {
                 Dictionary<string, List<string>> members;
-                var names = s.RoleMembers.TryGetValue(role, out members) ? FacadeStore.ByFacility(members, facilityId) : new List<string>();
+                var names = s.RoleMembers.TryGetValue(role, out members) ? FacadeStore.ById(members, facilityId) : new List<string>();
                 return s.Users.Where(x => names.Contains(x.UserName, StringComparer.OrdinalIgnoreCase)).ToList();
             });
         }
@@ -296,7 +296,22 @@ namespace TORSATRA.Facade.Services
 
         public IList<Ward> GetWardsByFacility(II facilityId)
         {
-            return store.Read(s => FacadeStore.ByFacility(s.Wards, facilityId));
+            return store.Read(s => FacadeStore.ById(s.Wards, facilityId));
+        }
+
+        public IList<Ward> GetWardsByDivisionId(II divisionId)
+        {
+            return store.Read(s => s.Wards.Values.SelectMany(x => x).Where(x => x.DivisionList.Any(d => FacadeStore.Same(d.Id, divisionId))).ToList());
+        }
+
+        public IList<Division> GetDivisions(II facilityId)
+        {
+            return store.Read(s => FacadeStore.ById(s.Divisions, facilityId));
+        }
+
+        public Division GetDivisionById(II id)
+        {
+            return store.Read(s => s.Divisions.Values.SelectMany(x => x).FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
         }
 
         public VistaSite GetVistaSite(II id)
@@ -425,9 +440,23 @@ namespace TORSATRA.Facade.Services
             store.Write(s => s.Marquees[domain] = html);
         }
 
+        public bool GetIsEvacuation(string domain, string facilityExtension)
+        {
+            return store.Read(s =>
+            {
+                bool isEvacuation;
+                return s.Evacuations.TryGetValue(facilityExtension.ToLowerInvariant(), out isEvacuation) && isEvacuation;
+            });
+        }
+
+        public void SaveIsEvacuation(bool isEvacuation, string domain, string facilityExtension)
+        {
+            store.Write(s => s.Evacuations[facilityExtension.ToLowerInvariant()] = isEvacuation);
+        }
+
         public IEnumerable<Module> GetModules(string domain, II facilityId)
         {
-            return store.Read(s => FacadeStore.ByFacility(s.Modules, facilityId));
+            return store.Read(s => FacadeStore.ById(s.Modules, facilityId));
         }
 
         public void SaveUserProfile(User user)
@@ -531,9 +560,11 @@ namespace TORSATRA.Facade.Services
     {
         readonly TORSATRAWorkflowsWFIWaitingListFlowClient waitingList;
         readonly TORSATRAWorkflowsWFITransferFlowClient transfers;
+        readonly TORSATRAWorkflowsWFIBedUnavailableFlowClient bedUnavailables;
 
         public WorkflowService(FacadeStore store)
         {
+            bedUnavailables = new TORSATRAWorkflowsWFIBedUnavailableFlowClient(store);
             waitingList = new TORSATRAWorkflowsWFIWaitingListFlowClient(store);
             transfers = new TORSATRAWorkflowsWFITransferFlowClient(store);
         }
@@ -551,6 +582,11 @@ namespace TORSATRA.Facade.Services
         public void CreateTransferEvent(Transfer disposition, Facility facility)
         {
             transfers.CreateTransferEvent(disposition, facility);
+        }
+
+        public void CancelBedUnavailable(BedUnavailable bedUnavailable, Facility facility)
+        {
+            bedUnavailables.CancelBedUnavailable(bedUnavailable, facility);
         }
 
         public void CreateWaitingListItem(WaitingListItem item, Facility facility)
@@ -582,6 +618,13 @@ namespace TORSATRA.Facade.Services
         public Transfer GetTransferById(II id, User user)
         {
             return store.Read(s => s.Transfers.Where(x => FacadeStore.Same(x.Id, id)).Select(s.FullTransfer).FirstOrDefault());
+        }
+
+        public IList<EvacuationPatient> GetEvacuationPatients(II facilityId, string wardIds)
+        {
+            var wards = wardIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return store.Read(s => wards.SelectMany(w => FacadeStore.ById(s.Admissions, new II(null, w)))
+                .Select(x => new EvacuationPatient { FlowId = x.FlowId, Patient = s.Patients.First(p => FacadeStore.Same(p.Id, x.Patient.Id)) }).ToList());
         }
 
         public IList<TransferInfo> GetPatientsInCommunityHospitalsStandardView(bool onlyNational, string regionNumber, string visnNumber, CD speciality, bool current, DateTime fromDate)
@@ -634,7 +677,41 @@ namespace TORSATRA.Facade.Services
 
         public BedClean GetBedCleanById(II id, II facilityId)
         {
-            return store.Read(s => s.BedCleans.FirstOrDefault(x => FacadeStore.Same(x.Id, id) && FacadeStore.ByFacility(s.Wards, facilityId).Any(w => FacadeStore.Same(w.Id, x.Ward.Id))));
+            return store.Read(s => s.BedCleans.FirstOrDefault(x => FacadeStore.Same(x.Id, id) && FacadeStore.ById(s.Wards, facilityId).Any(w => FacadeStore.Same(w.Id, x.Ward.Id))));
+        }
+
+        public List<II> GetBedsDNDOrOOS(string wardIds, string unavailableType)
+        {
+            var wards = wardIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return store.Read(s => wards.SelectMany(w => FacadeStore.ById(s.Beds, new II(null, w)))
+                .Where(b => s.BedUnavailables.Any(u => FacadeStore.Same(u.Bed.Id, b.Id) && u.CanceledDate == null && u.Type.code == unavailableType))
+                .Select(b => b.Id).ToList());
+        }
+
+        public Bed GetBed(II id, II vistaSiteId)
+        {
+            return store.Read(s => s.Beds.Values.SelectMany(x => x).FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
+        }
+
+        public BedUnavailable GetBedUnavailable(II bedId, II facilityId)
+        {
+            return store.Read(s => s.BedUnavailables.FirstOrDefault(x => FacadeStore.Same(x.Bed.Id, bedId) && x.CanceledDate == null));
+        }
+
+        public void InsertBedUnavailableHistory(BedUnavailableHistory history, II facilityId)
+        {
+            var stored = FacadeStore.Copy(history);
+            store.Write(s => s.BedUnavailableHistory.Add(stored));
+        }
+
+        public void UpdateBed(Bed bed)
+        {
+            var stored = FacadeStore.Copy(bed);
+            store.Write(s =>
+            {
+                var beds = s.Beds.Values.First(x => x.Any(b => FacadeStore.Same(b.Id, bed.Id)));
+                beds[beds.FindIndex(x => FacadeStore.Same(x.Id, bed.Id))] = stored;
+            });
         }
 
         /// <summary>There is no mail server here: the notification is traced.</summary>

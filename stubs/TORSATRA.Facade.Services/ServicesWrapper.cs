@@ -3,6 +3,7 @@
 // manager's clients, working on the in-memory FacadeStore.
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using MinoTia.HL7.ITS;
 using TORSATRA.Facade.Data;
@@ -42,7 +43,7 @@ namespace TORSATRA.ServicesWrapper.EIS
 
         public Division GetDivision(II id)
         {
-            return FacadeStore.Current.Read(s => s.Divisions.FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
+            return FacadeStore.Current.Read(s => s.Divisions.Values.SelectMany(x => x).FirstOrDefault(x => FacadeStore.Same(x.Id, id)));
         }
     }
 }
@@ -63,6 +64,8 @@ namespace TORSATRA.ServicesWrapper.Proxy.WF
             this.store = store;
         }
 
+        /// <summary>Not inlined, so its frame stays in a refusal's stack trace, where callers look for it.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateWaitingListItem(WaitingListItem item, Facility facility)
         {
             store.Write(s =>
@@ -154,9 +157,28 @@ namespace TORSATRA.ServicesWrapper.Proxy.WF
         }
     }
 
-    /// <summary>The bed-unavailable workflow's client; the program only names it, in fault messages.</summary>
+    /// <summary>The bed-unavailable workflow: a bed's unavailability ends when it is cancelled.</summary>
     public class TORSATRAWorkflowsWFIBedUnavailableFlowClient
     {
+        readonly FacadeStore store;
+
+        public TORSATRAWorkflowsWFIBedUnavailableFlowClient(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public void CancelBedUnavailable(BedUnavailable bedUnavailable, Facility facility)
+        {
+            store.Write(s =>
+            {
+                var stored = s.BedUnavailables.First(x => FacadeStore.Same(x.Id, bedUnavailable.Id));
+                stored.CanceledBy = bedUnavailable.CanceledBy;
+                stored.CanceledDate = bedUnavailable.CanceledDate;
+                stored.EditedBy = bedUnavailable.EditedBy;
+                stored.EditedDate = bedUnavailable.EditedDate;
+                stored.OutOfServiceVistA = bedUnavailable.OutOfServiceVistA;
+            });
+        }
     }
 }
 

@@ -58,7 +58,7 @@ namespace TORSATRA.Web.Controllers
                 if (!string.IsNullOrEmpty(model.ButtonSubmitEvacuation))
                 {
                     //First shows the dialog to ask confirmation...
-                    return RedirectToAction(act => act.EvacuationConfirmation(EncryptQueryString(
+                    return this.RedirectToAction(act => act.EvacuationConfirmation(EncryptQueryString(
                             new[] { "showSureQuestion", "isEvacuation" }, new[] { "true", model.IsEvacuation.ToString() }, loggedUser.Salt)));
                 }
                 else if (!string.IsNullOrEmpty(model.ButtonSubmitResetSummary))
@@ -224,7 +224,7 @@ namespace TORSATRA.Web.Controllers
 
                 // After saving, the page redirects back with showSureQuestion set to false, so the
                 // page reloads with the saved mode and without asking again.
-                return RedirectToAction(act => act.EvacuationConfirmation(EncryptQueryString(
+                return this.RedirectToAction(act => act.EvacuationConfirmation(EncryptQueryString(
                         new[] { "showSureQuestion", "isEvacuation" }, new[] { "false", model.IsEvacuation.ToString() }, loggedUser.Salt)));
             }
             finally

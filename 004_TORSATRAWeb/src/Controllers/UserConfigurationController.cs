@@ -7,10 +7,10 @@ using TORSATRA.Facade.Data;
 using TORSATRA.Facade.Data.Util;
 using TORSATRA.Web.Models;
 using TORSATRA.Facade;
-using InfoWorld.HL7.ITS;
+using MinoTia.HL7.ITS;
 using Microsoft.Web.Mvc;
 using System.Reflection;
-using InfoWorld.Tracing;
+using MinoTia.Tracing;
 using TORSATRA;
 using TORSATRA.Web.Controllers.Shared;
 
