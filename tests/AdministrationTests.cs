@@ -105,14 +105,6 @@ namespace TORSATRA.Tests
             Assert.DoesNotContain("nperera", browser.Submit("Admin/RemoveUserOperations", "FacilityId=" + Galle, "UserOperations[0].UserId=nperera", "UserOperations[0].UserName=nperera"));
         }
 
-        /// <summary>The link of that action in the row of the page that shows the text.</summary>
-        string RowLink(string text, string action)
-        {
-            var match = Regex.Match(browser.Page, Regex.Escape(text) + "</td>.*?(?:href|action)=\"/(" + action + "\\?p=[0-9A-F]+)\"", RegexOptions.Singleline);
-            Assert.True(match.Success, "no " + action + " for " + text);
-            return match.Groups[1].Value;
-        }
-
         [Fact]
         public void A_national_waiting_area_is_added_renamed_and_deleted()
         {
@@ -121,10 +113,10 @@ namespace TORSATRA.Tests
             Assert.Contains("DAY SURGERY was saved.", browser.Submit("AdminWaitingArea", "WaitingAreaName=Day Surgery"));
             Assert.Contains("This waiting area already exists.", browser.Submit("AdminWaitingArea", "WaitingAreaName=day surgery"));
             browser.Open("AdminWaitingArea");
-            browser.Open(RowLink("DAY SURGERY", "AdminWaitingArea/Edit"));
+            browser.Open(browser.RowLink("DAY SURGERY", "AdminWaitingArea/Edit"));
             Assert.Contains("The waiting area was saved.", browser.Submit("AdminWaitingArea/Edit", "Code=NATIONAL_DAY_SURGERY", "WaitingAreaName=Day Care"));
             browser.Open("AdminWaitingArea");
-            browser.Open(RowLink("DAY CARE", "AdminWaitingArea/Delete"));
+            browser.Open(browser.RowLink("DAY CARE", "AdminWaitingArea/Delete"));
             Assert.Contains("The waiting area was deleted.", browser.Submit(Regex.Match(browser.Page, "action=\"/(AdminWaitingArea/DeleteAction[^\"]+)\"").Groups[1].Value));
             Assert.DoesNotContain("DAY CARE", browser.Open("AdminWaitingArea"));
         }
@@ -136,10 +128,10 @@ namespace TORSATRA.Tests
             Assert.Contains("FLOODED (OUT OF SERVICE) was added.", browser.Submit("UnavailableReason", "UnavailableReasonText=Flooded", "UnavailableReasonType=OOS"));
             Assert.Contains("This unavailable reason already exists.", browser.Submit("UnavailableReason", "UnavailableReasonText=broken bed", "UnavailableReasonType=OOS"));
             Assert.Contains("<td>FLOODED</td><td>OUT OF SERVICE</td>", browser.Open("UnavailableReason"));
-            browser.Open(RowLink("FLOODED</td><td>OUT OF SERVICE", "UnavailableReason/Edit"));
+            browser.Open(browser.RowLink("FLOODED</td><td>OUT OF SERVICE", "UnavailableReason/Edit"));
             Assert.Contains("The unavailable reason was saved.", browser.Submit("UnavailableReason/Edit", "UnavailableReasonCode=CMB_HQ_FLOODED", "UnavailableReasonText=Flooded room", "UnavailableReasonType=DND"));
             Assert.Contains("<td>FLOODED ROOM</td><td>DO NOT DISTURB</td>", browser.Open("UnavailableReason"));
-            browser.Open(RowLink("FLOODED ROOM</td><td>DO NOT DISTURB", "UnavailableReason/Delete"));
+            browser.Open(browser.RowLink("FLOODED ROOM</td><td>DO NOT DISTURB", "UnavailableReason/Delete"));
             Assert.Contains("The unavailable reason was deleted.", browser.Submit("UnavailableReason/Delete", "UnavailableReasonCode=CMB_HQ_FLOODED"));
             Assert.DoesNotContain("FLOODED", browser.Open("UnavailableReason"));
         }
@@ -151,14 +143,14 @@ namespace TORSATRA.Tests
             var swapped = browser.Submit("IconLibrary", "SiteConfigurableIconList[0].OrderIndexView=1", "SiteConfigurableIconList[1].OrderIndexView=2", "SiteConfigurableIconList[2].OrderIndexView=3", "SwitchIconId1=10", "SwitchIconId2=11");
             Assert.True(swapped.IndexOf("<td>Fall Risk</td>") < swapped.IndexOf("<td>Isolation</td>"), swapped);
 
-            browser.Open(RowLink("Telemetry", "IconLibrary/Edit"));
+            browser.Open(browser.RowLink("Telemetry", "IconLibrary/Edit"));
             string[] icon = { "IconId=12", "IconShortDescription=Telemetry", "OrderIndex=3", "Active=true", "ButtonSave=Save" };
             Assert.Contains("DNR and DNI are not allowed", browser.Submit("IconLibrary/Edit", icon.Concat(new[] { "IconName=DNR watch" }).ToArray()));
             Assert.Contains("The Facility Icon Name field must be unique!", browser.Submit("IconLibrary/Edit", icon.Concat(new[] { "IconName=isolation" }).ToArray()));
             Assert.Contains("The icon Heart Monitor was saved.", browser.Submit("IconLibrary/Edit", icon.Concat(new[] { "IconName=Heart Monitor", "MouseOverText=On a monitor" }).ToArray()));
             Assert.Contains("<td>Heart Monitor</td>", browser.Open("IconLibrary"));
 
-            browser.Open(RowLink("Heart Monitor", "IconLibrary/Edit"));
+            browser.Open(browser.RowLink("Heart Monitor", "IconLibrary/Edit"));
             Assert.Contains("value=\"On a monitor\"", browser.Page);
             browser.Open(browser.Link("Reset to the defaults"));
             var reset = browser.Submit("IconLibrary/ResetConfirmation", "IconId=12");

@@ -141,6 +141,42 @@ namespace TORSATRA.Tests
             return WebUtility.HtmlDecode(match.Groups[1].Value);
         }
 
+        /// <summary>The link (or form action) of that action that follows the text on the page last opened.</summary>
+        public string RowLink(string text, string action)
+        {
+            var match = Regex.Match(Page, Regex.Escape(text) + "</.*?(?:href|action)=\"/(" + action + "\\?p=[0-9A-F]+)\"", RegexOptions.Singleline);
+            Assert.True(match.Success, "no " + action + " for " + text);
+            return match.Groups[1].Value;
+        }
+
+        /// <summary>
+        /// What the form of that id on the page last opened posts as it stands (its fields, ticked
+        /// boxes and chosen options; Submit adds the token), with the changes ("name=value") in place
+        /// of its own values.
+        /// </summary>
+        public string[] Form(string id, params string[] changes)
+        {
+            var form = Regex.Match(Page, "<form[^>]*id=\"" + id + "\".*?</form>", RegexOptions.Singleline).Value;
+            var fields = new List<string>();
+            foreach (Match input in Regex.Matches(form, "<input [^>]*>"))
+            {
+                var name = Regex.Match(input.Value, "name=\"([^\"]+)\"").Groups[1].Value;
+                var type = Regex.Match(input.Value, "type=\"([^\"]+)\"").Groups[1].Value;
+                if (name != "" && name != "__RequestVerificationToken" && !input.Value.Contains(" disabled") && ((type != "checkbox" && type != "radio") || input.Value.Contains(" checked")))
+                {
+                    fields.Add(name + "=" + WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value));
+                }
+            }
+            foreach (Match select in Regex.Matches(form, "<select [^>]*name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                var option = Regex.Match(select.Groups[2].Value, "<option selected=\"selected\"( value=\"[^\"]*\")?>([^<]*)<");
+                option = option.Success ? option : Regex.Match(select.Groups[2].Value, "<option( value=\"[^\"]*\")?>([^<]*)<");
+                fields.Add(select.Groups[1].Value + "=" + WebUtility.HtmlDecode(option.Groups[1].Success ? option.Groups[1].Value.Substring(8).TrimEnd('"') : option.Groups[2].Value));
+            }
+            var names = changes.Select(c => c.Substring(0, c.IndexOf('=') + 1)).ToList();
+            return fields.Where(f => !names.Any(f.StartsWith)).Concat(changes).ToArray();
+        }
+
         string Follow(HttpResponseMessage response)
         {
             while (response.StatusCode == HttpStatusCode.Found)

@@ -4,6 +4,7 @@ using MinoTia.HL7.ITS;
 using TORSATRA.Facade.Data;
 using TORSATRA.Facade.Data.Util;
 using TORSATRA.VistaIntegration.FacadeContracts;
+using TORSATRA.VistaIntegration.FacadeContracts.Admin;
 
 namespace TORSATRA.Facade
 {
@@ -89,6 +90,14 @@ namespace TORSATRA.Facade
         User GetUserProfile(string userName, string domain);
         IList<VistASite> GetVistaSites(string domain);
         IEnumerable<JobCalendar> GetDefinedCalendars(string domain);
+        void SaveVistASite(VistASite site, string domain);
+        /// <summary>Saves the calendar; a new one (no id) gets its id.</summary>
+        void SaveCalendar(JobCalendar calendar, string domain);
+        void DeleteCalendar(string calendarId, string domain);
+        IList<NumiEntry> GetNumiEntries(string domain);
+        List<WhiteboardReportConfigEntry> GetWhiteboardReportEntries(string domain);
+        /// <summary>How many rows a page of the job log shows.</summary>
+        int GetRecordsNumberPerPage(string domain);
         /// <summary>Saves the facility's settings; its sister-site groups are saved with SaveSisterSites.</summary>
         void SaveFacilitySettings(II facilityId, FacilitySettings settings);
         void SaveVistASettings(VistASettings settings, II vistaSiteId);
@@ -182,6 +191,21 @@ namespace TORSATRA.Facade
         IconDetail GetIconDetail(int iconId, Facility facility);
         void CreateIconDetail(IconDetail detail);
         void UpdateIconDetail(IconDetail detail);
+    }
+
+    /// <summary>The VistA integration: connections, on-demand fetches and the job log.</summary>
+    public interface IVistAIntegrationFacade
+    {
+        /// <summary>Empty when the site can be reached with the method, else what is wrong.</summary>
+        string TestConnection(VistASite site, DataRetrievalMethod method);
+        /// <summary>Starts a fetch of the data types (flags) of the period with the method.</summary>
+        void RunOnDemand(VistASite site, VistaDataType dataTypes, DateTime start, DateTime end, DataRetrievalMethod method);
+        /// <summary>
+        /// The job runs of the sites, methods, data types and statuses (all where a list is empty)
+        /// started in the period, newest first, or only the last of each site and data type; one page
+        /// of them, each with the total count.
+        /// </summary>
+        IEnumerable<JobLogInfo> FilterLogData(IList<string> vistaIds, IList<DataRetrievalMethod> methods, IList<VistaDataType> dataTypes, DateTime start, DateTime? end, IList<JobStatus> statuses, PagingContext paging, bool isLastOccurrence);
     }
 
     /// <summary>The reports of the report server.</summary>

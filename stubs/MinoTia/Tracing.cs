@@ -15,12 +15,22 @@ namespace MinoTia.Tracing
 
         public static void Entry(MethodBase method, DateTime start)
         {
-            Trace.WriteLine(string.Format("{0:o} enter {1}.{2}", start, method.DeclaringType, method.Name));
+            System.Diagnostics.Trace.WriteLine(string.Format("{0:o} enter {1}.{2}", start, method.DeclaringType, method.Name));
         }
 
         public static void Exit(MethodBase method, DateTime end, DateTime start)
         {
-            Trace.WriteLine(string.Format("{0:o} exit {1}.{2} after {3} ms", end, method.DeclaringType, method.Name, (end - start).TotalMilliseconds));
+            System.Diagnostics.Trace.WriteLine(string.Format("{0:o} exit {1}.{2} after {3} ms", end, method.DeclaringType, method.Name, (end - start).TotalMilliseconds));
+        }
+
+        /// <summary>Traces the calling method, when method tracing is on.</summary>
+        public static void Trace()
+        {
+            if (IsEntryEnabled)
+            {
+                var method = new StackFrame(1).GetMethod();
+                System.Diagnostics.Trace.WriteLine(string.Format("{0:o} in {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
+            }
         }
 
         /// <summary>Traces the entry now, when method tracing is on.</summary>
@@ -28,7 +38,7 @@ namespace MinoTia.Tracing
         {
             if (IsEntryEnabled)
             {
-                Trace.WriteLine(string.Format("{0:o} enter {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
+                System.Diagnostics.Trace.WriteLine(string.Format("{0:o} enter {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
             }
         }
 
@@ -37,7 +47,7 @@ namespace MinoTia.Tracing
         {
             if (IsExitEnabled)
             {
-                Trace.WriteLine(string.Format("{0:o} exit {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
+                System.Diagnostics.Trace.WriteLine(string.Format("{0:o} exit {1}.{2}", DateTime.UtcNow, method.DeclaringType, method.Name));
             }
         }
     }
@@ -65,7 +75,7 @@ namespace MinoTia.Tracing
 
         public static void TraceMessage(string message)
         {
-            Trace.WriteLine(message);
+            System.Diagnostics.Trace.WriteLine(message);
         }
 
         class Exit : IDisposable

@@ -68,9 +68,14 @@ namespace TORSATRA.Facade.Services
         public Dictionary<string, string> Marquees { get; set; }
         public List<VistASite> VistaSites { get; set; }
         public List<JobCalendar> Calendars { get; set; }
+        public List<NumiEntry> NumiEntries { get; set; }
+        public List<WhiteboardReportConfigEntry> WhiteboardReportEntries { get; set; }
+        public int RecordsNumberPerPage { get; set; }
+        /// <summary>The runs of the integration jobs.</summary>
+        public List<JobLogInfo> JobLog { get; set; }
         public List<WaitingListItem> WaitingList { get; set; }
 
-        static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
+        static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace, Converters = { new TimeZoneConverter() } };
         static readonly object gate = new object();
         static FacadeStore current;
 
@@ -94,7 +99,7 @@ namespace TORSATRA.Facade.Services
         /// <summary>A deep copy, so callers cannot change the store through what they read.</summary>
         public static T Copy<T>(T value)
         {
-            return value == null ? default(T) : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value), settings);
+            return value == null ? default(T) : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value, settings), settings);
         }
 
         public T Read<T>(Func<FacadeStore, T> read)
@@ -196,6 +201,20 @@ namespace TORSATRA.Facade.Services
         public static bool Same(II left, II right)
         {
             return left != null && right != null && string.Equals(left.extension, right.extension, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    /// <summary>A time zone kept as its system id.</summary>
+    class TimeZoneConverter : JsonConverter<TimeZoneInfo>
+    {
+        public override void WriteJson(JsonWriter writer, TimeZoneInfo value, JsonSerializer serializer)
+        {
+            writer.WriteValue(value.Id);
+        }
+
+        public override TimeZoneInfo ReadJson(JsonReader reader, Type objectType, TimeZoneInfo existingValue, bool hasExistingValue, JsonSerializer serializer)
+        {
+            return reader.Value == null ? null : TimeZoneInfo.FindSystemTimeZoneById((string)reader.Value);
         }
     }
 }

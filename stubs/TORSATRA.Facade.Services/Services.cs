@@ -2,6 +2,7 @@
 // on the in-memory FacadeStore.
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
 using System.Web;
@@ -14,6 +15,7 @@ using TORSATRA.FaultContracts;
 using TORSATRA.ServicesWrapper.Proxy.WF;
 using TORSATRA.Utils;
 using TORSATRA.VistaIntegration.FacadeContracts;
+using TORSATRA.VistaIntegration.FacadeContracts.Admin;
 
 namespace TORSATRA.Facade.Services
 {
@@ -484,6 +486,50 @@ namespace TORSATRA.Facade.Services
         {
             return store.Read(s => domain == s.Domain ? s.Calendars : new List<JobCalendar>());
         }
+
+        public void SaveVistASite(VistASite site, string domain)
+        {
+            var stored = FacadeStore.Copy(site);
+            store.Write(s =>
+            {
+                s.VistaSites.RemoveAll(x => x.Id == site.Id);
+                s.VistaSites.Add(stored);
+            });
+        }
+
+        public void SaveCalendar(JobCalendar calendar, string domain)
+        {
+            if (string.IsNullOrEmpty(calendar.Id))
+            {
+                calendar.Id = Guid.NewGuid().ToString();
+            }
+            var stored = FacadeStore.Copy(calendar);
+            store.Write(s =>
+            {
+                s.Calendars.RemoveAll(x => x.Id == calendar.Id);
+                s.Calendars.Add(stored);
+            });
+        }
+
+        public void DeleteCalendar(string calendarId, string domain)
+        {
+            store.Write(s => s.Calendars.RemoveAll(x => x.Id == calendarId));
+        }
+
+        public IList<NumiEntry> GetNumiEntries(string domain)
+        {
+            return store.Read(s => s.NumiEntries);
+        }
+
+        public List<WhiteboardReportConfigEntry> GetWhiteboardReportEntries(string domain)
+        {
+            return store.Read(s => s.WhiteboardReportEntries);
+        }
+
+        public int GetRecordsNumberPerPage(string domain)
+        {
+            return store.Read(s => s.RecordsNumberPerPage);
+        }
     }
 
     public class VocabularyService : IVocabularyFacade
@@ -832,6 +878,73 @@ namespace TORSATRA.Facade.Services
                 result.PatientOrRoomBed = own.FacilityPatientOrRoomBed;
             }
             return result;
+        }
+    }
+
+    /// <summary>
+    /// The VistA integration. No VistA host is reachable from here: a connection is judged by its
+    /// settings, and an on-demand fetch is queued in the job log, one run a data type.
+    /// </summary>
+    public class VistAIntegrationService : IVistAIntegrationFacade
+    {
+        readonly FacadeStore store;
+
+        public VistAIntegrationService(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public string TestConnection(VistASite site, DataRetrievalMethod method)
+        {
+            if (method == DataRetrievalMethod.ODBC)
+            {
+                return string.IsNullOrWhiteSpace(site.OdbcConnectionString) ? "The ODBC connection string of " + site.Name + " is empty." : string.Empty;
+            }
+            return string.IsNullOrEmpty(site.MdwsEndpointConfigKey) || ConfigurationManager.AppSettings[site.MdwsEndpointConfigKey] == null
+                ? "There is no MDWS endpoint under the key '" + site.MdwsEndpointConfigKey + "'." : string.Empty;
+        }
+
+        public void RunOnDemand(VistASite site, VistaDataType dataTypes, DateTime start, DateTime end, DataRetrievalMethod method)
+        {
+            var types = ((VistaDataType[])Enum.GetValues(typeof(VistaDataType))).Where(x => x != VistaDataType.None && dataTypes.HasFlag(x)).ToList();
+            if (types.Count == 0)
+            {
+                throw new FaultException<VistAException>(new VistAException { ErrorMessage = "Choose the data types to fetch." });
+            }
+            store.Write(s => s.JobLog.AddRange(types.Select(x => new JobLogInfo
+            {
+                VistaId = site.Id,
+                VistaName = site.Name,
+                StartDate = DateTime.UtcNow,
+                LaunchType = JobLaunchType.OnDemand,
+                Parameters = new Dictionary<string, object> { { "StartDate", start }, { "EndDate", end } },
+                RetrievalMethod = method,
+                RetrievedDataType = x,
+                Status = JobStatus.Queued,
+            })));
+        }
+
+        public IEnumerable<JobLogInfo> FilterLogData(IList<string> vistaIds, IList<DataRetrievalMethod> methods, IList<VistaDataType> dataTypes, DateTime start, DateTime? end, IList<JobStatus> statuses, PagingContext paging, bool isLastOccurrence)
+        {
+            return store.Read(s =>
+            {
+                var rows = s.JobLog.Where(x => (vistaIds.Count == 0 || vistaIds.Contains(x.VistaId, StringComparer.OrdinalIgnoreCase))
+                    && (methods.Count == 0 || methods.Contains(DataRetrievalMethod.ALL) || methods.Contains(x.RetrievalMethod))
+                    && (dataTypes.Count == 0 || dataTypes.Contains(x.RetrievedDataType))
+                    && (statuses.Count == 0 || statuses.Contains(x.Status)))
+                    .OrderByDescending(x => x.StartDate).ToList();
+                rows = isLastOccurrence
+                    ? rows.GroupBy(x => new { x.VistaId, x.RetrievedDataType }).Select(x => x.First()).ToList()
+                    : rows.Where(x => x.StartDate >= start && (end == null || x.StartDate <= end)).ToList();
+                var page = rows.Skip((paging.PageNumber - 1) * paging.PageSize).Take(paging.PageSize).ToList();
+                for (var i = 0; i < page.Count; i++)
+                {
+                    page[i] = FacadeStore.Copy(page[i]);
+                    page[i].TotalCount = rows.Count;
+                    page[i].Index = (paging.PageNumber - 1) * paging.PageSize + i;
+                }
+                return page;
+            });
         }
     }
 

@@ -49,7 +49,7 @@ namespace TORSATRA.Web.Controllers
         IWTrace.Entry(MethodBase.GetCurrentMethod(), start);
       try
     {
-      return RedirectToAction(act => VistASites(null));
+      return this.RedirectToAction(act => act.VistASites((string)null));
     }
     finally
     {
@@ -176,7 +176,7 @@ namespace TORSATRA.Web.Controllers
 
 			FacadeManager.ConfigurationInterface.SaveVistASite(vistaSite, loggedUser.Domain);
 
-      return RedirectToAction(act => VistASites(EncryptQueryString(new string[] { "vistaSiteId" }, new string[] { vistaSite.Id }, loggedUser.Salt)));
+      return this.RedirectToAction(act => act.VistASites(EncryptQueryString(new string[] { "vistaSiteId" }, new string[] { vistaSite.Id }, loggedUser.Salt)));
     }
     finally
     {
@@ -367,7 +367,7 @@ namespace TORSATRA.Web.Controllers
         return View(FillSchedulersModel(model));
 
       FacadeManager.ConfigurationInterface.SaveCalendar(calendar, loggedUser.Domain);
-      return RedirectToAction(act => Schedulers(EncryptQueryString(new string[] { "schedulerId" }, new string[] { calendar.Id }, loggedUser.Salt)));
+      return this.RedirectToAction(act => act.Schedulers(EncryptQueryString(new string[] { "schedulerId" }, new string[] { calendar.Id }, loggedUser.Salt)));
     }
     finally
     {
@@ -436,7 +436,7 @@ namespace TORSATRA.Web.Controllers
 			if (deleteMessage != null)
 			{
 				TempData[DeleteMessage] = deleteMessage;
-				return RedirectToAction(act => Schedulers(p));
+				return this.RedirectToAction(act => act.Schedulers(p));
 			}
 
 			SchedulersViewModel model = new SchedulersViewModel
@@ -459,7 +459,7 @@ namespace TORSATRA.Web.Controllers
 				throw new InvalidOperationException();
 
 			FacadeManager.ConfigurationInterface.DeleteCalendar(model.CalendarId, loggedUser.Domain);
-			return RedirectToAction(s => Schedulers(null));
+			return this.RedirectToAction(act => act.Schedulers((string)null));
 		}
 
 		private JobCalendar ModelToScheduler(SchedulersViewModel model)
@@ -741,7 +741,7 @@ namespace TORSATRA.Web.Controllers
 			// the page through a GET with an encrypted query string instead of saving.
 			if (model.InvisibleButton != null)
       {
-				return RedirectToAction(act => Categories(EncryptQueryString(new[] { "vistaSiteId", "dataType" }, new[] { model.VistaSiteId, ((VistaDataType)Enum.Parse(
+				return this.RedirectToAction(act => act.Categories(EncryptQueryString(new[] { "vistaSiteId", "dataType" }, new[] { model.VistaSiteId, ((VistaDataType)Enum.Parse(
 					typeof(VistaDataType), model.SelectedDataType.Replace(" ", ""))).ToString("G")
 					}, loggedUser.Salt)));	
       }
@@ -790,7 +790,7 @@ namespace TORSATRA.Web.Controllers
 					  // Save and Remove both persist the whole site record, then redirect back to
 					  // the same site and data type.
 					  FacadeManager.ConfigurationInterface.SaveVistASite(vistaSite, loggedUser.Domain);
-            return RedirectToAction(act => Categories(EncryptQueryString(new[] { "vistaSiteId", "dataType" }, new[] { model.VistaSiteId,
+            return this.RedirectToAction(act => act.Categories(EncryptQueryString(new[] { "vistaSiteId", "dataType" }, new[] { model.VistaSiteId,
                 vistaDataType.ToString("G") }, loggedUser.Salt)));	
 				  }
 				}
@@ -844,7 +844,7 @@ namespace TORSATRA.Web.Controllers
         IWTrace.Entry(MethodBase.GetCurrentMethod(), start);
       try
     {
-			return RedirectToAction(act => Categories(
+			return this.RedirectToAction(act => act.Categories(
 				EncryptQueryString(new[] { "vistaSiteId", "dataType" }, new[] { model.VistaSiteId, GetDataType(model.SelectedDataType).ToString("G")
 					}, loggedUser.Salt)));	
     }

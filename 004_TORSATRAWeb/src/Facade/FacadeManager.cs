@@ -17,5 +17,6 @@ namespace TORSATRA.Facade
         public static IReportsFacade ReportsInterface { get; } = new ReportsService(FacadeStore.Current);
         public static IIconFacade IconInterface { get; } = new IconService(FacadeStore.Current);
         public static IBedFacade BedInterface { get; } = new BedService(FacadeStore.Current);
+        public static IVistAIntegrationFacade VistAIntegrationInterface { get; } = new VistAIntegrationService(FacadeStore.Current);
     }
 }

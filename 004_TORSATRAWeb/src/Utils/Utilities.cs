@@ -115,6 +115,17 @@ namespace TORSATRA.Utils
         }
     }
 
+    public static class EnumerableExtensions
+    {
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+            {
+                action(item);
+            }
+        }
+    }
+
     /// <summary>
     /// The StrictDecision answers of a coded value.
     /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using TORSATRA.VistaIntegration.FacadeContracts;
 
 namespace TORSATRA.Web.Models.Shared
 {
@@ -7,6 +8,10 @@ namespace TORSATRA.Web.Models.Shared
     /// </summary>
     public class SelectableEnum<T> where T : struct
     {
+        public SelectableEnum()
+        {
+        }
+
         public SelectableEnum(T value, bool selected)
         {
             EnumValue = value;
@@ -15,6 +20,27 @@ namespace TORSATRA.Web.Models.Shared
 
         public T EnumValue { get; set; }
         public string EntityName { get { return EnumValue.ToString(); } }
+        public bool IsSelected { get; set; }
+    }
+
+    /// <summary>
+    /// A configured VistA site offered in a list, with its display name and whether it is chosen.
+    /// </summary>
+    public class SelectableSite
+    {
+        public SelectableSite()
+        {
+        }
+
+        public SelectableSite(VistASite site, bool selected)
+        {
+            Id = site.Id;
+            EntityName = site.Name;
+            IsSelected = selected;
+        }
+
+        public string Id { get; set; }
+        public string EntityName { get; set; }
         public bool IsSelected { get; set; }
     }
 
