@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -71,6 +72,30 @@ namespace TORSATRA.Utils
                 aes.IV = derive.GetBytes(16);
             }
             return aes;
+        }
+    }
+
+    /// <summary>
+    /// What is kept or handed out encrypted and must be read again after a restart (the passwords of
+    /// the settings, the report links), with the EncryptorKey setting.
+    /// </summary>
+    public static class Encryptor
+    {
+        const string Salt = "Encryptor";
+
+        static byte[] Key
+        {
+            get { return Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["EncryptorKey"]); }
+        }
+
+        public static string Encrypt(string plain)
+        {
+            return CustomEncryption.Encrypt(plain, Salt, Key);
+        }
+
+        public static string Decrypt(string cipher)
+        {
+            return CustomEncryption.Decrypt(cipher, Salt, Key);
         }
     }
 }

@@ -289,13 +289,15 @@ namespace TORSATRA.Facade.Data
         public string Name { get; set; }
         public string ReportServerUrl { get; set; }
         public string ReportPath { get; set; }
+        /// <summary>The user the report is shown to.</summary>
+        public string UserId { get; set; }
         public IDictionary<string, string> Parameters { get; set; }
 
         public string Url
         {
             get
             {
-                return "~/Reports/ReportViewer.aspx?p=" + TORSATRA.Web.Controllers.Shared.ReportUtil.Encrypt(new TORSATRA.Web.Controllers.Shared.ReportUtil { ReportServerUrl = ReportServerUrl, ReportPath = ReportPath, ReportName = Name, Parameters = new Dictionary<string, string>(Parameters ?? new Dictionary<string, string>()) });
+                return "~/Reports/ReportViewer.aspx?p=" + TORSATRA.Web.Controllers.Shared.ReportUtil.Encrypt(new TORSATRA.Web.Controllers.Shared.ReportUtil { ReportServerUrl = ReportServerUrl, ReportPath = ReportPath, ReportName = Name, UserId = UserId, Parameters = new Dictionary<string, string>(Parameters ?? new Dictionary<string, string>()) });
             }
         }
     }

@@ -6,12 +6,11 @@ namespace TORSATRA.Web.Controllers.Shared
 {
     /// <summary>
     /// What a report link carries to the report pages: the report on the report server, its
-    /// credentials and its parameters, encrypted into one query-string value.
+    /// credentials and its parameters, encrypted into one query-string value that outlives the
+    /// session.
     /// </summary>
     public class ReportUtil
     {
-        const string Salt = "ReportUtil";
-
         public string ReportServerUrl { get; set; }
         public string ReportPath { get; set; }
         public string ReportName { get; set; }
@@ -23,12 +22,12 @@ namespace TORSATRA.Web.Controllers.Shared
 
         public static string Encrypt(ReportUtil report)
         {
-            return CustomEncryption.Encrypt(new JavaScriptSerializer().Serialize(report), Salt);
+            return Encryptor.Encrypt(new JavaScriptSerializer().Serialize(report));
         }
 
         public static ReportUtil Decrypt(string text)
         {
-            return new JavaScriptSerializer().Deserialize<ReportUtil>(CustomEncryption.Decrypt(text, Salt));
+            return new JavaScriptSerializer().Deserialize<ReportUtil>(Encryptor.Decrypt(text));
         }
     }
 }

@@ -957,9 +957,12 @@ namespace TORSATRA.Facade.Services
             this.store = store;
         }
 
+        /// <summary>The reports, for the signed-in user.</summary>
         public IEnumerable<ReportInfo> GetOtherReports()
         {
-            return store.Read(s => s.Reports);
+            var reports = store.Read(s => s.Reports);
+            reports.ForEach(x => x.UserId = HttpContext.Current.User.Identity.Name);
+            return reports;
         }
     }
 }

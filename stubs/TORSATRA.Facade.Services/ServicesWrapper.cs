@@ -12,9 +12,21 @@ using TORSATRA.FaultContracts;
 
 namespace TORSATRA.ServicesWrapper.Security
 {
-    public class SecurityFactory
+    /// <summary>The security service.</summary>
+    public interface ISecurityFacade
+    {
+        string GetCurrentDomain();
+    }
+
+    public class SecurityFactory : ISecurityFacade
     {
         public static SecurityFactory InstanceWindows { get; } = new SecurityFactory();
+
+        /// <summary>The same service as InstanceWindows.</summary>
+        public static ISecurityFacade Instance
+        {
+            get { return InstanceWindows; }
+        }
 
         /// <summary>The domain every id of this installation is rooted in.</summary>
         public string GetCurrentDomain()

@@ -22,7 +22,7 @@ namespace TORSATRA.Web.Reports
         protected HyperLink homeLink;
         protected HyperLink HyperLink1;
         protected HtmlGenericControl reportName;
-        protected ReportViewer ReportViewerControl;
+        protected Microsoft.Reporting.WebForms.ReportViewer ReportViewerControl;
         protected ScriptManager scriptM;
         protected HyperLink facilityHomeLink;
         protected HyperLink iconsHomeLink;
@@ -151,7 +151,7 @@ namespace TORSATRA.Web.Reports
         protected void OnError(string message)
         {
             Session["ReportsErrorMsg"] = message;
-            Response.Redirect("ReportError.aspx");
+            Response.Redirect("~/Reporting/ReportError.aspx");
         }
 
         protected void ReportViewerControl_ReportError(object sender, ReportErrorEventArgs e)

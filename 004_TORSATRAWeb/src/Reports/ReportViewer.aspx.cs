@@ -317,7 +317,7 @@ namespace TORSATRA.Web.Reports
             try
             {
                 Session["ReportsErrorMsg"] = message;
-                Response.Redirect("ReportError.aspx");
+                Response.Redirect("~/Reporting/ReportError.aspx");
             }
             finally
             {

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Web;
 using System.Web.Hosting;
 using MinoTia.HL7.ITS;
@@ -72,30 +70,6 @@ namespace TORSATRA.Utils
                 Directory.CreateDirectory(folder);
                 File.WriteAllBytes(file, Convert.FromBase64String(imageBytes));
             }
-        }
-    }
-
-    /// <summary>
-    /// Passwords kept in the settings, encrypted with the EncryptorKey setting, so they are read
-    /// again after a restart.
-    /// </summary>
-    public static class Encryptor
-    {
-        const string Salt = "Encryptor";
-
-        static byte[] Key
-        {
-            get { return Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["EncryptorKey"]); }
-        }
-
-        public static string Encrypt(string plain)
-        {
-            return CustomEncryption.Encrypt(plain, Salt, Key);
-        }
-
-        public static string Decrypt(string cipher)
-        {
-            return CustomEncryption.Decrypt(cipher, Salt, Key);
         }
     }
 

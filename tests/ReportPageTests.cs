@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using TORSATRA.Web.Controllers.Shared;
+using Xunit;
+
+namespace TORSATRA.Tests
+{
+    /// <summary>
+    /// The report pages over the report server's stand-in (its definitions under ReportServer/):
+    /// the viewer of the national and regional page's link, the evacuation report with its prompt,
+    /// the error page, and the reports service.
+    /// </summary>
+    [Collection("web")]
+    public class ReportPageTests
+    {
+        readonly Browser browser;
+
+        public ReportPageTests(WebApp app)
+        {
+            browser = new Browser(app);
+            Assert.Equal(HttpStatusCode.Found, browser.SignIn().StatusCode);
+        }
+
+        /// <summary>A report link as the application makes them (with its key, in the tests' settings).</summary>
+        static string Link(string page, string path, Dictionary<string, string> parameters)
+        {
+            return "Reports/" + page + "?" + ReportUtil.Encrypt(new ReportUtil { ReportServerUrl = "http://localhost/ReportServer", ReportPath = path, ReportName = "Evacuation", UserId = "admin", Parameters = parameters });
+        }
+
+        [Fact]
+        public void The_national_views_report_link_shows_the_report_with_its_parameters_and_return_link()
+        {
+            browser.Open("NationalAndRegional");
+            var report = browser.Open(browser.Link("Bed Availability Status Report"));
+            Assert.Contains("<h2 id=\"reportName\">Bed Availability Status Report</h2>", report);
+            Assert.Contains("<h3>/TORSATRA/BedAvailabilityStatusReport</h3>", report);
+            Assert.Contains("<tr><td>UserID</td><td>admin</td></tr>", report);
+            Assert.Contains("<tr><td>Title</td><td>Bed Availability Status Report</td></tr>", report);
+            Assert.Contains("<tr><td>ApplicationURL</td><td>http://127.0.0.1:18080</td></tr>", report);
+            Assert.Contains("NationalAndRegional\">Return to the national and regional page</a>", report);
+        }
+
+        [Fact]
+        public void The_evacuation_report_reloads_with_the_title_of_the_division_and_type_submitted()
+        {
+            var link = Link("EvacuationPatientReportViewer.aspx", "/TORSATRA/EvacuationPatientReport", new Dictionary<string, string>
+            {
+                { "ReturnPath", "/SiteOptions" }, { "ReturnText", "Site options" }, { "Title", "Evacuation" }, { "PageTitle", "Evacuation" }, { "FacilityCode", "HQ" },
+            });
+            Assert.Contains("<select name=\"ReportViewerControl$ReportType\">", browser.Open(link));
+            var reloaded = browser.Submit(link, browser.Form("form1", "ReportViewerControl$DivisionId=div-hq-2", "ReportViewerControl$ReportType=Manifest", "ReportViewerControl$view=1"));
+            Assert.Contains("<h2 id=\"reportName\">HQ Manifest report for Outpatients</h2>", reloaded);
+            Assert.Contains("<tr><td>DIVISION_NAME</td><td>Outpatients</td></tr>", reloaded);
+        }
+
+        [Fact]
+        public void A_report_the_server_does_not_have_lands_on_the_error_page_once()
+        {
+            var error = browser.Open(Link("ReportViewer.aspx", "/TORSATRA/NoSuchReport", new Dictionary<string, string> { { "ReturnPath", "/" }, { "ReturnText", "Home" }, { "Title", "None" } }));
+            Assert.Contains("rsItemNotFound\tThe item '/TORSATRA/NoSuchReport' cannot be found.", error);
+            Assert.DoesNotContain("rsItemNotFound", browser.Open("Reporting/ReportError.aspx"));
+        }
+
+        [Fact]
+        public void The_reports_service_answers_for_a_report_it_does_not_have()
+        {
+            var answer = browser.Send(HttpMethod.Post, "api/Reports/GetParameters?clientID=c1", new StringContent("{\"Report\":\"Billing.trdx\"}", Encoding.UTF8, "application/json"));
+            Assert.Equal(HttpStatusCode.NotFound, answer.StatusCode);
+            Assert.Contains("The report 'Billing.trdx' was not found.", browser.Text(answer));
+        }
+    }
+}
