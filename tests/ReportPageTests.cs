@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using TORSATRA.Web.Controllers;
 using TORSATRA.Web.Controllers.Shared;
 using Xunit;
 
@@ -15,10 +17,12 @@ namespace TORSATRA.Tests
     [Collection("web")]
     public class ReportPageTests
     {
+        readonly WebApp app;
         readonly Browser browser;
 
         public ReportPageTests(WebApp app)
         {
+            this.app = app;
             browser = new Browser(app);
             Assert.Equal(HttpStatusCode.Found, browser.SignIn().StatusCode);
         }
@@ -61,6 +65,43 @@ namespace TORSATRA.Tests
             var error = browser.Open(Link("ReportViewer.aspx", "/TORSATRA/NoSuchReport", new Dictionary<string, string> { { "ReturnPath", "/" }, { "ReturnText", "Home" }, { "Title", "None" } }));
             Assert.Contains("rsItemNotFound\tThe item '/TORSATRA/NoSuchReport' cannot be found.", error);
             Assert.DoesNotContain("rsItemNotFound", browser.Open("Reporting/ReportError.aspx"));
+        }
+
+        /// <summary>The local report page of that kind, for clerk (whose stored profile carries its salt), with a token as the code makes it.</summary>
+        static string Local(Browser clerk, string kind, params string[] parameters)
+        {
+            var token = BaseController.EncryptQueryString(parameters.Select(p => p.Substring(0, p.IndexOf('='))).ToArray(), parameters.Select(p => p.Substring(p.IndexOf('=') + 1)).ToArray(), "clerk:report-links");
+            return clerk.Open("Reporting/LocalReportViewer.aspx?" + token + "*" + kind);
+        }
+
+        [Fact]
+        public void The_local_reports_show_the_rows_their_choices_imply()
+        {
+            var clerk = new Browser(app);
+            Assert.Equal(HttpStatusCode.Found, clerk.SignIn("clerk", "Clerk@123").StatusCode);
+            Assert.DoesNotContain("report-data", clerk.Open("Reporting/LocalReportViewer.aspx"));
+            Assert.Contains("TORSATRA home</a>", clerk.Page);
+
+            string[] whiteboard = { "genderColorCode=Yes", "displayPTCode=Code", "sortBy=Staff/Attending (ascending)", "displayStaffAttending=Staff", "facilityCode=HQ" };
+            var all = Local(clerk, "ww", whiteboard.Concat(new[] { "divisionId=" + System.Guid.Empty }).ToArray());
+            Assert.Contains("<td>WARD 1 GENERAL</td><td>1-C</td><td>S6666</td><td>Male</td><td>Blue</td><td>Nurse Mala</td>", all);
+            Assert.Matches("<td>1-C</td>.*<td>Isolation</td></tr>", all);
+            var outpatients = Local(clerk, "ww", whiteboard.Concat(new[] { "divisionId=div-hq-2" }).ToArray());
+            Assert.Contains("<td>2-A</td><td>S1234</td><td>Female</td><td>Pink</td><td>Nurse Kumari</td>", outpatients);
+            Assert.DoesNotContain("<td>1-C</td>", outpatients);
+
+            var diabetes = Local(clerk, "bs", "displayFields=Presenting Problem*Room/Bed Assigned", "filterFields=Presenting Problem*Diab", "filterPatientName=", "filterGender=");
+            Assert.Contains("<td>Silva, Anoma</td><td>Female</td>", diabetes);
+            Assert.Contains("<td>Diabetes</td>", diabetes);
+            Assert.DoesNotContain("Senaratne", diabetes);
+
+            var occupied = Local(clerk, "wo", "divisionId=c3d5e7f9-2a4b-4c6d-8e0f-1a3b5c7d9e2f", "bedStatusCode=OCCUPIED");
+            Assert.Contains("<td>1-C</td>", occupied);
+            Assert.DoesNotContain("<td>1-A</td>", occupied);
+
+            Assert.Contains("<td>ICU full</td>", Local(clerk, "fd", "currentButton=Current Diversions"));
+            Assert.DoesNotContain("<td>Flooding</td>", clerk.Page);
+            Assert.Contains("<td>Flooding</td>", Local(clerk, "fd", "currentButton=All Diversions"));
         }
 
         [Fact]

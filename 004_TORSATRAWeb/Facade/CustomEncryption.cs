@@ -7,13 +7,11 @@ using System.Text;
 namespace TORSATRA.Utils
 {
     /// <summary>
-    /// Encrypts link parameters with a per-user salt, so a link works only in the session that
-    /// made it. The text is hexadecimal, which routing and URLs leave as it is.
+    /// Encrypts link parameters with a per-user salt (and the EncryptorKey setting), so a link works
+    /// only for the salt that made it. The text is hexadecimal, which routing and URLs leave as it is.
     /// </summary>
     public static class CustomEncryption
     {
-        static readonly byte[] secret = Guid.NewGuid().ToByteArray();
-
         public static string GetRandomSalt(string userName)
         {
             var bytes = new byte[16];
@@ -26,12 +24,12 @@ namespace TORSATRA.Utils
 
         public static string Encrypt(string plain, string salt)
         {
-            return Encrypt(plain, salt, secret);
+            return Encrypt(plain, salt, Encryptor.Key);
         }
 
         public static string Decrypt(string cipher, string salt)
         {
-            return Decrypt(cipher, salt, secret);
+            return Decrypt(cipher, salt, Encryptor.Key);
         }
 
         /// <summary>With the caller's key, for text that must be read again after a restart.</summary>
@@ -83,7 +81,7 @@ namespace TORSATRA.Utils
     {
         const string Salt = "Encryptor";
 
-        static byte[] Key
+        internal static byte[] Key
         {
             get { return Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["EncryptorKey"]); }
         }

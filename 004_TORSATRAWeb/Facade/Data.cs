@@ -146,6 +146,81 @@ namespace TORSATRA.Facade.Data
     }
 
     /// <summary>
+    /// A bed as the whiteboards and occupancy reports show it: its state, and its patient with the
+    /// lengths of stay (empty texts for an empty bed).
+    /// </summary>
+    public class BedInfo
+    {
+        public II BedId { get; set; }
+        public II PatientId { get; set; }
+        public string BedName { get; set; }
+        public string WardName { get; set; }
+        public IList<Division> DivisionList { get; set; }
+        public string PatientLastName { get; set; }
+        public string PatientGender { get; set; }
+        public string DisplayPatientGender { get; set; }
+        public string SSN { get; set; }
+        public CD PatientTreatingSpecialty { get; set; }
+        public string Staff { get; set; }
+        public string Attending { get; set; }
+        public TimeSpan LosAdmin { get; set; }
+        public TimeSpan LosWard { get; set; }
+        public string WaitingListInfo { get; set; }
+        public string Comment { get; set; }
+        public string Reason { get; set; }
+        public string BedAvailabilityStatusCode { get; set; }
+        public string DischargeStatusCode { get; set; }
+        public string BedCleaningStatusCode { get; set; }
+        public string LevelOfCareCode { get; set; }
+        public int LevelOfCareDays { get; set; }
+        public bool HasMultipleComments { get; set; }
+        public bool HasMultipleDivisionsAssigned { get; set; }
+        public bool IsBedHold { get; set; }
+        public IEnumerable<int> IconFlagIdsOfBedList { get; set; }
+        public IEnumerable<int> IconFlagIdsOfPatientList { get; set; }
+        public IEnumerable<int> IconFlagFacilityIdsOfPatientList { get; set; }
+        public IEnumerable<int> IconFlagFacilityIdsOfBedList { get; set; }
+    }
+
+    /// <summary>
+    /// A patient's stay on the bed-status list, with the columns that a bed-status filter names.
+    /// </summary>
+    public class BedStatusInfo
+    {
+        public string PatientName { get; set; }
+        public string Gender { get; set; }
+        public DateTime? EnteredDate { get; set; }
+        public DateTime? RequestedDate { get; set; }
+        public DateTime? RemovedDate { get; set; }
+        public string WaitingAreaCode { get; set; }
+        public string ServiceReceivingFeeCode { get; set; }
+        public string ContractFeeCode { get; set; }
+        public string ReasonUsingFeeCode { get; set; }
+        public string FeeDispositionCode { get; set; }
+        public string AuthorizedFeeCode { get; set; }
+        public bool InHouse { get; set; }
+        public DateTime? BedRequestedDate { get; set; }
+        public DateTime? BedAssignedDate { get; set; }
+        public string FeeComments { get; set; }
+        public string PresentingProblem { get; set; }
+        public string BedAssignedUid { get; set; }
+        public string TypeOfBedWard { get; set; }
+    }
+
+    /// <summary>
+    /// A time a facility turns patients of a kind away, from its start to its end.
+    /// </summary>
+    public class Diversion
+    {
+        public II Id { get; set; }
+        public string Type { get; set; }
+        public string Comment { get; set; }
+        public DateTime? StartDate { get; set; }
+        public DateTime? EndDate { get; set; }
+        public string EnteredBy { get; set; }
+    }
+
+    /// <summary>
     /// A bed-clean request as the EMS worklist shows it.
     /// </summary>
     public class BedCleanInfo
@@ -475,5 +550,8 @@ namespace TORSATRA.Facade.Data.Util
         VA11_EvacuationMode,
         WaitingListType,
         RegionVaFacility,
+        YesNoList,
+        DisplayStaffAttending,
+        GenderSpecific,
     }
 }

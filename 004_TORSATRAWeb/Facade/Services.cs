@@ -68,7 +68,7 @@ namespace TORSATRA.Facade
         void SaveFacility(Facility facility);
         IList<Ward> GetWardsByFacility(II facilityId);
         IList<Ward> GetWardsByDivisionId(II divisionId);
-        IList<Division> GetDivisions(II facilityId);
+        List<Division> GetDivisions(II facilityId);
         Division GetDivisionById(II id);
         VistaSite GetVistaSite(II id);
         /// <summary>The patient of that SSN (root "SSN", extension 123-45-6789), or null.</summary>
@@ -177,6 +177,16 @@ namespace TORSATRA.Facade
         BedUnavailable GetBedUnavailable(II bedId, II facilityId);
         void InsertBedUnavailableHistory(BedUnavailableHistory history, II facilityId);
         void UpdateBed(Bed bed);
+        /// <summary>
+        /// The beds of the wards, with their patients, of a bed status (OCCUPIED, EMPTY, an unavailable
+        /// type; all for none), in ward and bed order or by the whiteboard's sort choice.
+        /// </summary>
+        IList<BedInfo> GetBedOccupancy(List<Ward> wards, II divisionId, Facility facility, CD bedStatus, bool forWhiteboard, string sortBy);
+        /// <summary>
+        /// The facility's bed-status rows that the filter (a SQL WHERE clause over the BED_STATUS columns,
+        /// or empty) keeps.
+        /// </summary>
+        IList<BedStatusInfo> GetBedStatus(II facilityId, string filter);
     }
 
     /// <summary>The icons of the whiteboards and bed boards, as each facility configures them.</summary>
@@ -191,6 +201,8 @@ namespace TORSATRA.Facade
         IconDetail GetIconDetail(int iconId, Facility facility);
         void CreateIconDetail(IconDetail detail);
         void UpdateIconDetail(IconDetail detail);
+        /// <summary>All the icons, with the facility's own names, states and order.</summary>
+        IEnumerable<IconInfo> GetAllIconsByFacility(Guid facilityId);
     }
 
     /// <summary>The VistA integration: connections, on-demand fetches and the job log.</summary>
@@ -206,6 +218,12 @@ namespace TORSATRA.Facade
         /// of them, each with the total count.
         /// </summary>
         IEnumerable<JobLogInfo> FilterLogData(IList<string> vistaIds, IList<DataRetrievalMethod> methods, IList<VistaDataType> dataTypes, DateTime start, DateTime? end, IList<JobStatus> statuses, PagingContext paging, bool isLastOccurrence);
+    }
+
+    /// <summary>The facilities' diversions.</summary>
+    public interface IDiversionFacade
+    {
+        IEnumerable<Diversion> GetDiversions(II facilityId);
     }
 
     /// <summary>The reports of the report server.</summary>

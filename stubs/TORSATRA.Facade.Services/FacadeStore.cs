@@ -53,6 +53,12 @@ namespace TORSATRA.Facade.Services
         public Dictionary<string, bool> Evacuations { get; set; }
         /// <summary>The patients admitted in each ward, by its id; each patient by its id.</summary>
         public Dictionary<string, List<EvacuationPatient>> Admissions { get; set; }
+        /// <summary>The patients in beds; each one's bed and patient by their ids.</summary>
+        public List<BedOccupant> Occupants { get; set; }
+        /// <summary>The bed-status rows of each facility, by its id.</summary>
+        public Dictionary<string, List<BedStatusInfo>> BedStatus { get; set; }
+        /// <summary>The diversions of each facility, by its id.</summary>
+        public Dictionary<string, List<Diversion>> Diversions { get; set; }
         /// <summary>The bed-clean requests; each request's ward by its id.</summary>
         public List<BedClean> BedCleans { get; set; }
         public List<ReportInfo> Reports { get; set; }
@@ -202,6 +208,19 @@ namespace TORSATRA.Facade.Services
         {
             return left != null && right != null && string.Equals(left.extension, right.extension, StringComparison.OrdinalIgnoreCase);
         }
+    }
+
+    /// <summary>A patient in a bed, since when in the hospital and on the ward, with the staff and icons.</summary>
+    public class BedOccupant
+    {
+        public II BedId { get; set; }
+        public II PatientId { get; set; }
+        public DateTime AdmissionDate { get; set; }
+        public DateTime WardAdmissionDate { get; set; }
+        public string Staff { get; set; }
+        public string Attending { get; set; }
+        public CD TreatingSpecialty { get; set; }
+        public List<int> IconIds { get; set; }
     }
 
     /// <summary>A time zone kept as its system id.</summary>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Data.SQLite;
 using System.Linq;
 using System.ServiceModel;
 using System.Web;
@@ -31,8 +32,8 @@ namespace TORSATRA.Facade.Services
 
         /// <summary>
         /// The signed-in user's stored profile, or a copy of the default profile under the user's
-        /// name, with the session's salt; kept in the session so every call of the session gets the
-        /// same object.
+        /// name, with its salt (the stored one, or a new one for the session); kept in the session so
+        /// every call of the session gets the same object.
         /// </summary>
         public User GetProfile()
         {
@@ -47,7 +48,7 @@ namespace TORSATRA.Facade.Services
             if (profile == null || profile.UserName != userName)
             {
                 profile = store.Read(s => s.FullProfile(userName));
-                profile.Salt = CustomEncryption.GetRandomSalt(userName);
+                profile.Salt = profile.Salt ?? CustomEncryption.GetRandomSalt(userName);
                 if (session != null)
                 {
                     session[SessionKey] = profile;
@@ -306,7 +307,7 @@ namespace TORSATRA.Facade.Services
             return store.Read(s => s.Wards.Values.SelectMany(x => x).Where(x => x.DivisionList.Any(d => FacadeStore.Same(d.Id, divisionId))).ToList());
         }
 
-        public IList<Division> GetDivisions(II facilityId)
+        public List<Division> GetDivisions(II facilityId)
         {
             return store.Read(s => FacadeStore.ById(s.Divisions, facilityId));
         }
@@ -760,6 +761,97 @@ namespace TORSATRA.Facade.Services
             });
         }
 
+        public IList<BedInfo> GetBedOccupancy(List<Ward> wards, II divisionId, Facility facility, CD bedStatus, bool forWhiteboard, string sortBy)
+        {
+            var now = DateTime.UtcNow;
+            var beds = store.Read(s => wards.SelectMany(w => FacadeStore.ById(s.Beds, w.Id).Select(b =>
+            {
+                var occupant = s.Occupants.FirstOrDefault(x => FacadeStore.Same(x.BedId, b.Id));
+                var patient = occupant == null ? null : s.Patients.First(x => FacadeStore.Same(x.Id, occupant.PatientId));
+                var unavailable = s.BedUnavailables.FirstOrDefault(x => FacadeStore.Same(x.Bed.Id, b.Id) && x.CanceledDate == null);
+                var comments = b.CommentList.Where(x => !string.IsNullOrEmpty(x.Comment)).ToList();
+                return new BedInfo
+                {
+                    BedId = b.Id,
+                    BedName = b.Name,
+                    WardName = w.Name,
+                    DivisionList = w.DivisionList.Select(d => s.Divisions.Values.SelectMany(x => x).First(x => FacadeStore.Same(x.Id, d.Id))).ToList(),
+                    PatientId = patient == null ? new II() : patient.Id,
+                    PatientLastName = patient == null ? string.Empty : patient.LastName,
+                    PatientGender = patient == null || patient.Gender == null ? null : patient.Gender.displayName,
+                    DisplayPatientGender = patient == null || patient.Gender == null ? null : patient.Gender.code,
+                    SSN = patient == null ? string.Empty : patient.SSN.extension,
+                    PatientTreatingSpecialty = occupant == null ? null : occupant.TreatingSpecialty,
+                    Staff = occupant == null ? null : occupant.Staff,
+                    Attending = occupant == null ? null : occupant.Attending,
+                    LosAdmin = occupant == null ? TimeSpan.Zero : now - occupant.AdmissionDate,
+                    LosWard = occupant == null ? TimeSpan.Zero : now - occupant.WardAdmissionDate,
+                    Comment = comments.Select(x => x.Comment).FirstOrDefault(),
+                    HasMultipleComments = comments.Count > 1,
+                    HasMultipleDivisionsAssigned = w.DivisionList.Count > 1,
+                    Reason = unavailable == null ? null : unavailable.Reason.displayName,
+                    BedAvailabilityStatusCode = unavailable == null ? null : unavailable.Type.code,
+                    BedCleaningStatusCode = s.BedCleans.Any(x => FacadeStore.Same(x.Bed.Id, b.Id) && x.CompletedDate == null) ? "BED_CLEAN_PENDING" : null,
+                    IconFlagIdsOfPatientList = occupant == null ? new List<int>() : occupant.IconIds,
+                    IconFlagIdsOfBedList = new List<int>(),
+                    IconFlagFacilityIdsOfPatientList = new List<int>(),
+                    IconFlagFacilityIdsOfBedList = new List<int>(),
+                };
+            })).ToList());
+            var code = bedStatus == null ? null : bedStatus.code;
+            beds = beds.Where(x => string.IsNullOrEmpty(code) || code == "ALL" || (code == "OCCUPIED" ? x.SSN != string.Empty : code == "EMPTY" ? x.SSN == string.Empty : x.BedAvailabilityStatusCode == code)).ToList();
+            Func<BedInfo, string> key = x => x.WardName + " " + x.BedName;
+            if (sortBy != null && sortBy.StartsWith("Staff"))
+            {
+                key = x => x.Staff;
+            }
+            else if (sortBy != null && sortBy.StartsWith("Attending"))
+            {
+                key = x => x.Attending;
+            }
+            return (sortBy != null && sortBy.Contains("descending") ? beds.OrderByDescending(key) : beds.OrderBy(key)).ToList();
+        }
+
+        public IList<BedStatusInfo> GetBedStatus(II facilityId, string filter)
+        {
+            var rows = store.Read(s => FacadeStore.ById(s.BedStatus, facilityId));
+            var columns = new[] { "ENTERED_DATE", "REQUESTED_DATE", "REMOVED_DATE", "WAITING_AREA_CODE", "SERVICE_RECEIVING_FEE_CODE", "CONTRACT_FEE_CODE", "REASON_USING_FEE_CODE",
+                "FEE_DISPOSITION_CODE", "AUTHORIZED_FEE_CODE", "IN_HOUSE", "BED_REQUESTED_DATE", "BED_ASSIGNED_DATE", "FEE_COMMENTS", "PRESENTING_PROBLEM", "BED_ASSIGNED_UID", "TYPE_OF_BED_WARD" };
+            using (var connection = new SQLiteConnection("data source=:memory:"))
+            {
+                connection.Open();
+                new SQLiteCommand("CREATE TABLE BED_STATUS (ROW INTEGER, " + string.Join(", ", columns) + ")", connection).ExecuteNonQuery();
+                for (var i = 0; i < rows.Count; i++)
+                {
+                    var row = rows[i];
+                    var insert = new SQLiteCommand("INSERT INTO BED_STATUS VALUES (@ROW, " + string.Join(", ", columns.Select(c => "@" + c)) + ")", connection);
+                    object[] values = { i, Date(row.EnteredDate), Date(row.RequestedDate), Date(row.RemovedDate), row.WaitingAreaCode, row.ServiceReceivingFeeCode, row.ContractFeeCode, row.ReasonUsingFeeCode,
+                        row.FeeDispositionCode, row.AuthorizedFeeCode, row.InHouse ? 1 : 0, Date(row.BedRequestedDate), Date(row.BedAssignedDate), row.FeeComments, row.PresentingProblem, row.BedAssignedUid, row.TypeOfBedWard };
+                    insert.Parameters.AddWithValue("@ROW", values[0]);
+                    for (var c = 0; c < columns.Length; c++)
+                    {
+                        insert.Parameters.AddWithValue("@" + columns[c], values[c + 1] ?? DBNull.Value);
+                    }
+                    insert.ExecuteNonQuery();
+                }
+                var kept = new List<BedStatusInfo>();
+                using (var reader = new SQLiteCommand("SELECT ROW FROM BED_STATUS " + filter + " ORDER BY ROW", connection).ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        kept.Add(rows[reader.GetInt32(0)]);
+                    }
+                }
+                return kept;
+            }
+        }
+
+        /// <summary>A date as the filter's literals write it, so BETWEEN compares it as text.</summary>
+        static string Date(DateTime? value)
+        {
+            return value == null ? null : value.Value.ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
         /// <summary>There is no mail server here: the notification is traced.</summary>
         public void SendCleanDirtyBedNotifications(BedClean bedClean)
         {
@@ -785,6 +877,12 @@ namespace TORSATRA.Facade.Services
         {
             var facility = new II(null, facilityId.ToString());
             return store.Read(s => s.Icons.Where(x => x.Group == SiteConfigurable).Select(x => AtFacility(s, x, facility)).OrderBy(x => x.OrderIndex).ToList());
+        }
+
+        public IEnumerable<IconInfo> GetAllIconsByFacility(Guid facilityId)
+        {
+            var facility = new II(null, facilityId.ToString());
+            return store.Read(s => s.Icons.Select(x => AtFacility(s, x, facility)).ToList());
         }
 
         public IconInfo GetIconByCode(string code)
@@ -945,6 +1043,21 @@ namespace TORSATRA.Facade.Services
                 }
                 return page;
             });
+        }
+    }
+
+    public class DiversionService : IDiversionFacade
+    {
+        readonly FacadeStore store;
+
+        public DiversionService(FacadeStore store)
+        {
+            this.store = store;
+        }
+
+        public IEnumerable<Diversion> GetDiversions(II facilityId)
+        {
+            return store.Read(s => FacadeStore.ById(s.Diversions, facilityId));
         }
     }
 

@@ -18,5 +18,6 @@ namespace TORSATRA.Facade
         public static IIconFacade IconInterface { get; } = new IconService(FacadeStore.Current);
         public static IBedFacade BedInterface { get; } = new BedService(FacadeStore.Current);
         public static IVistAIntegrationFacade VistAIntegrationInterface { get; } = new VistAIntegrationService(FacadeStore.Current);
+        public static IDiversionFacade DiversionInterface { get; } = new DiversionService(FacadeStore.Current);
     }
 }

@@ -16,7 +16,6 @@ using System.Text;
 using TORSATRA.Web.App_GlobalResource;
 using System.Linq;
 using System.Reflection;
-using TORSATRA.Facade.Service;
 using TORSATRA.Web.Controllers;
 using MinoTia.HL7.ITS;
 using Tracing = MinoTia.Tracing;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Web;
@@ -61,6 +63,26 @@ namespace TORSATRA.Utils
             return VirtualPathUtility.ToAbsolute(ImageFolder);
         }
 
+        /// <summary>The images (base64) side by side in one PNG, on their top edge.</summary>
+        public static byte[] MergeMultipleImages(List<string> imageBytes)
+        {
+            var images = imageBytes.Select(x => new Bitmap(new MemoryStream(Convert.FromBase64String(x)))).ToList();
+            using (var merged = new Bitmap(Math.Max(1, images.Sum(x => x.Width)), Math.Max(1, images.Select(x => x.Height).DefaultIfEmpty(1).Max())))
+            using (var graphics = Graphics.FromImage(merged))
+            using (var output = new MemoryStream())
+            {
+                var left = 0;
+                foreach (var image in images)
+                {
+                    graphics.DrawImage(image, left, 0, image.Width, image.Height);
+                    left += image.Width;
+                    image.Dispose();
+                }
+                merged.Save(output, ImageFormat.Png);
+                return output.ToArray();
+            }
+        }
+
         public static void GetImageFromByteArray(string imageBytes, string fileName)
         {
             var folder = HostingEnvironment.MapPath(ImageFolder);
@@ -86,6 +108,15 @@ namespace TORSATRA.Utils
                 return left.CompareTo(right);
             }
             return string.Compare(x, y, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    public static class TimeSpanExtensions
+    {
+        /// <summary>A length of stay as days, hours and minutes ("3d 04:05").</summary>
+        public static string ElapsedTime(this TimeSpan time)
+        {
+            return string.Format("{0}d {1:00}:{2:00}", (int)time.TotalDays, time.Hours, time.Minutes);
         }
     }
 
