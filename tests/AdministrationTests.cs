@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -13,6 +14,7 @@ namespace TORSATRA.Tests
     public class AdministrationTests
     {
         const string Galle = "8b3c4d5e-6f7a-4b2c-9d3e-4f5a6b7c8d9e";
+        const string HeadOffice = "6f1c2a9e-3b4d-4e5f-8a7b-1c2d3e4f5a6b";
         readonly Browser browser;
 
         public AdministrationTests(WebApp app)
@@ -60,6 +62,19 @@ namespace TORSATRA.Tests
             Assert.Contains("<option selected=\"selected\" value=\"region-2\">", saved);
             Assert.Contains("<option selected=\"selected\" value=\"" + Galle + "\">GAL - ", saved);
             Assert.Matches("GALLE \\(502, GAL\\)(.|\\n)*?checked(.|\\n)*?checked", saved);
+        }
+
+        [Fact]
+        public void A_saved_default_profile_is_the_profile_of_a_user_without_one()
+        {
+            Func<string, string[]> profile = supervisor => Profile().Select(f => f.Replace("jsilva", "Default").Replace("EMSSupervisorUser.code=No", "EMSSupervisorUser.code=" + supervisor)
+                .Replace("region-2", "region-1").Replace("visn-3", "visn-1").Replace(Galle, HeadOffice)).ToArray();
+            browser.Open("Admin/AddEditUser");
+            Assert.Contains("The profile of Default was saved.", browser.Submit("Admin/AddEditUser", profile("Yes")));
+            browser.Open("Admin/SelectUser");
+            Assert.Contains("name=\"Data.EMSSupervisorUser.code\"><option selected=\"selected\" value=\"Yes\">", browser.Submit("Admin/SelectUser", "SelectedUserId=sales"));
+            browser.Open("Admin/AddEditUser");
+            browser.Submit("Admin/AddEditUser", profile("No"));
         }
 
         [Fact]

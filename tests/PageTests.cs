@@ -75,6 +75,26 @@ namespace TORSATRA.Tests
         }
 
         [Fact]
+        public void A_pages_own_form_is_accepted_on_the_first_page_after_sign_in()
+        {
+            var browser = SignedIn();
+            browser.Open("AdminWaitingArea");
+            Assert.Contains("You did not enter a waiting area.", browser.Submit("AdminWaitingArea", "WaitingAreaName="));
+        }
+
+        [Fact]
+        public void A_log_off_takes_the_session_out_of_its_visns_sign_in_count()
+        {
+            var admin = SignedIn();
+            Func<int> visn1 = () => int.Parse(Regex.Match(admin.Open("NationalAndRegional"), "<td>VISN 1</td><td>([0-9]+)</td>").Groups[1].Value);
+            var clerk = new Browser(app);
+            clerk.SignIn("clerk", "Clerk@123");
+            var signedIn = visn1();
+            clerk.Open("Account/LogOff");
+            Assert.Equal(signedIn - 1, visn1());
+        }
+
+        [Fact]
         public void A_user_without_read_access_at_the_facility_gets_the_permission_page()
         {
             app.Scalar("TORSATRAMaster", "INSERT INTO User (Id, UserName, PasswordHash, EmailConfirmed, PhoneNumberConfirmed, TwoFactorEnabled, LockoutEnabled, AccessFailedCount) " +

@@ -65,6 +65,9 @@ namespace TORSATRA.Tests
             var error = browser.Open(Link("ReportViewer.aspx", "/TORSATRA/NoSuchReport", new Dictionary<string, string> { { "ReturnPath", "/" }, { "ReturnText", "Home" }, { "Title", "None" } }));
             Assert.Contains("rsItemNotFound\tThe item '/TORSATRA/NoSuchReport' cannot be found.", error);
             Assert.DoesNotContain("rsItemNotFound", browser.Open("Reporting/ReportError.aspx"));
+            // with no link, no report and no error
+            Assert.Contains("Icon legend</a>", browser.Open("Reports/ReportViewer.aspx"));
+            Assert.Contains("Icon legend</a>", browser.Open("Reports/EvacuationPatientReportViewer.aspx"));
         }
 
         /// <summary>The local report page of that kind, for clerk (whose stored profile carries its salt), with a token as the code makes it.</summary>
@@ -80,7 +83,7 @@ namespace TORSATRA.Tests
             var clerk = new Browser(app);
             Assert.Equal(HttpStatusCode.Found, clerk.SignIn("clerk", "Clerk@123").StatusCode);
             Assert.DoesNotContain("report-data", clerk.Open("Reporting/LocalReportViewer.aspx"));
-            Assert.Contains("TORSATRA home</a>", clerk.Page);
+            Assert.Contains("Icon legend</a>", clerk.Page);
 
             string[] whiteboard = { "genderColorCode=Yes", "displayPTCode=Code", "sortBy=Staff/Attending (ascending)", "displayStaffAttending=Staff", "facilityCode=HQ" };
             var all = Local(clerk, "ww", whiteboard.Concat(new[] { "divisionId=" + System.Guid.Empty }).ToArray());

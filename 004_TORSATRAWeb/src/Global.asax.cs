@@ -32,6 +32,14 @@ namespace TORSATRA.Web
         }
 
         /// <summary>
+        /// A session abandoned (log off) or timed out.
+        /// </summary>
+        protected void Session_End(object sender, EventArgs e)
+        {
+            SessionEnd(Session);
+        }
+
+        /// <summary>
         /// The Forms ticket carries the user's id, chosen company and role names (see
         /// AccountController); the request's principal gets them as claims, so GetUserId() and
         /// [Authorize(Roles = ...)] work.

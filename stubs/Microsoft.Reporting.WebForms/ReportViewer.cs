@@ -2,7 +2,7 @@
 // A report is its definition (RDL): a server report's lies under ReportServer/ beside this assembly
 // by its path, a local report's at its file path. The viewer renders, as plain HTML, the report's
 // path, a prompt for its visible parameters, the parameters set and a local report's data sources'
-// rows; a report without a definition raises ReportError.
+// rows; a report without a definition raises ReportError, and a viewer with no report shows nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,7 +76,7 @@ namespace Microsoft.Reporting.WebForms
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            if (Report.Definition == null)
+            if (Report.Definition == null && !string.IsNullOrEmpty(Report.Name))
             {
                 var args = new ReportErrorEventArgs(new Exception("An error occurred during report processing.",
                     new ReportServerException("The report " + Report.Name + " cannot be processed.", "rsItemNotFound", new FileNotFoundException("The report definition " + Report.Name + " was not found."))));
@@ -92,6 +92,10 @@ namespace Microsoft.Reporting.WebForms
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
+            if (string.IsNullOrEmpty(Report.Name))
+            {
+                return;
+            }
             writer.Write("<h3>" + HttpUtility.HtmlEncode(Report.Name) + "</h3>");
             if (error != null || Report.Definition == null)
             {

@@ -166,15 +166,15 @@ namespace TORSATRA.Facade.Services
         }
 
         /// <summary>
-        /// A copy of the user's saved profile, or of the default profile under the user's name; its
-        /// places are those of its facility.
+        /// A copy of the user's saved profile, or of the default profile (as last saved) under the
+        /// user's name; its places are those of its facility.
         /// </summary>
         public User FullProfile(string userName)
         {
             var profile = Copy(Profiles.FirstOrDefault(x => string.Equals(x.UserName, userName, StringComparison.OrdinalIgnoreCase)));
             if (profile == null)
             {
-                profile = Copy(DefaultProfile);
+                profile = Copy(Profiles.FirstOrDefault(x => string.Equals(x.UserName, DefaultProfile.UserName, StringComparison.OrdinalIgnoreCase)) ?? DefaultProfile);
                 profile.Id = new II(Domain, userName);
                 profile.UserName = userName;
             }

@@ -1033,7 +1033,8 @@ namespace TORSATRA.Web.Controllers
                 user.Salt = CustomEncryption.GetRandomSalt(user.UserName);
             var serializer = new AntiForgeryDataSerializer();
             string cookieName = AntiForgeryData.GetAntiForgeryTokenName(context.Request.ApplicationPath);
-            HttpCookie cookie = context.Request.Cookies[cookieName];
+            // A cookie already set by this response is the one every field of the response must match.
+            HttpCookie cookie = context.Response.Cookies.AllKeys.Contains(cookieName) ? context.Response.Cookies[cookieName] : context.Request.Cookies[cookieName];
             AntiForgeryData cookieToken = cookie != null && !String.IsNullOrEmpty(cookie.Value) ? serializer.Deserialize(cookie.Value) : AntiForgeryData.NewToken();
             context.Response.Cookies.Set(new HttpCookie(cookieName, serializer.Serialize(cookieToken)) { HttpOnly = true });
             var formToken = new AntiForgeryData(cookieToken) { Salt = user.Salt, Username = AntiForgeryData.GetUsername(context.User) };
