@@ -69,7 +69,7 @@ namespace TORSATRA.Tests
         {
             Func<string, string[]> profile = supervisor => Profile().Select(f => f.Replace("jsilva", "Default").Replace("EMSSupervisorUser.code=No", "EMSSupervisorUser.code=" + supervisor)
                 .Replace("region-2", "region-1").Replace("visn-3", "visn-1").Replace(Galle, HeadOffice)).ToArray();
-            browser.Open("Admin/AddEditUser");
+            browser.Open(browser.Link("The default user profile"));
             Assert.Contains("The profile of Default was saved.", browser.Submit("Admin/AddEditUser", profile("Yes")));
             browser.Open("Admin/SelectUser");
             Assert.Contains("name=\"Data.EMSSupervisorUser.code\"><option selected=\"selected\" value=\"Yes\">", browser.Submit("Admin/SelectUser", "SelectedUserId=sales"));
@@ -171,6 +171,10 @@ namespace TORSATRA.Tests
             var reset = browser.Submit("IconLibrary/ResetConfirmation", "IconId=12");
             Assert.Contains("Edit an icon: Telemetry", reset);
             Assert.Contains("name=\"IconName\" type=\"text\" value=\"\"", reset);
+            // saved active as the reset leaves it, with the icon's default texts
+            Assert.Contains("The icon Telemetry was saved.", browser.Submit("IconLibrary/Edit", icon));
+            Assert.Contains("<td>Telemetry</td>", browser.Open("IconLibrary"));
+            Assert.DoesNotContain("On a monitor", browser.Page);
         }
 
         [Fact]

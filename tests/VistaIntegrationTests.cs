@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -38,6 +39,20 @@ namespace TORSATRA.Tests
         }
 
         [Fact]
+        public void A_connection_save_keeps_the_sites_data_categories_and_the_last_one_is_removed()
+        {
+            browser.Open(browser.Link("Data categories"));
+            string[] adt = { "VistaSiteId=" + Galle, "SelectedDataType=ADT", "RetrievalMethod=MDWS", "HL7Checked=true", "SelectedSchedulerId=daytime" };
+            browser.Submit("VistaIntegration/Categories", adt.Concat(new[] { "SaveButton=1" }).ToArray());
+            browser.Open("VistaIntegration/VistASites");
+            browser.Open(browser.Link("Galle - 502"));
+            browser.Submit("VistaIntegration/VistASites", "VistaSiteId=" + Galle, "VistaOdbcConnectionString=DSN=VISTA502", "VistaSiteTimeZone=IST", "MdwsEndpointConfigKey=MdwsEndpointUrl1");
+            browser.Open("VistaIntegration/Categories");
+            Assert.Matches(">ADT</a></td>\\s*<td>MDWS</td><td>Yes</td><td>Daytime</td>", browser.Submit("VistaIntegration/Categories", "VistaSiteId=" + Galle, "SelectedDataType=ADT", "InvisibleButton=1"));
+            Assert.Matches(">ADT</a></td>\\s*<td></td><td></td><td></td>", browser.Submit("VistaIntegration/Categories", adt.Concat(new[] { "RemoveButton=1" }).ToArray()));
+        }
+
+        [Fact]
         public void A_calendar_is_added_renamed_and_deleted_and_one_in_use_is_kept()
         {
             browser.Open(browser.Link("Schedulers"));
@@ -59,15 +74,20 @@ namespace TORSATRA.Tests
             browser.Open(browser.Link("Data categories"));
             var saved = browser.Submit("VistaIntegration/Categories", "VistaSiteId=" + Colombo, "SelectedDataType=Room Bed", "RetrievalMethod=ODBC", "SelectedSchedulerId=daytime", "SaveButton=1");
             Assert.Matches(">RoomBed</a></td>\\s*<td>ODBC</td><td></td><td>Daytime</td>", saved);
-            string[] run = { "VistaSiteId=" + Colombo, "RetrievalMethodRun=MDWS", "StartDateTime=2026-12-01", "EndDateTime=2026-12-02", "RunButton=1" };
-            Assert.Contains("Choose the data types to fetch.", browser.Submit("VistaIntegration/Categories", run));
-            Assert.Contains("Fetch operation started successfully at", browser.Submit("VistaIntegration/Categories", run.Concat(new[] { "RetrieveADT=true", "RetrieveRoomBed=true" }).ToArray()));
+            string[] run = { "RetrievalMethodRun=MDWS", "StartDateTime=2026-12-01", "EndDateTime=2026-12-02", "RunButton=1" };
+            Assert.Contains("Choose the data types to fetch.", browser.Submit("VistaIntegration/Categories", browser.Form("category", run)));
+            // the page after a run lists the site's categories, as the form posts it
+            var ran = browser.Submit("VistaIntegration/Categories", browser.Form("category", run.Concat(new[] { "RetrieveADT=true", "RetrieveRoomBed=true" }).ToArray()));
+            Assert.Contains("Fetch operation started successfully at", ran);
+            Assert.Matches(">RoomBed</a></td>\\s*<td>ODBC</td><td></td><td>Daytime</td>", ran);
         }
 
         [Fact]
         public void The_audit_finds_the_runs_by_site_and_status_and_pages_through_them()
         {
             browser.Open(browser.Link("Data categories"));
+            Func<string> galleTime = () => TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.UtcNow, "Asia/Colombo").ToString("MM/dd/yyyy HH:mm") + " IST";
+            var before = galleTime();
             browser.Submit("VistaIntegration/Categories", "VistaSiteId=" + Galle, "RetrievalMethodRun=ODBC", "StartDateTime=2026-12-01", "EndDateTime=2026-12-02", "RunButton=1",
                 "RetrievePatient=true", "RetrieveRoomBed=true", "RetrieveWardLocation=true", "RetrieveSpecialty=true", "RetrieveADT=true", "RetrieveWaitingList=true", "RetrieveOrderableItem=true");
 
@@ -75,6 +95,8 @@ namespace TORSATRA.Tests
             var index = Regex.Match(browser.Page, "name=\"VistaSites\\[(\\d)\\].Id\" value=\"" + Galle).Groups[1].Value;
             var first = browser.Submit("VistaIntegration/Audit", browser.Form("audit", "VistaSites[" + index + "].IsSelected=true", "SelectedPeriod=Today", "FilterButton=1"));
             Assert.Equal(5, Regex.Matches(first, "<td>Galle</td><td>On Demand</td><td>ODBC</td><td>[^<]+</td><td>Queued</td>").Count);
+            // the run's start in the site's time, with its zone
+            Assert.Contains(Regex.Match(first, "<td>Queued</td><td>([^<]+)</td>").Groups[1].Value, new[] { before, galleTime() });
             var second = browser.Submit("VistaIntegration/Audit", browser.Form("audit", "CurrentPage=2", "OtherPageButton=1"));
             Assert.Equal(2, Regex.Matches(second, "<td>Galle</td><td>On Demand</td>").Count);
 

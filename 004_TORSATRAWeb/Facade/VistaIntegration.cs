@@ -7,15 +7,11 @@ namespace TORSATRA.VistaIntegration.FacadeContracts
 {
     /// <summary>
     /// A VistA site's integration settings; Id is the extension of the site's id. How each kind of
-    /// data is fetched is kept per data type.
+    /// data is fetched is kept per data type; a site saved without them (its connection) keeps those
+    /// stored.
     /// </summary>
     public class VistASite
     {
-        public VistASite()
-        {
-            DataRetrievalDetails = new Dictionary<VistaDataType, DataRetrieval>();
-        }
-
         public string Id { get; set; }
         public string Name { get; set; }
         public string Number { get; set; }

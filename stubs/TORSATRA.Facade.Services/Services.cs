@@ -493,6 +493,8 @@ namespace TORSATRA.Facade.Services
             var stored = FacadeStore.Copy(site);
             store.Write(s =>
             {
+                var old = s.VistaSites.FirstOrDefault(x => x.Id == site.Id);
+                stored.DataRetrievalDetails = stored.DataRetrievalDetails ?? (old == null ? new Dictionary<VistaDataType, DataRetrieval>() : old.DataRetrievalDetails);
                 s.VistaSites.RemoveAll(x => x.Id == site.Id);
                 s.VistaSites.Add(stored);
             });
@@ -1013,7 +1015,7 @@ namespace TORSATRA.Facade.Services
             {
                 VistaId = site.Id,
                 VistaName = site.Name,
-                StartDate = DateTime.UtcNow,
+                StartDate = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, site.TimeZone),
                 LaunchType = JobLaunchType.OnDemand,
                 Parameters = new Dictionary<string, object> { { "StartDate", start }, { "EndDate", end } },
                 RetrievalMethod = method,
@@ -1030,10 +1032,10 @@ namespace TORSATRA.Facade.Services
                     && (methods.Count == 0 || methods.Contains(DataRetrievalMethod.ALL) || methods.Contains(x.RetrievalMethod))
                     && (dataTypes.Count == 0 || dataTypes.Contains(x.RetrievedDataType))
                     && (statuses.Count == 0 || statuses.Contains(x.Status)))
-                    .OrderByDescending(x => x.StartDate).ToList();
+                    .OrderByDescending(x => StartUtc(s, x)).ToList();
                 rows = isLastOccurrence
                     ? rows.GroupBy(x => new { x.VistaId, x.RetrievedDataType }).Select(x => x.First()).ToList()
-                    : rows.Where(x => x.StartDate >= start && (end == null || x.StartDate <= end)).ToList();
+                    : rows.Where(x => StartUtc(s, x) >= start && (end == null || StartUtc(s, x) <= end)).ToList();
                 var page = rows.Skip((paging.PageNumber - 1) * paging.PageSize).Take(paging.PageSize).ToList();
                 for (var i = 0; i < page.Count; i++)
                 {
@@ -1043,6 +1045,13 @@ namespace TORSATRA.Facade.Services
                 }
                 return page;
             });
+        }
+
+        /// <summary>A run's start in UTC, the time the filter's bounds are in; the log keeps it in its site's time zone.</summary>
+        static DateTime StartUtc(FacadeStore s, JobLogInfo job)
+        {
+            var site = s.VistaSites.FirstOrDefault(x => string.Equals(x.Id, job.VistaId, StringComparison.OrdinalIgnoreCase));
+            return site == null || site.TimeZone == null ? job.StartDate : TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(job.StartDate, DateTimeKind.Unspecified), site.TimeZone);
         }
     }
 

@@ -208,16 +208,16 @@ namespace TORSATRA.Web.Controllers
                    }
 
                    //Check whether the Facility Icon Name is unique when the icon is active
-                   if (input.Active == true)
+                   if (input.Active == true && input.IconName != null)
                    {
                        // Uniqueness is checked only when the icon is being saved as active.
-                       // Inactive icons may share a name.
+                       // Inactive icons may share a name, and an empty name clashes with none.
                        List<IconInfo> iconResult = FacadeManager.IconInterface.GetSiteConfigurableIcons(Guid.Parse(loggedUser.Facility.Id.extension));
 
                        // Names are compared trimmed and without regard to case, so "Fall Risk "
                        // clashes with "fall risk". The icon being edited is excluded by id, so
-                       // saving it unchanged still passes. A null IconName on the input or on any
-                       // loaded icon throws here.
+                       // saving it unchanged still passes. A null IconName on a loaded icon throws
+                       // here.
                        IconInfo differentActiveIconWithSameName = iconResult.Where(a => a.IconName.Trim().Equals(input.IconName.Trim(), StringComparison.InvariantCultureIgnoreCase) 
                            && a.Active == true && a.IconId != input.IconId).FirstOrDefault();
 
