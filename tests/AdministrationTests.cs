@@ -225,7 +225,10 @@ namespace TORSATRA.Tests
             Assert.Matches("name=\"Data.WriteAccess.code\"><option value=\"Yes\">Yes</option>\\s*<option selected=\"selected\" value=\"No\">", browser.Submit("UserConfiguration/SelectUser", "SelectedUserId=cleaner3"));
 
             browser.Open("UserConfiguration");
-            Assert.Contains("Select an existing NT User Name.", browser.Submit("UserConfiguration", "Data.UserName=Default", "Data.ReadAccess.code=Yes"));
+            var refused = browser.Submit("UserConfiguration", "Data.UserName=Default", "Data.ReadAccess.code=Yes");
+            Assert.Contains("Select an existing NT User Name.", refused);
+            Assert.Contains("Default at HQ - Head Office (VISN 1", refused);
+            Assert.Contains("name=\"Data.WriteAccess.code\"", refused);
         }
 
         [Fact]

@@ -28,9 +28,9 @@ namespace TORSATRA.Tests
         }
 
         /// <summary>A report link as the application makes them (with its key, in the tests' settings).</summary>
-        static string Link(string page, string path, Dictionary<string, string> parameters)
+        static string Link(string page, string path, Dictionary<string, string> parameters, string name = "Evacuation")
         {
-            return "Reports/" + page + "?" + ReportUtil.Encrypt(new ReportUtil { ReportServerUrl = "http://localhost/ReportServer", ReportPath = path, ReportName = "Evacuation", UserId = "admin", Parameters = parameters });
+            return "Reports/" + page + "?" + ReportUtil.Encrypt(new ReportUtil { ReportServerUrl = "http://localhost/ReportServer", ReportPath = path, ReportName = name, UserId = "admin", Parameters = parameters });
         }
 
         [Fact]
@@ -44,6 +44,13 @@ namespace TORSATRA.Tests
             Assert.Contains("<tr><td>Title</td><td>Bed Availability Status Report</td></tr>", report);
             Assert.Contains("<tr><td>ApplicationURL</td><td>http://127.0.0.1:18080</td></tr>", report);
             Assert.Contains("NationalAndRegional\">Return to the national and regional page</a>", report);
+
+            // an admin report whose module the facility does not list is hidden
+            var orders = browser.Open(Link("ReportViewer.aspx", "/TORSATRA/BedAvailabilityStatusReport", new Dictionary<string, string>
+            {
+                { "ReturnPath", "/" }, { "ReturnText", "Home" }, { "Title", "Orders" }, { "FacilityExtension", "6f1c2a9e-3b4d-4e5f-8a7b-1c2d3e4f5a6b" },
+            }, "Active Admission Orders Report"));
+            Assert.Contains("The Admission Orders Module is currently inactivated.", orders);
         }
 
         [Fact]

@@ -43,6 +43,9 @@ namespace TORSATRA.Tests
         public void Patients_are_found_by_ssn_initial_and_last_four_or_last_name_and_an_empty_search_is_refused()
         {
             Assert.Contains("The search text is too short", Search(""));
+            // with the placeholder facility still chosen, the add page asks for the facility
+            Assert.Contains("display:block\">Choose the facility of the request.", browser.Submit("Transfer", "VisnExtension=visn-1", "VisnRoot=TORSATRA", "FacilityIdParam=" + HeadOffice, "IsGoBackHomePage=True", "SelectedFacilityId=Responsible facility", "PatientSearchText=444-55-6666"));
+            browser.Open(browser.Link("Another patient"));
             var both = Search("Sena");
             Assert.Contains("value=\"444-55-6666\"", both);
             Assert.Contains("value=\"555-66-1234\"", both);

@@ -61,6 +61,7 @@ namespace TORSATRA.Tests
             Assert.Contains("name=\"SaturdaySelected\" value=\"true\" checked", added);
             var id = Regex.Match(added, "name=\"CalendarId\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
             Assert.Contains(">Weekends</a>", browser.Submit("VistaIntegration/Schedulers", browser.Form("schedule", "CalendarName=Weekends")));
+            Assert.Contains("The TimeZone field is required.", browser.Submit("VistaIntegration/Schedulers", browser.Form("schedule", "TimeZone=")));
 
             browser.Open(browser.RowLink("Nightly", "VistaIntegration/DeleteScheduler"));
             Assert.Contains("Cannot delete scheduler beceause is used by VistA Integration.", browser.Page);

@@ -110,7 +110,9 @@ namespace TORSATRA.Tests
             int customer, vehicle, item;
             var bill = Bill("2024-03-05", out customer, out vehicle, out item);
             browser.Post("BillPayments/PostBillPayment", new { BillHeaderId = bill["Id"], PaymentMethodId = 1, Amount = 6, PaymentDate = "2024-03-06" });
-            var cheque = browser.Create("Cheques/PostCheque", new { CustomerId = customer, Bank = "BOC", Branch = "Kandy", Number = "N" + tag, ChequeDate = "2024-03-10", ChequeStatusId = 1, Amount = 100 });
+            var created = browser.Post("Cheques/PostCheque", new { CustomerId = customer, Bank = "BOC", Branch = "Kandy", Number = "N" + tag, ChequeDate = "2024-03-10", ChequeStatusId = 1, Amount = 100 })["Data"][0];
+            Assert.Equal("N" + tag, (string)created["Number"]);
+            var cheque = (int)created["Id"];
             browser.Post("BillPayments/PostBillPayment?chequeId=" + cheque, new { BillHeaderId = bill["Id"], PaymentMethodId = 3, Amount = 50, PaymentDate = "2024-03-06" });
 
             Assert.Equal(76m, (decimal)browser.Get("BillHeaders/GetBillHeader/" + bill["Id"])["PaidAmount"]);

@@ -47,16 +47,6 @@ namespace Kendo.Mvc.UI
             return true;
         }
     }
-
-    /// <summary>
-    /// Puts the query-string binder on a Web API action parameter.
-    /// </summary>
-    public class DataSourceRequestAttribute : ModelBinderAttribute
-    {
-        public DataSourceRequestAttribute() : base(typeof(WebApiDataSourceRequestModelBinder))
-        {
-        }
-    }
 }
 
 namespace Kendo.Mvc.Extensions

@@ -1009,7 +1009,8 @@ namespace TORSATRA.Web.Controllers
             model.VistaDivisionList = FacadeManager.VocabularyInterface.GetVocabulary(TORSATRA.Facade.Data.Util.Vocabulary.VistaDivision).Select(
                 a => new CD() { code = a.code, codeSystem = a.codeSystem, codeSystemName = a.codeSystemName, displayName = a.displayName.ToUpper() + " IEN: " + a.code.Substring(a.code.IndexOf("_") + 1)}).ToList();
 
-            FacilitySettings settings = FacadeManager.ConfigurationInterface.GetFacilitySettings(facility.Id);
+            // A facility with no stored settings is saved as one whose settings are all empty.
+            FacilitySettings settings = FacadeManager.ConfigurationInterface.GetFacilitySettings(facility.Id) ?? new FacilitySettings();
 
 		// An EMS password is demanded only when a user name is given, none was typed, and none is
 		// already stored.

@@ -930,7 +930,10 @@ namespace TORSATRA.Web.Controllers
                     bool shouldThrow = true;
                     if (ex.Message == "A required anti-forgery token was not supplied or was invalid.")
                     {
-                        if (!String.IsNullOrEmpty(requestUrl))
+                        // Only the facility's kiosk account may post a whiteboard page without a
+                        // valid token; the kiosk flag that the request carries is not enough.
+                        FacilitySettings kioskSettings = FacadeManager.ConfigurationInterface.GetFacilitySettings(controller.loggedUser.Facility.Id);
+                        if (!String.IsNullOrEmpty(requestUrl) && kioskSettings != null && String.Equals(controller.loggedUser.UserName, kioskSettings.KioskDefaultUserName, StringComparison.OrdinalIgnoreCase))
                         {
                             if (requestUrl.IndexOf("/WardWhiteBoardAjax") >= 0 || requestUrl.IndexOf("/WardWhiteboard/WardWhiteBoard") >= 0)
                             {

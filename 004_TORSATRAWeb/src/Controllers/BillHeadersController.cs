@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 
 namespace TORSATRA.Web.Controllers
 {
@@ -18,7 +19,7 @@ namespace TORSATRA.Web.Controllers
     public class BillHeadersController : ApiController
     {
         // GET: api/BillHeaders
-        public DataSourceResult GetBillHeaders([DataSourceRequest]DataSourceRequest request)
+        public DataSourceResult GetBillHeaders([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request)
         {
             // The view rows are copied into BillHeader so the grid gets a flat shape; Kendo then
             // applies the request's paging, sorting and filters on top of the Id-descending order.
@@ -48,7 +49,7 @@ namespace TORSATRA.Web.Controllers
         }
 
         // GET: api/BillHeaders
-        public DataSourceResult GetBillHeaders([DataSourceRequest]DataSourceRequest request, bool showAllBills)
+        public DataSourceResult GetBillHeaders([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request, bool showAllBills)
         {
             // Same projection as the parameterless overload, but the rows come from
             // GetAll(showAllBills), so which bills appear depends on that flag.

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 
 namespace TORSATRA.Web.Controllers
 {
@@ -18,7 +19,7 @@ namespace TORSATRA.Web.Controllers
     public class BrandsController : ApiController
     {
         // GET: api/Brands
-        public DataSourceResult GetBrands([DataSourceRequest]DataSourceRequest request)
+        public DataSourceResult GetBrands([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request)
         {
             // Only id and names are sent to the grid, with no set order before Kendo applies the
             // request.

@@ -82,7 +82,7 @@ namespace TORSATRA.Web.Controllers
                 item = new ChequeMgt().Add(item);
                 var result = new DataSourceResult()
                 {
-                    Data = new[] { item.Id },
+                    Data = new[] { item },
                     Total = 1
                 };
 

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 
 namespace TORSATRA.Web.Controllers
 {
@@ -31,7 +32,7 @@ namespace TORSATRA.Web.Controllers
         }
 
         // GET: api/Customers
-        public DataSourceResult GetCustomers([DataSourceRequest]DataSourceRequest request)
+        public DataSourceResult GetCustomers([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request)
         {
             // The grid projection adds contact fields. Paging and filters come from the Kendo
             // request, and rows have no set order.

@@ -98,7 +98,10 @@ namespace TORSATRA.Web.Controllers
                     return View(input);
                 }
 
-                TempData.Put("SelectedUserName", input.SelectedUserName);
+                // The staff member whose PIN was checked; the bed-clean posts act in this name only.
+                Session["EmsStaffId"] = input.SelectedUserId;
+                Session["EmsStaffName"] = selectedUser.UserName;
+                TempData.Put("SelectedUserName", selectedUser.UserName);
                 TempData.Put("SelectedUserId", input.SelectedUserId);
                 return this.RedirectToAction<EMSMobileController>(act => act.EMSList(EncryptQueryString(new string[] { "code" }, new string[] { input.FacilityCode }, this.loggedUser.Salt)));
             }
@@ -179,7 +182,8 @@ namespace TORSATRA.Web.Controllers
                 //
                 // ORSG-296 - for deep link functionality
                 //
-                if (string.IsNullOrEmpty(input.UserName) || string.IsNullOrEmpty(input.UserId))
+                if (string.IsNullOrEmpty(input.UserName) || string.IsNullOrEmpty(input.UserId)
+                    || input.UserId != (string)Session["EmsStaffId"] || input.UserName != (string)Session["EmsStaffName"])
                 {
                     return this.RedirectToAction<EMSMobileLogonController>(act => act.Index(input.FacilityCode));
                 }

@@ -39,7 +39,8 @@ namespace TORSATRA.Web.Controllers
                     {
                         input.EMSUserList = new List<EmsStaff>();
                         List<TORSATRA.Facade.Data.Module> moduleList = FacadeManager.ConfigurationInterface.GetModules(input.Facility.Id.root, input.Facility.Id).ToList(); 
-                        if (moduleList.Where(a => a.Code.Equals("BED_CLN", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code.Equals("No", StringComparison.InvariantCultureIgnoreCase))
+                        // A facility whose list has no bed-cleaning module does not use it.
+                        if ((moduleList.Where(a => a.Code.Equals("BED_CLN", StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No").Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             input.DisplayEMSModuleInactive = true;                        
                         else
                         {

@@ -16,6 +16,7 @@ namespace TORSATRA.Web.Controllers
     [Authorize]
     public class EntitiesController : ApiController
     {
+        [Authorize(Roles = "SAdmin")]
         public DataSourceResult GetEntities([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))] DataSourceRequest request)
         {
             return new EntityMgt().GetAll().Select(x => new TORSATRA.Entity.TORSATRAMaster.Entity()
@@ -27,6 +28,7 @@ namespace TORSATRA.Web.Controllers
             }).ToDataSourceResult(request);
         }
 
+        [Authorize(Roles = "SAdmin")]
         public DataSourceResult GetEntities([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))] DataSourceRequest request, int entityId)
         {
             return new EntityMgt().GetAll().Where(x => x.Id == entityId).Select(x => new TORSATRA.Entity.TORSATRAMaster.Entity()
@@ -38,6 +40,9 @@ namespace TORSATRA.Web.Controllers
             }).ToDataSourceResult(request);
         }
 
+        /// <summary>
+        /// The companies for the pages' company lists; the connection strings for SAdmin only.
+        /// </summary>
         public List<TORSATRA.Entity.TORSATRAMaster.Entity> GetAll()
         {
             return new EntityMgt().GetAll().Select(x => new TORSATRA.Entity.TORSATRAMaster.Entity()
@@ -45,10 +50,11 @@ namespace TORSATRA.Web.Controllers
                 Id = x.Id,
                 Name = x.Name,
                 DatabaseName = x.DatabaseName,
-                ConnectionString = x.ConnectionString,
+                ConnectionString = User.IsInRole("SAdmin") ? x.ConnectionString : null,
             }).ToList();
         }
 
+        [Authorize(Roles = "SAdmin")]
         public TORSATRA.Entity.TORSATRAMaster.Entity GetEntity(int id)
         {
             TORSATRA.Entity.TORSATRAMaster.Entity t = new EntityMgt().GetById(id);
@@ -60,6 +66,7 @@ namespace TORSATRA.Web.Controllers
             return t;
         }
 
+        [Authorize(Roles = "SAdmin")]
         public HttpResponseMessage PostEntity(TORSATRA.Entity.TORSATRAMaster.Entity item)
         {
             if (ModelState.IsValid)

@@ -216,9 +216,9 @@ namespace TORSATRA.Web.Controllers
 
                        // Names are compared trimmed and without regard to case, so "Fall Risk "
                        // clashes with "fall risk". The icon being edited is excluded by id, so
-                       // saving it unchanged still passes. A null IconName on a loaded icon throws
-                       // here.
-                       IconInfo differentActiveIconWithSameName = iconResult.Where(a => a.IconName.Trim().Equals(input.IconName.Trim(), StringComparison.InvariantCultureIgnoreCase) 
+                       // saving it unchanged still passes. A loaded icon with no name clashes with
+                       // none.
+                       IconInfo differentActiveIconWithSameName = iconResult.Where(a => a.IconName != null && a.IconName.Trim().Equals(input.IconName.Trim(), StringComparison.InvariantCultureIgnoreCase) 
                            && a.Active == true && a.IconId != input.IconId).FirstOrDefault();
 
                        if (differentActiveIconWithSameName != null)

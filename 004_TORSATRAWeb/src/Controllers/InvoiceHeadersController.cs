@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 
 namespace TORSATRA.Web.Controllers
 {
@@ -17,7 +18,7 @@ namespace TORSATRA.Web.Controllers
     public class InvoiceHeadersController : ApiController
     {
         // GET: api/InvoiceHeaders
-        public DataSourceResult GetInvoiceHeaders([DataSourceRequest]DataSourceRequest request)
+        public DataSourceResult GetInvoiceHeaders([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request)
         {
             // Only id, number, date and finalized flag go to the grid. Newest created comes first,
             // before Kendo paging.

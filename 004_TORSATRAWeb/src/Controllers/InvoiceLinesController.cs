@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Web.Http;
+using System.Web.Http.ModelBinding;
 
 namespace TORSATRA.Web.Controllers
 {
@@ -17,7 +18,7 @@ namespace TORSATRA.Web.Controllers
     public class InvoiceLinesController : ApiController
     {
         // GET: api/InvoiceLines
-        public DataSourceResult GetInvoiceLines([DataSourceRequest]DataSourceRequest request, int headerId)
+        public DataSourceResult GetInvoiceLines([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request, int headerId)
         {
             // Only lines of the given header are returned, newest first, before Kendo paging is
             // applied.

@@ -295,6 +295,15 @@ namespace TORSATRA.Web.Controllers
             try
             {
             Facility facility = FacadeManager.EntityInterface.GetFacility(new II(input.VisnRoot, input.SelectedFacilityId));
+            // The placeholder or an unknown facility: the add page shows the facility error.
+            if (facility == null)
+            {
+                return this.RedirectToAction<TransferController>(
+                    act => act.AddTranfer(BaseController.EncryptQueryString(
+                                                            new string[] { "visn", "facility", "message", "isFacilityError", "isGoBackHomePage" },
+                                                            new string[] { input.VisnExtension, input.FacilityIdParam, "Add Transfer", true.ToString(), input.IsGoBackHomePage.ToString() },
+                                                            this.loggedUser.Salt)));
+            }
 
             // A patient already picked from an earlier result list skips the search text. The list
             // entry is re-read by SSN and its id is passed straight to AddTranfer.

@@ -84,6 +84,10 @@ namespace TORSATRA.Web.Controllers
                 if (model.Data.UserName == "Default")
                 {
                     ModelState.AddModelError(string.Empty, "Select an existing NT User Name.");
+                    model.SiteName = loggedUser.Facility.Code + " - " + loggedUser.Facility.Name;
+                    model.VISNNo = loggedUser.Visn.Number;
+                    model.RegionNo = loggedUser.Visn.Region.Number.ToString();
+                    model.StrictDecisions = FacadeManager.VocabularyInterface.GetVocabulary(Vocabulary.StrictDecision);
                     return View(model);
                 }
 

@@ -29,6 +29,7 @@ namespace TORSATRA.Web.Controllers
             return result.ToDataSourceResult(request);
         }
 
+        [Authorize(Roles = "SAdmin")]
         public UserRole PostUserRole(int entityId, string userId, string roleId)
         {
             return new UserRoleMgt().Map(entityId,userId,roleId);

@@ -93,14 +93,16 @@ namespace TORSATRA.Web.Controllers
                 throw new HttpResponseException(Request.CreateResponse(HttpStatusCode.NotFound));
             }
 
-            return user;
+            return new User { Id = user.Id, UserName = user.UserName, Email = user.Email, AccessFailedCount = user.AccessFailedCount };
         }
 
+        [Authorize(Roles = "SAdmin")]
         public Boolean DeleteUserMap(int entityId, string userId)
         {
             return new UserRoleMgt().DeleteUserMap(entityId, userId);
         }
 
+        [Authorize(Roles = "SAdmin")]
         public Boolean DeleteUserRole(int entityId, string userId, string roleId)
         {
             return new UserRoleMgt().DeleteUserRole(entityId, userId, roleId);

@@ -362,9 +362,10 @@ namespace TORSATRA.Web.Controllers
         IWTrace.Entry(MethodBase.GetCurrentMethod(), start);
       try
     {
-        JobCalendar calendar = ModelToScheduler(model);
+      // The posted values are checked before they are converted into a calendar.
       if(!ModelState.IsValid)
         return View(FillSchedulersModel(model));
+      JobCalendar calendar = ModelToScheduler(model);
 
       FacadeManager.ConfigurationInterface.SaveCalendar(calendar, loggedUser.Domain);
       return this.RedirectToAction(act => act.Schedulers(EncryptQueryString(new string[] { "schedulerId" }, new string[] { calendar.Id }, loggedUser.Salt)));

@@ -46,6 +46,7 @@ namespace TORSATRA.Web.Models
         public string CalendarId { get; set; }
         [Required]
         public string CalendarName { get; set; }
+        [Required]
         public string OccurrenceInterval { get; set; }
         public int Recurs { get; set; }
         public string StartHour { get; set; }
@@ -66,6 +67,7 @@ namespace TORSATRA.Web.Models
         public bool FridaySelected { get; set; }
         public bool SaturdaySelected { get; set; }
         public bool SundaySelected { get; set; }
+        [Required]
         public string TimeZone { get; set; }
     }
 

@@ -127,12 +127,13 @@ namespace TORSATRA.Web.Reports
 
                     // Each admin report maps to one module code; the viewer is hidden only when
                     // that module's CurrentlyInUse code equals "No", compared without regard to
-                    // case. Any other value leaves the viewer as the markup set it.
+                    // case, or when the facility's list has no such module. Any other value leaves
+                    // the viewer as the markup set it.
                     switch (parameters.ReportName)
                     {
                         case "Active Admission Orders Report":
-                            if (modules.Where(a => a.Code.Equals("ADM_ORD", 
-                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code
+                            if ((modules.Where(a => a.Code.Equals("ADM_ORD", 
+                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No")
                                 .Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 this.txtInactive.InnerHtml = "The Admission Orders Module is currently inactivated.";
@@ -140,8 +141,8 @@ namespace TORSATRA.Web.Reports
                             }
                             break;
                         case "Active Discharge Orders Report":
-                            if (modules.Where(a => a.Code.Equals("DISCH_ORD", 
-                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code
+                            if ((modules.Where(a => a.Code.Equals("DISCH_ORD", 
+                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No")
                                 .Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 this.txtInactive.InnerHtml = "The Discharge Orders Module is currently inactivated.";
@@ -149,8 +150,8 @@ namespace TORSATRA.Web.Reports
                             }
                             break;
                         case "Antic Discharge Orders Report":
-                            if (modules.Where(a => a.Code.Equals("ANTIC_DISCH", 
-                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code
+                            if ((modules.Where(a => a.Code.Equals("ANTIC_DISCH", 
+                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No")
                                 .Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 this.txtInactive.InnerHtml = "The Anticipated Discharge Orders Module is currently inactivated.";
@@ -158,8 +159,8 @@ namespace TORSATRA.Web.Reports
                             }
                             break;
                         case "Patients w/ Discharge Appointments":
-                            if (modules.Where(a => a.Code.Equals("DISCH_APP", 
-                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code
+                            if ((modules.Where(a => a.Code.Equals("DISCH_APP", 
+                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No")
                                 .Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 this.txtInactive.InnerHtml = "The Discharge Appointment Module is currently inactivated.";
@@ -167,8 +168,8 @@ namespace TORSATRA.Web.Reports
                             }
                             break;
                         case "EMS Bed Status Report (Admin)":
-                            if (modules.Where(a => a.Code.Equals("BED_CLN", 
-                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code
+                            if ((modules.Where(a => a.Code.Equals("BED_CLN", 
+                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No")
                                 .Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 this.txtInactive.InnerHtml = "The EMS Bed Cleaning Module is currently inactivated.";
@@ -176,8 +177,8 @@ namespace TORSATRA.Web.Reports
                             }
                             break;
                         case "Active Transfer Orders Report":
-                            if (modules.Where(a => a.Code.Equals("TRSF_ORD", 
-                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault().CurrentlyInUse.code
+                            if ((modules.Where(a => a.Code.Equals("TRSF_ORD", 
+                                StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault()?.CurrentlyInUse.code ?? "No")
                                 .Equals("No", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 this.txtInactive.InnerHtml = "The Transfer Orders Module is currently inactivated.";

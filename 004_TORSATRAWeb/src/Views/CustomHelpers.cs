@@ -374,7 +374,7 @@ namespace  TORSATRA.Web.Views
                 return MvcHtmlString.Create(null);
 
             StringBuilder inputString = new StringBuilder();
-            IDictionary<string, object> htmlAttribs = htmlAttributes.BuildAttributesFroMultipleValuesControl();
+            IDictionary<string, object> htmlAttribs = (htmlAttributes ?? new HtmlAttributes()).BuildAttributesFroMultipleValuesControl();
 
             ChangeXssValue(htmlHelper, expression);
             string auxString = System.Web.Mvc.Html.InputExtensions.TextBoxFor(htmlHelper, expression, htmlAttribs).ToHtmlString();

@@ -113,12 +113,14 @@ namespace TORSATRA.Web.Views
         }
 
         /// <summary>
-        /// Create the dictionary whit attributes asigned to an element whit id.
+        /// Create the dictionary whit attributes asigned to an element whit id: its own Id when set,
+        /// else the next number.
         /// </summary>
         internal IDictionary<string, object> BuildAttributesId()
         {
             IDictionary<string, object> htmlAttribs = BuildAttributes();
-            htmlAttribs.Add("id", id++);
+            if (!htmlAttribs.ContainsKey("id"))
+                htmlAttribs.Add("id", id++);
             return htmlAttribs;
         }
 

@@ -86,9 +86,9 @@ namespace TORSATRA.Web.Views
             // Each call gets a fresh id such as "datepicker1", "datepicker2", so the script can
             // target exactly the editor it follows.
             string id = "datepicker" + dSufix++;
-            // EditorFor gets the id as its html field name, so the rendered name and id change
-            // from the property name, and model binding has to match that name.
-            string control = EditorExtensions.EditorFor(htmlHelper, expression, null, id).ToString() + GetScript(id);//this in case form load, this preserve control old value error       
+            // The editor keeps the property's name, so the posted date binds to the model; only its
+            // id is the generated one.
+            string control = EditorExtensions.EditorFor(htmlHelper, expression, new { htmlAttributes = new { id = id } }).ToString() + GetScript(id);//this in case form load, this preserve control old value error       
             return MvcHtmlString.Create(control);
         }
 

@@ -67,7 +67,7 @@ namespace TORSATRA.Web.Views
             StringBuilder html = new StringBuilder();
             html.Append(((int)time.TotalHours).ToString());
             html.Append(":");
-            html.Append(((int)(time.TotalMinutes - ((int)time.TotalHours * 60))).ToString());
+            html.Append(((int)(time.TotalMinutes - ((int)time.TotalHours * 60))).ToString("00"));
             return MvcHtmlString.Create(html.ToString());
         }
     }
