@@ -35,6 +35,10 @@ namespace TORSATRA.Tests
             Assert.True(new UserRoleMgt().IsInEntityRole(clerk, new[] { "Admin", "DataEntry" }, second.Id));
             Assert.DoesNotContain(new RoleMgt().GetAllNotMapped(second.Id, clerk), x => x.Name == "DataEntry");
             Assert.Single(new UserRoleMgt().GetByCompanyUserId(second.Id, clerk));
+            var edited = new UserMgt().GetById(clerk);
+            edited.Email = "clerk@y.lk";
+            Assert.Equal("clerk@y.lk", new UserMgt().Update(edited).Email);
+            Assert.Equal("clerk@y.lk", new UserMgt().GetById(clerk).Email);
 
             new UserRoleMgt().DeleteUserRole(second.Id, clerk, DataEntryRole);
             Assert.Empty(new EntityMgt().GetByUserRoles(clerk));

@@ -83,7 +83,8 @@ namespace TORSATRA.Tests
             var lines = new BillLineMgt().GetByHeaderId(bill.Id);
             var edit = new BillHeader { Id = bill.Id, BillNo = "B2", BillingDate = Day, CustomerId = customer.Id, AreaId = customer.AreaId, VehicleId = vehicle.Id };
             lines[0].Sale = 5; lines[0].edited = true;
-            lines[1].deleted = true;
+            // a line edited and then deleted before the save is deleted
+            lines[1].Sale = 7; lines[1].edited = true; lines[1].deleted = true;
             edit.BillLines = new[] { lines[0], lines[1], Line(3) }.ToList();
             new BillMgt().SaveBill(edit, AdminId);
 
@@ -130,6 +131,9 @@ namespace TORSATRA.Tests
             Assert.Empty(new BillHeaderMgt().GetAll(false));
             Assert.Empty(new VBillHeaderViewMgt().GetAll(false));
             Assert.Single(new VBillHeaderViewMgt().GetAll(true));
+
+            var unpaid = Seed.Bill(customer, vehicle, Day, 0, Line(1));
+            Assert.Equal(new[] { unpaid.Id }, new BillHeaderViewMgt().GetAll(false).Select(x => x.Id));
         }
 
         [Fact]

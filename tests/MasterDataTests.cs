@@ -22,6 +22,7 @@ namespace TORSATRA.Tests
             Assert.Equal("g", listed.UnitOfMeasure.ShortName);
             Assert.Equal("Kandy", new AreaMgt().GetAll().Single().FullName);
             Assert.Equal("KDY", new CustomerMgt().GetById(customer.Id).AreaName);
+            Assert.Null(new CustomerMgt().GetById(customer.Id + 1));
             Assert.Equal("CP-1234", new VehicleMgt().GetById(vehicle.Id).No);
             Assert.Equal(new[] { "Cash", "Credit", "Cheque", "Card" }, new PaymentMethodMgt().GetAll().Select(x => x.ShortName));
             Assert.Contains(new ChequeStatusMgt().GetAll(), x => x.ShortName == "Held");

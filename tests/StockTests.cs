@@ -35,8 +35,11 @@ namespace TORSATRA.Tests
         [Fact]
         public void A_finalized_invoice_becomes_lots_in_pieces()
         {
-            var invoice = Invoice((3, 5, 2));
+            var invoice = Invoice((3, 5, 2), (1, 0, 0));
+            new InvoiceLineMgt().Delete(new InvoiceLineMgt().GetByHeaderId(invoice.Id).Single(x => x.Case == 1).Id, AdminId);
             Assert.Empty(new LotMgt().GetAll());
+            Finalize(invoice);
+            // a deleted line makes no lot, and saving the finalized invoice again makes none
             Finalize(invoice);
 
             var lot = new LotMgt().GetAllByItemId(item.Id).Single();
@@ -73,7 +76,8 @@ namespace TORSATRA.Tests
             Finalize(Invoice((2, 0, 0)));                     // newer lot: 24
             var customer = Seed.Customer();
             var vehicle = Seed.Vehicle();
-            Seed.Bill(customer, vehicle, Day, 0, new BillLine { ItemId = item.Id, UnitPrice = 10m, Sale = 5, FreeIssue = 1 });
+            // billed in the afternoon: the bill still belongs to the day's sheet
+            var bill = Seed.Bill(customer, vehicle, Day.AddHours(15), 0, new BillLine { ItemId = item.Id, UnitPrice = 10m, Sale = 5, FreeIssue = 1 });
 
             var row = new RoadDistributionMgt().GetByVehicleDate(vehicle.Id, Day, true).Single();
             Assert.Equal(6, row.BillingQuantity);
@@ -93,23 +97,65 @@ namespace TORSATRA.Tests
             Assert.Equal(1, lots[1].Case);
             Assert.Equal(6, lots[1].Piece);
             Assert.Equal(Day, new RoadDistributionMgt().LastFinalized(vehicle.Id));
+            Assert.True(new BillHeaderMgt().GetById(bill.Id).Finalized);
+            // a finalized day is not taken from the lots again
+            Assert.True(new RoadDistributionMgt().Finalize(Day, vehicle.Id));
+            Assert.Equal(new[] { 0, 18 }, new LotMgt().GetAll().OrderBy(x => x.Id).Select(x => x.Quantity));
 
-            // the next day opens with what was unloaded
-            var next = new RoadDistributionMgt().GetByVehicleDate(vehicle.Id, Day.AddDays(1), true).Single();
+            // the next sheet opens with what was unloaded, whatever the other vehicles' sheets
+            new RoadDistributionMgt().GetByVehicleDate(Seed.Vehicle().Id, Day.AddDays(1), true);
+            var next = new RoadDistributionMgt().GetByVehicleDate(vehicle.Id, Day.AddDays(2), true).Single();
             Assert.Equal(2, next.BalanceStockQuantity);
         }
 
         [Fact]
-        public void Finalizing_a_loading_without_stock_is_refused_and_leaves_the_day_open()
+        public void Rows_added_for_a_day_are_finalized_in_the_items_cases()
+        {
+            Finalize(Invoice((2, 0, 0)));
+            var vehicle = Seed.Vehicle();
+            var row = new RoadDistributionMgt().AddRoadDistributions(Day, vehicle.Id).Single();
+            row.LoadingCase = 1; row.LoadingPiece = 1;
+            new RoadDistributionMgt().Update(row);
+            Assert.True(new RoadDistributionMgt().Finalize(Day, vehicle.Id));
+            var lot = new LotMgt().GetAll().Single();
+            Assert.Equal(11, lot.Quantity);
+            Assert.Equal(11, lot.Piece);
+        }
+
+        [Fact]
+        public void Finalizing_what_the_lots_cannot_cover_is_refused_and_leaves_the_day_open()
         {
             var vehicle = Seed.Vehicle();
-            var row = new RoadDistributionMgt().GetByVehicleDate(vehicle.Id, Day, true).Single();
-            row.LoadingPiece = 3;
-            new RoadDistributionMgt().Update(row);
+            var other = Seed.Item(20m, 6);
+            var sheet = new RoadDistributionMgt();
+            Action<int, int> load = (itemId, pieces) =>
+            {
+                var row = sheet.GetByVehicleDate(vehicle.Id, Day, true).Single(x => x.ItemId == itemId);
+                row.LoadingPiece = pieces;
+                sheet.Update(row);
+            };
+            Action refused = () =>
+            {
+                Assert.False(sheet.Finalize(Day, vehicle.Id));
+                Assert.All(sheet.GetAll(), x => Assert.Null(x.FinalizedDateTime));
+                Assert.True(sheet.CheckUnFinalized(Day.AddDays(1), vehicle.Id));
+            };
 
-            Assert.False(new RoadDistributionMgt().Finalize(Day, vehicle.Id));
-            Assert.Null(new RoadDistributionMgt().GetAll().Single().FinalizedDateTime);
-            Assert.True(new RoadDistributionMgt().CheckUnFinalized(Day.AddDays(1), vehicle.Id));
+            // two items loaded, no lots at all
+            load(item.Id, 3);
+            load(other.Id, 3);
+            refused();
+
+            // a lot short of the loading
+            load(other.Id, 0);
+            Finalize(Invoice((0, 2, 0)));
+            refused();
+            Assert.Equal(2, new LotMgt().GetAll().Single().Quantity);
+
+            // free issue billed for an item with no lots
+            Seed.Bill(Seed.Customer(), vehicle, Day, 0, new BillLine { ItemId = other.Id, UnitPrice = 20m, Sale = 1, FreeIssue = 1 });
+            load(item.Id, 2);
+            refused();
         }
     }
 }

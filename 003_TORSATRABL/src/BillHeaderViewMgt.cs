@@ -22,9 +22,9 @@ namespace TORSATRA.BL
             {
                 if (showAllBills == false)
                 {
-                    // Filter runs in the database; only rows whose paid amount equals the billed
-                    // amount come back, so partly paid, unpaid and overpaid bills are excluded.
-                    return dataContext.BillHeaderViews.Where(x => x.Amount == x.PaidAmount).ToList<BillHeaderView>();
+                    // Filter runs in the database; as in VBillHeaderViewMgt, a bill paid in full drops
+                    // out and partly paid, unpaid and overpaid bills come back.
+                    return dataContext.BillHeaderViews.Where(x => x.Amount != x.PaidAmount).ToList<BillHeaderView>();
                 }
                 else
                     return dataContext.BillHeaderViews.ToList<BillHeaderView>();

@@ -23,6 +23,9 @@ namespace TORSATRA.BL
                     // insert them with it; each line is then handled by its own flags below.
                     var lines = _result.BillLines;
                     _result.BillLines = null;
+                    // The billing date is cut to its date part on both paths, so it matches route
+                    // dates in the Finalized check.
+                    _result.BillingDate = _result.BillingDate.Date;
                     if (_result.Id > 0)
                     {
                         var h = context.BillHeaders.Find(_result.Id);
@@ -68,9 +71,8 @@ namespace TORSATRA.BL
                     // deleted flag set, are skipped.
                     foreach (var line in lines)
                     {
-                        // A line flagged both edited and deleted takes this branch, so its fields
-                        // are updated and it is not soft-deleted.
-                        if (line.Id > 0 && line.edited) //only edited
+                        // A line flagged both edited and deleted takes the delete branch below.
+                        if (line.Id > 0 && line.edited && !line.deleted) //only edited
                         {
                             var l = context.BillLines.Find(line.Id);
                             l.BillHeaderId = _result.Id;

@@ -59,7 +59,7 @@ namespace TORSATRA.BL
 
         /// <summary>
         /// Attaches the caller's object and marks every field modified, so any field values it
-        /// carries are written too. The user id goes into CreatedUserId.
+        /// carries are written too. The user id goes into DeletedUserId.
         /// </summary>
         public Category Delete(Category item, string userId)
         {

@@ -54,9 +54,9 @@ namespace TORSATRA.BL
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
                 // Area is not included here, so BindNotMapped reaches it through lazy loading
-                // while the context is still open.
+                // while the context is still open. An id with no customer gives null.
                 var customers = c.Customers.FirstOrDefault(x => x.Id == id);
-                return BindNotMapped(new List<Customer>() { customers }).First();
+                return customers == null ? null : BindNotMapped(new List<Customer>() { customers }).First();
             }
         }
 

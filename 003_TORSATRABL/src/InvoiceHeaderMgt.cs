@@ -56,6 +56,7 @@ namespace TORSATRA.BL
                 using (var trans = c.Database.BeginTransaction())
                 {
                     var payment = c.InvoiceHeaders.Find(InvoiceHeader.Id);
+                    bool alreadyFinalized = payment.Finalized;
                     payment.InvoiceNo = InvoiceHeader.InvoiceNo;
                     payment.Date = InvoiceHeader.Date;
                     // Finalized is only ever set, never cleared, and a false value from the caller
@@ -70,11 +71,11 @@ namespace TORSATRA.BL
                     c.Entry(payment).State = System.Data.Entity.EntityState.Modified;
                     c.SaveChanges();
 
-                    // Each time an update arrives with Finalized true, a new set of lots is added,
-                    // even if the invoice was finalized earlier.
-                    if (InvoiceHeader.Finalized == true)
+                    // The lots of the live lines are added once, when the invoice is first
+                    // finalized.
+                    if (InvoiceHeader.Finalized == true && !alreadyFinalized)
                     {
-                        foreach (var item in c.InvoiceLines.Where(x => x.InvoiceHeaderId == InvoiceHeader.Id))
+                        foreach (var item in c.InvoiceLines.Where(x => x.InvoiceHeaderId == InvoiceHeader.Id && x.DeletedDateTime == null))
                         {
 
                             // Quantity is UnitsPerCase times Case plus Piece; for example 12 per

@@ -28,10 +28,8 @@ namespace TORSATRA.BL
             using (var db = new TORSATRATenantEntities())
             {
                 List<RoadDistribution> items = new List<RoadDistribution> { };
-                // The previous sheet is the latest date before this day across all vehicles, then
-                // filtered to this vehicle; if this vehicle had no rows on that date, opening
-                // stock falls to zero.
-                var roadDistributions = db.RoadDistributions.Where(x => x.Date == db.RoadDistributions.Where(y => EntityFunctions.TruncateTime(y.Date) < EntityFunctions.TruncateTime((DateTime?)date.Date) && y.DeletedDateTime == null).Max(z => z.Date)
+                // The previous sheet is this vehicle's latest date before this day.
+                var roadDistributions = db.RoadDistributions.Where(x => x.Date == db.RoadDistributions.Where(y => EntityFunctions.TruncateTime(y.Date) < EntityFunctions.TruncateTime((DateTime?)date.Date) && y.VehicleId == vehicleId && y.DeletedDateTime == null).Max(z => z.Date)
                     && x.VehicleId == vehicleId && x.DeletedDateTime == null).ToList();
                 var roadDistributionsCheck = db.RoadDistributions.Where(x => EntityFunctions.TruncateTime(x.Date) == EntityFunctions.TruncateTime((DateTime?)date.Date)
                     && x.VehicleId == vehicleId && x.DeletedDateTime == null).ToList();
@@ -100,19 +98,18 @@ namespace TORSATRA.BL
                     db.RoadDistributions.AddRange(items);
                     db.SaveChanges();
                 }
-                // This reload skips the deleted filter, so deleted rows for the day are returned
-                // too.
+                // Only the day's live rows are returned.
                 if (showAllItems)
                 {
                     roadDistributionsCheck = db.RoadDistributions.Where(x => EntityFunctions.TruncateTime(x.Date) == EntityFunctions.TruncateTime((DateTime?)date.Date)
-                    && x.VehicleId == vehicleId).ToList();
+                    && x.VehicleId == vehicleId && x.DeletedDateTime == null).ToList();
                 }
                 else
                 {
                     // Rows whose tracked quantities add to zero are hidden unless all items are
                     // asked for.
                     roadDistributionsCheck = db.RoadDistributions.Where(x => EntityFunctions.TruncateTime(x.Date) == EntityFunctions.TruncateTime((DateTime?)date.Date)
-                    && x.VehicleId == vehicleId && (x.BalanceStockQuantity + x.BillingFreeQuantity + x.BillingQuantity + x.LoadingQuantity + x.RoadDistributionQuantity + x.UnloadingQuantity) > 0).ToList();
+                    && x.VehicleId == vehicleId && x.DeletedDateTime == null && (x.BalanceStockQuantity + x.BillingFreeQuantity + x.BillingQuantity + x.LoadingQuantity + x.RoadDistributionQuantity + x.UnloadingQuantity) > 0).ToList();
                 }
                 // Warehouse stock is summed over all live lots with any stock left, for every
                 // item, and set on the returned rows only. These fields are not saved.
@@ -171,6 +168,7 @@ namespace TORSATRA.BL
                     roadDistributions.Add(new RoadDistribution
                     {
                         ItemId = item.Id,
+                        UnitsPerCase = item.UnitsPerCase,
                         Date = date,
                         VehicleId = vehicleId,
                         CreatedUserId = HttpContext.Current.User.Identity.GetUserId(),
@@ -207,7 +205,7 @@ namespace TORSATRA.BL
             {
                 // Distinct gives one entry per stored date value; times that differ on the same
                 // day give separate entries.
-                return db.RoadDistributions.Where(x => x.VehicleId == vehicleId && x.FinalizedUserId == null && x.DeletedDateTime == null).OrderBy(x => x.Date).Select(x => x.Date).Distinct().ToList();
+                return db.RoadDistributions.Where(x => x.VehicleId == vehicleId && x.FinalizedUserId == null && x.DeletedDateTime == null).Select(x => x.Date).Distinct().OrderBy(x => x).ToList();
             }
         }
 
@@ -231,7 +229,7 @@ namespace TORSATRA.BL
             {
                 using (var dbContextTransaction = db.Database.BeginTransaction())
                 {
-                    foreach (var rd in db.RoadDistributions.Where(x => EntityFunctions.TruncateTime(x.Date) == EntityFunctions.TruncateTime(date.Date) && x.VehicleId == vehicleId && x.DeletedDateTime == null).ToList())
+                    foreach (var rd in db.RoadDistributions.Where(x => EntityFunctions.TruncateTime(x.Date) == EntityFunctions.TruncateTime(date.Date) && x.VehicleId == vehicleId && x.DeletedDateTime == null && x.FinalizedDateTime == null).ToList())
                     {
                         // Lots are ordered oldest first, so stock is taken from the earliest lot.
                         var lots = db.Lots.Where(x => x.ItemId == rd.ItemId && (x.Quantity > 0 || x.FreeQuantity > 0) && x.DeletedDateTime == null).OrderBy(x => x.CreatedDateTime).ToList();
@@ -262,7 +260,14 @@ namespace TORSATRA.BL
                                 db.Entry(l).State = System.Data.Entity.EntityState.Modified;
                             }
                             // Any free issue left after all lots is taken from the newest lot,
-                            // which can make its free stock negative.
+                            // which can make its free stock negative; with no lot at all the row
+                            // cannot be covered.
+                            if (!lots.Any())
+                            {
+                                dbContextTransaction.Rollback();
+                                status = false;
+                                break;
+                            }
                             if (billingFreeQuantity > 0)
                             {
                                 lots.Last().FreeQuantity -= billingFreeQuantity;
@@ -272,20 +277,19 @@ namespace TORSATRA.BL
                             }
                         }
                         var loadingQuantity = rd.LoadingQuantity;
-                        // This only runs when there are no lots, so the sum is always zero. After
-                        // Rollback the transaction is over, status stays false and nothing is
-                        // saved.
-                        if (loadingQuantity > 0 && !lots.Any())
+                        // A loading that the lots cannot cover ends the work: after Rollback the
+                        // transaction is over, status stays false and nothing is saved.
+                        if (loadingQuantity > 0)
                         {
                             if (lots.Sum(x => x.Quantity) < loadingQuantity)
                             {
                                 dbContextTransaction.Rollback();
                                 status = false;
-                                continue;
+                                break;
                             }
                         }
                         // Loading is taken from each lot's sale quantity in the same oldest-first
-                        // way; any loading left after the lots are used up is not recorded.
+                        // way.
                         if (loadingQuantity > 0)
                         {
                             foreach (Lot l in lots) // loading update

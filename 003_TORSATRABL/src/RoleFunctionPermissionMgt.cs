@@ -23,12 +23,12 @@ namespace TORSATRA.BL
                 using (var transaction = context.Database.BeginTransaction())
                 {
                     List<RoleFunctionPermission> entities = new List<RoleFunctionPermission>();
-                    foreach (var function in model.Functions)
+                    foreach (var function in model.Functions.Distinct())
                     {
-                        foreach (var permission in model.Permissions)
+                        foreach (var permission in model.Permissions.Distinct())
                         {
-                            // The check only sees saved rows. A function or permission listed
-                            // twice in the model adds duplicate rows in the same batch.
+                            // The check only sees saved rows; a function or permission listed
+                            // twice in the model is taken once.
                             if (!context.RoleFunctionPermissions.Where(x => x.RoleId == model.RoleId && x.FunctionId == function && x.PermissionId == permission && x.DeletedDateTime == null).ToList().Any())
                                 entities.Add(new RoleFunctionPermission { RoleId = model.RoleId, FunctionId = function, PermissionId = permission, CreatedDateTime = DateTime.Now, CreatedUserId = userId });
                         }

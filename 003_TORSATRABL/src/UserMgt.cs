@@ -70,8 +70,8 @@ namespace TORSATRA.BL
             using (var context = new TORSATRAMasterEntities())
             {
                 var itemObj = context.Users.Find(item.Id);
-                // No values are copied from the argument, so only the row as already stored is
-                // saved back.
+                // The argument's values are copied onto the stored row before it is saved.
+                context.Entry(itemObj).CurrentValues.SetValues(item);
                 context.Entry(itemObj).State = EntityState.Modified;
                 context.SaveChanges();
                 return itemObj;
