@@ -104,6 +104,8 @@ namespace TORSATRA.Tests
             Assert.Contains("<td>Silva, Anoma</td><td>Female</td>", diabetes);
             Assert.Contains("<td>Diabetes</td>", diabetes);
             Assert.DoesNotContain("Senaratne", diabetes);
+            // a first filter that asks nothing of the removal is left out
+            Assert.Contains("<td>Diabetes</td>", Local(clerk, "bs", "displayFields=Presenting Problem*Room/Bed Assigned", "filterFields=Removed From List****Presenting Problem*Diab", "filterPatientName=", "filterGender="));
 
             var occupied = Local(clerk, "wo", "divisionId=c3d5e7f9-2a4b-4c6d-8e0f-1a3b5c7d9e2f", "bedStatusCode=OCCUPIED");
             Assert.Contains("<td>1-C</td>", occupied);

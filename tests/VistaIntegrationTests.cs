@@ -105,6 +105,9 @@ namespace TORSATRA.Tests
             var succeeded = browser.Form("audit", "VistaSites[" + index + "].IsSelected=true", "SelectedPeriod=Today", "FilterButton=1")
                 .Where(f => !Regex.IsMatch(f, "^Status\\[\\d\\]\\.IsSelected=")).Concat(new[] { "Status[2].IsSelected=true" }).ToArray();
             Assert.DoesNotContain("<td>Galle</td>", browser.Submit("VistaIntegration/Audit", succeeded));
+            // no site ticked: the runs of every site
+            browser.Open("VistaIntegration/Audit");
+            Assert.Contains("<td>Galle</td>", browser.Submit("VistaIntegration/Audit", browser.Form("audit", "SelectedPeriod=Today", "FilterButton=1")));
         }
     }
 }

@@ -561,7 +561,7 @@ namespace TORSATRA.Web.Controllers
                 queryString.Append("=");
                 if (values[i] != null)
                 {
-                    if (values[i].IndexOf("&") > 0)
+                    if (values[i].IndexOf("&") >= 0)
                         queryString.Append(values[i].Replace("&", "@amp;"));
                     else
                         queryString.Append(values[i]);
@@ -729,13 +729,15 @@ namespace TORSATRA.Web.Controllers
                                     var waitingListItemInDb = FacadeManager.ADTInterface.GetWaitingListItem(null,
                                         patient.Id.extension);
                                     if(waitingListItemInDb.IsEvacuationPatient)
-                                        break;
+                                        return;
                                     waitingListItemInDb.IsEvacuationPatient = true;
                                     FacadeManager.WorkflowInterface.ModifyWaitingListItem(waitingListItemInDb, loggedUser.Facility);
-                                    break;
+                                    return;
                                 }    
                     }
                 }
+                // Any other fault: the patient was not put on the waiting list.
+                throw;
             }
             #endregion CONTROLLERS HELPERS
         }
@@ -1293,6 +1295,10 @@ namespace TORSATRA.Web.Controllers
                     return true;
                 }
                 catch (FormatException)
+                {
+                    return false;
+                }
+                catch (OverflowException)
                 {
                     return false;
                 }

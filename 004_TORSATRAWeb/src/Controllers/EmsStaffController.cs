@@ -119,8 +119,12 @@ namespace TORSATRA.Web.Controllers
                 }
                 else
                 {
-                    // On update the account's own PIN is skipped by comparing its id extension, so
-                    // keeping the same PIN is allowed.
+                    // On update the account's own name and PIN are skipped by comparing its id
+                    // extension, so keeping the same ones is allowed.
+                    if (input.EmsUserList.Where(a => a.UserName.Equals(input.EmsUserName, StringComparison.InvariantCultureIgnoreCase) && !a.Id.extension.Equals(input.EmsStaffId, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault() != null)
+                    {
+                        ModelState.AddModelError(string.Empty, "The EMS User name already exists!");
+                    }
                     if (input.EmsUserList.Where(a => a.Pin.Equals(input.Pin, StringComparison.InvariantCultureIgnoreCase) && !a.Id.extension.Equals(input.EmsStaffId, StringComparison.InvariantCultureIgnoreCase)).FirstOrDefault() != null)
                     {
                         ModelState.AddModelError(string.Empty, "The PIN is already used by another user!");

@@ -1123,10 +1123,8 @@ namespace TORSATRA.Web.Controllers
 
 				// Save filter settings
 				List<string> vistaIds = model.VistaSites.FindAll(site => site.IsSelected).Select(site => site.Id).ToList();
-				// Aggregate without a seed throws InvalidOperationException when no site is
-				// ticked, so the filter needs at least one selected site. With two sites the
-				// result is "a,b", with no leading comma.
-				newModel.PreviousFilterVistaSiteId = vistaIds.Aggregate((ids, next) => ids + "," + next);
+				// With two sites the result is "a,b", with no leading comma; with none it is empty.
+				newModel.PreviousFilterVistaSiteId = string.Join(",", vistaIds);
 				var selectedRM = model.RetrievalMethods.FindAll(method => method.IsSelected);
 				// The seed is an empty string, so the result starts with a comma, e.g.
 				// ",MDWS,ODBC". The paging branch splits with RemoveEmptyEntries, which drops that

@@ -490,9 +490,15 @@ namespace TORSATRA.Web.Reporting
                                         temp.Append("' ");
                                         temp.Append(") ");
                                     }
-                                    else if (temp.Length > 0)
+                                    else if (temp.ToString().EndsWith(" AND "))
                                     {
                                         temp.Remove(temp.Length - 5, 5);
+                                    }
+                                    else
+                                    {
+                                        // The first filter asks nothing: a condition every row
+                                        // meets keeps the WHERE well formed.
+                                        temp.Append("1 = 1");
                                     }
                                     i = i + 2;
 

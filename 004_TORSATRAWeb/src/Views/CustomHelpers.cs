@@ -150,7 +150,7 @@ namespace  TORSATRA.Web.Views
             StringBuilder resultImage = new StringBuilder();
             if(!String.IsNullOrEmpty(imageBytes)){
                 StringBuilder fileName = new StringBuilder();
-                fileName.Append(imageName.Replace(Path.GetExtension(imageName), String.Empty));
+                fileName.Append(imageName.Substring(0, imageName.Length - Path.GetExtension(imageName).Length));
                 if (isPublished != null)
                     if (!isPublished.Value)
                         fileName.Append("_inactive");
@@ -261,23 +261,23 @@ namespace  TORSATRA.Web.Views
                      bedAvailabilityStatus.code == "BED_OOS_VISTA" ||
                      bedAvailabilityStatus.code == "BED_OOS_BEDBOARD")))
             {
-                stringResult = "class=\"colorRed alignCenter\"";
+                stringResult = "class=\"colorRed alignRight\"";
             }
             else if (unavailableReasonDisplayName.Contains("BED ASSIGNED") ||
                      unavailableReasonDisplayName.Contains("BED HOLD"))
             {
-                stringResult = "class=\"colorOrange alignCenter\"";
+                stringResult = "class=\"colorOrange alignRight\"";
             }
             else
             {
-                stringResult = "class=\"colorYellowOrange alignCenter\"";
+                stringResult = "class=\"colorYellowOrange alignRight\"";
             }
             if (!string.IsNullOrEmpty(gender))
             {
                 if (gender == "Male")
-                    stringResult = "class=\"colorBlue alignCenter\"";
+                    stringResult = "class=\"colorBlue alignRight\"";
                 else
-                    stringResult = "class=\"colorPink alignCenter\"";
+                    stringResult = "class=\"colorPink alignRight\"";
             }
 
             return MvcHtmlString.Create(stringResult);

@@ -136,11 +136,12 @@ namespace TORSATRA.Web.Views
                 htmlAttribs.Add("disabled", "disabled");
             if (IsReadOnly)
                 htmlAttribs.Add("readonly", "readonly");
-            if (String.IsNullOrWhiteSpace(CSSClass))
-                CSSClass = "textUppercase";
-            else if (!CSSClass.Contains("textNoTransform"))
-                CSSClass += " textUppercase";
-            htmlAttribs.Add("class", CSSClass);
+            string cssClass = CSSClass;
+            if (String.IsNullOrWhiteSpace(cssClass))
+                cssClass = "textUppercase";
+            else if (!cssClass.Contains("textNoTransform"))
+                cssClass += " textUppercase";
+            htmlAttribs.Add("class", cssClass);
             if (!String.IsNullOrWhiteSpace(Style))
                 htmlAttribs.Add("style", Style);
             if (MaximumLength.HasValue)

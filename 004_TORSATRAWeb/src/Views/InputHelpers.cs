@@ -47,11 +47,10 @@ namespace TORSATRA.Web.Views
         {
             string action;
             string controller;
-            // The returned dictionary is discarded, so only the explicit routeValues object
-            // reaches url.Action and the arguments in the selector do not appear in the URL.
-            GetRouteValues<TController>(null, actionSelector, out controller, out action);
+            // The selector's arguments join the routeValues object, whose values come first.
+            RouteValueDictionary values = GetRouteValues<TController>(new RouteValueDictionary(routeValues), actionSelector, out controller, out action);
 
-            string button = @"<input type=""button"" name=""" + System.Web.HttpUtility.HtmlAttributeEncode(name) + @""" value=""" + System.Web.HttpUtility.HtmlAttributeEncode(buttonText) + @""" onclick=""location.href='" + GetLocationScriptValue(url.Action(action, controller, routeValues)) + @"'""/>";
+            string button = @"<input type=""button"" name=""" + System.Web.HttpUtility.HtmlAttributeEncode(name) + @""" value=""" + System.Web.HttpUtility.HtmlAttributeEncode(buttonText) + @""" onclick=""location.href='" + GetLocationScriptValue(url.Action(action, controller, values)) + @"'""/>";
 
             return MvcHtmlString.Create(button);
 
