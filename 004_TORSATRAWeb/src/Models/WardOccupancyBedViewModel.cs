@@ -509,14 +509,17 @@ namespace TORSATRA.Web.Models
 
             try
             {
+                // A null bed, or an empty bed with no name or SSN, gives no key.
                 var similarities = (from bed in bedList
-                                    group bed by (bed.PatientLastName.Length <= 3 ? string.Empty : bed.PatientLastName.ToLower().Substring(0, 4))
+                                    where bed != null
+                                    group bed by ((bed.PatientLastName?.Length ?? 0) <= 3 ? string.Empty : bed.PatientLastName.ToLower().Substring(0, 4))
                                         into bedGroup
                                     where !string.IsNullOrEmpty(bedGroup.Key) && bedGroup.Count() > 1
                                         select bedGroup.Key).ToList();
 
                 var similaritiesPatientSSN = (from bed in bedList
-                                              group bed by (bed.SSN.Length <= 3 ? string.Empty : bed.SSN.ToLower().Substring(bed.SSN.Length - 4, 4))
+                                              where bed != null
+                                              group bed by ((bed.SSN?.Length ?? 0) <= 3 ? string.Empty : bed.SSN.ToLower().Substring(bed.SSN.Length - 4, 4))
                                                   into bedGroup
                                               where !string.IsNullOrEmpty(bedGroup.Key) && bedGroup.Count() > 1
                                                   select bedGroup.Key).ToList();
@@ -557,13 +560,13 @@ namespace TORSATRA.Web.Models
             {
                 var retVal = false;
 
-                if (similarities != null && similarities.Count > 0)
+                if (bed != null && similarities != null && similarities.Count > 0)
                 {
                     foreach (string tempSimilar in similarities)
                     {
                         // Uses the same four-character keys and length rule as Similarities, so a
                         // bed matches only keys that the same grouping would produce.
-                        if (((bed.PatientLastName.Length > 3) && tempSimilar == bed.PatientLastName.ToLower().Substring(0, 4)) || ((bed.SSN.Length > 3) && tempSimilar == bed.SSN.ToLower().Substring(bed.SSN.Length - 4, 4)))
+                        if (((bed.PatientLastName?.Length ?? 0) > 3 && tempSimilar == bed.PatientLastName.ToLower().Substring(0, 4)) || ((bed.SSN?.Length ?? 0) > 3 && tempSimilar == bed.SSN.ToLower().Substring(bed.SSN.Length - 4, 4)))
                         {
                             retVal = true;
                             break;
