@@ -15,7 +15,7 @@ export TORSATRA_DATA="${TORSATRA_DATA:-$web/App_Data}"
 mkdir -p "$TORSATRA_DATA"
 for name in TORSATRAMaster TORSATRATenant; do
     if [ ! -f "$TORSATRA_DATA/$name.db" ]; then
-        sqlite3 "$TORSATRA_DATA/$name.db" < "$root/002_TORSATRAEntity/src/$name/$name.sql"
+        sqlite3 "$TORSATRA_DATA/$name.db" < "$root/TORSATRA.Entity/$name/$name.sql"
     fi
 done
 

@@ -61,7 +61,7 @@ namespace TORSATRA.Tests
             using (var connection = new SQLiteConnection("data source=" + file))
             {
                 connection.Open();
-                new SQLiteCommand(File.ReadAllText(Path.Combine(Root, "002_TORSATRAEntity/src/TORSATRATenant/TORSATRATenant.sql")), connection).ExecuteNonQuery();
+                new SQLiteCommand(File.ReadAllText(Path.Combine(Root, "TORSATRA.Entity/TORSATRATenant/TORSATRATenant.sql")), connection).ExecuteNonQuery();
             }
             return "data source=|DataDirectory|" + name + ".db";
         }
