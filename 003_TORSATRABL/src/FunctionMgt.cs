@@ -41,9 +41,9 @@ namespace TORSATRA.BL
                 foreach (var item in entities)
                 {
                     item.id = item.Id;
-                    // Function1 is lazy-loaded while the context is open, costing one child query
+                    // ChildFunctions is lazy-loaded while the context is open, costing one child query
                     // per function.
-                    item.hasChildren = item.Function1.Any();
+                    item.hasChildren = item.ChildFunctions.Any();
                 }
                 return entities.ToList();
             }
@@ -61,7 +61,7 @@ namespace TORSATRA.BL
                 foreach (var item in entities)
                 {
                     item.id = item.Id;
-                    item.hasChildren = item.Function1.Any();
+                    item.hasChildren = item.ChildFunctions.Any();
                     // This query only depends on roleId, yet it runs again for every function in
                     // the loop.
                     var permissions = context.RoleFunctionPermissions.Where(x => x.DeletedDateTime == null && x.RoleId == roleId).ToList();

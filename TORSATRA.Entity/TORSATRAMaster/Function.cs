@@ -8,9 +8,7 @@ namespace TORSATRA.Entity.TORSATRAMaster
     {
         public Function()
         {
-            // Function1 holds the children of this function in the menu tree, and Function2 holds
-            // its parent.
-            this.Function1 = new HashSet<Function>();
+            this.ChildFunctions = new HashSet<Function>();
             this.RoleFunctionPermissions = new HashSet<RoleFunctionPermission>();
         }
     
@@ -29,8 +27,8 @@ namespace TORSATRA.Entity.TORSATRAMaster
         public Nullable<System.DateTime> DeletedDateTime { get; set; }
         public string DeletedUserId { get; set; }
     
-        public virtual ICollection<Function> Function1 { get; set; }
-        public virtual Function Function2 { get; set; }
+        public virtual ICollection<Function> ChildFunctions { get; set; }
+        public virtual Function ParentFunction { get; set; }
         public virtual ICollection<RoleFunctionPermission> RoleFunctionPermissions { get; set; }
 
         /// <summary>

@@ -55,21 +55,21 @@ namespace TORSATRA.Entity.TORSATRAMaster
                 // saving here would fail again.
                 using (var masterContext = new TORSATRAMasterEntities())
                 {
-                    var sb = "";
+                    var validationErrors = "";
                     foreach (var er in ex.EntityValidationErrors)
                     {
 
-                        sb += string.Format("Entity of type \"{0}\" in state \"{1}\" has the following validation errors: \n\r", er.Entry.Entity.GetType().Name, er.Entry.State);
+                        validationErrors += string.Format("Entity of type \"{0}\" in state \"{1}\" has the following validation errors: \n\r", er.Entry.Entity.GetType().Name, er.Entry.State);
 
-                        sb = er.ValidationErrors.Aggregate(sb, (current, ve) => current + $"- Property: \"{ve.PropertyName}\", Error: \"{ve.ErrorMessage}\"\n\r");
+                        validationErrors = er.ValidationErrors.Aggregate(validationErrors, (current, ve) => current + $"- Property: \"{ve.PropertyName}\", Error: \"{ve.ErrorMessage}\"\n\r");
                     }
 
                     masterContext.Logs.Add(new Log
                     {
                         Date = DateTime.Now,
                         Thread = "",
-                        Level = $"Master Error",
-                        Exception = sb,
+                        Level = "Master Error",
+                        Exception = validationErrors,
                         Message = ex.Message,
                         Logger = "EF"
                     });

@@ -243,23 +243,23 @@ namespace TORSATRA.Entity.TORSATRATenant
                 // of that save.
                 using (var masterContext = new Entity.TORSATRAMaster.TORSATRAMasterEntities())
                 {
-                    var sb = "";
+                    var validationErrors = "";
                     foreach (var er in ex.EntityValidationErrors)
                     {
 
                         // Example: one invalid Customer being added gives a line naming type
                         // Customer and state Added, followed by one line per failing property.
-                        sb += string.Format("Entity of type \"{0}\" in state \"{1}\" has the following validation errors: \n\r", er.Entry.Entity.GetType().Name, er.Entry.State);
+                        validationErrors += string.Format("Entity of type \"{0}\" in state \"{1}\" has the following validation errors: \n\r", er.Entry.Entity.GetType().Name, er.Entry.State);
 
-                        sb = er.ValidationErrors.Aggregate(sb, (current, ve) => current + $"- Property: \"{ve.PropertyName}\", Error: \"{ve.ErrorMessage}\"\n\r");
+                        validationErrors = er.ValidationErrors.Aggregate(validationErrors, (current, ve) => current + $"- Property: \"{ve.PropertyName}\", Error: \"{ve.ErrorMessage}\"\n\r");
                     }
 
                     masterContext.Logs.Add(new Entity.TORSATRAMaster.Log
                     {
                         Date = DateTime.Now,
                         Thread = "",
-                        Level = $"Tenant Error",
-                        Exception = sb,
+                        Level = "Tenant Error",
+                        Exception = validationErrors,
                         Message = ex.Message,
                         Logger = "EF"
                     });
