@@ -8,9 +8,9 @@ namespace TORSATRA.BL
     public class BillStatusMgt
     {
         /// <summary>
-        /// Despite the name, this returns only statuses that are not soft-deleted.
+        /// Returns only statuses that are not soft-deleted.
         /// </summary>
-        public List<BillStatu> GetAllWithDeleted()
+        public List<BillStatu> GetAll()
         {
             using (TORSATRATenantEntities context = new TORSATRATenantEntities())
             {

@@ -75,13 +75,13 @@ namespace TORSATRA.BL
             }
         }
 
-        private List<Brand> BindNotMapped(List<Brand> areas)
+        private List<Brand> BindNotMapped(List<Brand> items)
         {
-            foreach (var item in areas)
+            foreach (var item in items)
             {
             }
 
-            return areas;
+            return items;
         }
     }
 }

@@ -76,12 +76,12 @@ namespace TORSATRA.BL
         /// <summary>
         /// Currently returns the list unchanged.
         /// </summary>
-        private List<Category> BindNotMapped(List<Category> areas)
+        private List<Category> BindNotMapped(List<Category> items)
         {
-            foreach (var area in areas)
+            foreach (var item in items)
             {
             }
-            return areas;
+            return items;
         }
     }
 }

@@ -35,8 +35,8 @@ namespace TORSATRA.BL {
         /// rows do not change saved cheques.
         /// </summary>
         public ChequeBook Add(ChequeBook item) {
-            Bank bank = new Bank();
-            BankBranch bankBranch = new BankBranch();
+            Bank bank;
+            BankBranch bankBranch;
             using (var context = new TORSATRAMasterEntities()) {
                 bank = context.Banks.First( x => x.Id == item.BankId );
                 // The branch must belong to the chosen bank; First throws if the pair does not
@@ -59,8 +59,8 @@ namespace TORSATRA.BL {
         }
         public ChequeBook Update(ChequeBook item)
         {
-            Bank bank = new Bank();
-            BankBranch bankBranch = new BankBranch();
+            Bank bank;
+            BankBranch bankBranch;
             using (var context = new TORSATRAMasterEntities()) {
                 bank = context.Banks.First( x => x.Id == item.BankId );
                 bankBranch = context.BankBranches.First( x => x.Id == item.BranchId && x.BankId == item.BankId );
@@ -94,16 +94,16 @@ namespace TORSATRA.BL {
             using (var context = new TORSATRATenantEntities()) {
                 item.DeletedDateTime = DateTime.Now;
                 item.DeletedUserId = userId;
-                context.Entry( item ).State = System.Data.Entity.EntityState.Modified; ;
+                context.Entry( item ).State = System.Data.Entity.EntityState.Modified;
                 context.SaveChanges();
             }
             return item;
         }
 
-        private List<ChequeBook> BindNotMapped(List<ChequeBook> areas) {
-            foreach (var area in areas) {
+        private List<ChequeBook> BindNotMapped(List<ChequeBook> items) {
+            foreach (var item in items) {
             }
-            return areas;
+            return items;
         }
 
         /// <summary>
@@ -113,17 +113,17 @@ namespace TORSATRA.BL {
         public string HumanizeAmount(decimal amount) {
             // Rounds half away from zero to two places first, so 10.005 becomes 10.01.
             amount = Convert.ToDecimal( Math.Round( amount, 2, MidpointRounding.AwayFromZero ).ToString( "N2" ) );
-            long decimalValue = Convert.ToInt64( Math.Truncate( amount ) );
+            long rupees = Convert.ToInt64( Math.Truncate( amount ) );
             // Hyphens are replaced with spaces so that "thirty-four" reads as "Thirty Four".
-            string results = decimalValue.ToWords().Replace( '-', ' ' ).Transform( To.TitleCase );
+            string results = rupees.ToWords().Replace( '-', ' ' ).Transform( To.TitleCase );
             results += " Rupees ";
             // A whole amount such as 25.00 skips the cents part and ends "Rupees Only".
-            if (amount > decimalValue) {
+            if (amount > rupees) {
                 results += "And ";
                 // The digits after the point are read as a number, so .05 gives Five Cents and .50
                 // gives Fifty Cents.
-                long valueAmount = Convert.ToInt64( amount.ToString().Split( '.' )[1] );
-                results += valueAmount.ToWords().Replace( '-', ' ' ).Transform( To.TitleCase );
+                long cents = Convert.ToInt64( amount.ToString().Split( '.' )[1] );
+                results += cents.ToWords().Replace( '-', ' ' ).Transform( To.TitleCase );
                 results += " Cents ";
             }
             results += "Only";

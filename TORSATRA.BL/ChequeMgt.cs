@@ -137,13 +137,13 @@ namespace TORSATRA.BL
             return item;
         }
 
-        private List<Cheque> BindNotMapped(List<Cheque> areas)
+        private List<Cheque> BindNotMapped(List<Cheque> items)
         {
-            foreach (var x in areas)
+            foreach (var x in items)
             {
             }
 
-            return areas;
+            return items;
         }
 
         /// <summary>

@@ -76,13 +76,13 @@ namespace TORSATRA.BL
             }
         }
 
-        private List<ChequeStatu> BindNotMapped(List<ChequeStatu> areas)
+        private List<ChequeStatu> BindNotMapped(List<ChequeStatu> items)
         {
-            foreach (var x in areas)
+            foreach (var x in items)
             {
             }
 
-            return areas;
+            return items;
         }
     }
 }

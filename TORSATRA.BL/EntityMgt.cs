@@ -67,16 +67,16 @@ namespace TORSATRA.BL {
             using (var context = new TORSATRAMasterEntities()) {
                 item.DeletedDateTime = DateTime.Now;
                 item.DeletedUserId = userId;
-                context.Entry( item ).State = System.Data.Entity.EntityState.Modified; ;
+                context.Entry( item ).State = System.Data.Entity.EntityState.Modified;
                 context.SaveChanges();
                 return item;
             }
         }
 
-        private List<Entity> BindNotMapped(List<Entity> areas) {
-            foreach (var area in areas) {
+        private List<Entity> BindNotMapped(List<Entity> items) {
+            foreach (var item in items) {
             }
-            return areas;
+            return items;
         }
 
         /// <summary>

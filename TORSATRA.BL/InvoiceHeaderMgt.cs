@@ -55,20 +55,20 @@ namespace TORSATRA.BL
             {
                 using (var trans = c.Database.BeginTransaction())
                 {
-                    var payment = c.InvoiceHeaders.Find(InvoiceHeader.Id);
-                    bool alreadyFinalized = payment.Finalized;
-                    payment.InvoiceNo = InvoiceHeader.InvoiceNo;
-                    payment.Date = InvoiceHeader.Date;
+                    var header = c.InvoiceHeaders.Find(InvoiceHeader.Id);
+                    bool alreadyFinalized = header.Finalized;
+                    header.InvoiceNo = InvoiceHeader.InvoiceNo;
+                    header.Date = InvoiceHeader.Date;
                     // Finalized is only ever set, never cleared, and a false value from the caller
                     // leaves the stored flags as they are.
                     if (InvoiceHeader.Finalized == true)
                     {
-                        payment.Finalized = InvoiceHeader.Finalized;
-                        payment.FinalizedDateTime = DateTime.Now;
-                        payment.FinalizedUserId = userId;
+                        header.Finalized = InvoiceHeader.Finalized;
+                        header.FinalizedDateTime = DateTime.Now;
+                        header.FinalizedUserId = userId;
                     }
                     
-                    c.Entry(payment).State = System.Data.Entity.EntityState.Modified;
+                    c.Entry(header).State = System.Data.Entity.EntityState.Modified;
                     c.SaveChanges();
 
                     // The lots of the live lines are added once, when the invoice is first

@@ -23,8 +23,8 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
-                var Payment = c.InvoiceLines.FirstOrDefault(x => x.Id == id);
-                return Payment;
+                var line = c.InvoiceLines.FirstOrDefault(x => x.Id == id);
+                return line;
             }
         }
 
@@ -65,14 +65,14 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
-                var payment = c.InvoiceLines.Find(InvoiceLine.Id);
-                payment.Case = InvoiceLine.Case;
-                payment.Piece = InvoiceLine.Piece;
-                payment.FreeCase = InvoiceLine.FreeCase;
-                payment.FreePiese = InvoiceLine.FreePiese;
-                c.Entry(payment).State = System.Data.Entity.EntityState.Modified;
+                var line = c.InvoiceLines.Find(InvoiceLine.Id);
+                line.Case = InvoiceLine.Case;
+                line.Piece = InvoiceLine.Piece;
+                line.FreeCase = InvoiceLine.FreeCase;
+                line.FreePiese = InvoiceLine.FreePiese;
+                c.Entry(line).State = System.Data.Entity.EntityState.Modified;
                 c.SaveChanges();
-                return payment;
+                return line;
             }
         }
 
@@ -85,12 +85,12 @@ namespace TORSATRA.BL
             {
                 c.Configuration.LazyLoadingEnabled = false;
 
-                var payment = c.InvoiceLines.Find(id);
-                payment.DeletedUserId = userId;
-                payment.DeletedDateTime = DateTime.Now;
-                c.Entry(payment).State = System.Data.Entity.EntityState.Modified;
+                var line = c.InvoiceLines.Find(id);
+                line.DeletedUserId = userId;
+                line.DeletedDateTime = DateTime.Now;
+                c.Entry(line).State = System.Data.Entity.EntityState.Modified;
                 c.SaveChanges();
-                return payment;
+                return line;
             }
         }
 
@@ -104,10 +104,10 @@ namespace TORSATRA.BL
             {
                 using (TORSATRATenantEntities cc = new TORSATRATenantEntities())
                 {
-                    var z = cc.Lots.FirstOrDefault(x => x.ItemId == item.ItemId && x.DeletedDateTime == null);
-                    if (z != null)
+                    var lot = cc.Lots.FirstOrDefault(x => x.ItemId == item.ItemId && x.DeletedDateTime == null);
+                    if (lot != null)
                     {
-                        item.CurrentStockQuantity = z.Quantity;
+                        item.CurrentStockQuantity = lot.Quantity;
                     }
                 }
             }

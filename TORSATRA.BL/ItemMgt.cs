@@ -111,13 +111,13 @@ namespace TORSATRA.BL
             }
         }
 
-        private List<Item> BindNotMapped(List<Item> areas)
+        private List<Item> BindNotMapped(List<Item> items)
         {
-            foreach (var item in areas)
+            foreach (var item in items)
             {
             }
 
-            return areas;
+            return items;
         }
     }
 }

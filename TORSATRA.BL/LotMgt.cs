@@ -35,8 +35,8 @@ namespace TORSATRA.BL
         {
             using (var db = new TORSATRATenantEntities())
             {
-                var lots = db.Lots.FirstOrDefault(x => x.Id == id);
-                return BindNotMapped(new List<Lot> { lots }).First();
+                var lot = db.Lots.FirstOrDefault(x => x.Id == id);
+                return BindNotMapped(new List<Lot> { lot }).First();
             }
         }
 

@@ -17,8 +17,8 @@ namespace TORSATRA.BL
             using (var db = new TORSATRATenantEntities())
             {
                 // Soft-deleted rows carry a DeletedDateTime and are left out of listings.
-                var areas = db.PaymentMethods.Where(x => x.DeletedDateTime == null);
-                return BindNotMapped(areas.ToList());
+                var methods = db.PaymentMethods.Where(x => x.DeletedDateTime == null);
+                return BindNotMapped(methods.ToList());
             }
         }
 
@@ -28,8 +28,8 @@ namespace TORSATRA.BL
             {
                 // Yields null when no row matches; the one-element list then passes that null
                 // through to the caller.
-                var areas = db.PaymentMethods.FirstOrDefault(x => x.Id == id);
-                return BindNotMapped(new List<PaymentMethod> { areas }).First();
+                var method = db.PaymentMethods.FirstOrDefault(x => x.Id == id);
+                return BindNotMapped(new List<PaymentMethod> { method }).First();
             }
         }
 
@@ -73,11 +73,11 @@ namespace TORSATRA.BL
             }
         }
 
-        List<PaymentMethod> BindNotMapped(List<PaymentMethod> areas)
+        List<PaymentMethod> BindNotMapped(List<PaymentMethod> items)
         {
-            foreach (var x in areas)
+            foreach (var x in items)
             { }
-            return areas;
+            return items;
         }
 
     }

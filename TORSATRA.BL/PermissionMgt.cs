@@ -73,13 +73,13 @@ namespace TORSATRA.BL
         /// <summary>
         /// This passes the list through unchanged.
         /// </summary>
-        private List<Permission> BindNotMapped(List<Permission> areas)
+        private List<Permission> BindNotMapped(List<Permission> items)
         {
-            foreach (var area in areas)
+            foreach (var item in items)
             {
             }
 
-            return areas;
+            return items;
         }
     }
 }

@@ -15,11 +15,11 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
-                var areas = from od in c.Products
+                var products = from od in c.Products
                             where od.DeletedDateTime == null
                             select od;
 
-                return BindNotMapped(areas.ToList());
+                return BindNotMapped(products.ToList());
             }
         }
         /// <summary>
@@ -29,8 +29,8 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
-                var areas = c.Products.FirstOrDefault(x => x.Id == id);
-                return BindNotMapped(new List<Product>() { areas }).First();
+                var product = c.Products.FirstOrDefault(x => x.Id == id);
+                return BindNotMapped(new List<Product>() { product }).First();
             }
         }
         public Product Add(Product item)
@@ -76,12 +76,12 @@ namespace TORSATRA.BL
             }
         }
 
-        private List<Product> BindNotMapped(List<Product> areas)
+        private List<Product> BindNotMapped(List<Product> items)
         {
-            foreach (var item in areas)
+            foreach (var item in items)
             {
             }
-            return areas;
+            return items;
         }
     }
 

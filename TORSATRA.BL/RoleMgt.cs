@@ -88,13 +88,13 @@ namespace TORSATRA.BL
         /// <summary>
         /// This returns the list unchanged.
         /// </summary>
-        private List<Role> BindNotMapped(List<Role> areas)
+        private List<Role> BindNotMapped(List<Role> items)
         {
-            foreach (var area in areas)
+            foreach (var item in items)
             {
             }
 
-            return areas;
+            return items;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities c = new TORSATRATenantEntities())
             {
-                var UnitOfMeasures = c.UnitOfMeasures.FirstOrDefault(x => x.Id == id);
-                return BindNotMapped(new List<UnitOfMeasure>() { UnitOfMeasures }).First();
+                var unitOfMeasure = c.UnitOfMeasures.FirstOrDefault(x => x.Id == id);
+                return BindNotMapped(new List<UnitOfMeasure>() { unitOfMeasure }).First();
             }
         }
         /// <summary>
@@ -80,12 +80,12 @@ namespace TORSATRA.BL
         /// Passes the list through unchanged; it is the single place where unmapped fields would be
         /// filled.
         /// </summary>
-        public List<UnitOfMeasure> BindNotMapped(List<UnitOfMeasure> areas)
+        public List<UnitOfMeasure> BindNotMapped(List<UnitOfMeasure> items)
         {
-            foreach (var item in areas)
+            foreach (var item in items)
             {
             }
-            return areas;
+            return items;
         }
     }
 

@@ -82,13 +82,13 @@ namespace TORSATRA.BL
             }
         }
 
-        private List<Vehicle> BindNotMapped(List<Vehicle> areas)
+        private List<Vehicle> BindNotMapped(List<Vehicle> items)
         {
-            foreach (var item in areas)
+            foreach (var item in items)
             {
             }
 
-            return areas;
+            return items;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace TORSATRA.Web.Controllers
             ViewData["Vehicles"] = new VehicleMgt().GetAllWithDeleted();
             ViewData["Areas"] = new AreaMgt().GetAllWithDeleted();
             ViewData["Customers"] = new TORSATRA.BL.CustomerMgt().GetAllWithDeleted();
-            ViewData["Statuses"] = new BillStatusMgt().GetAllWithDeleted();
+            ViewData["Statuses"] = new BillStatusMgt().GetAll();
             return View();
         }
         public ActionResult _BillForm(long headerId = 0)
