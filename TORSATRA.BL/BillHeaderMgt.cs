@@ -1,3 +1,4 @@
+using TORSATRA.Entity.Enum;
 using TORSATRA.Entity.TORSATRATenant;
 
 using System.Collections.Generic;
@@ -64,7 +65,7 @@ namespace TORSATRA.BL
         {
             using (TORSATRATenantEntities context = new TORSATRATenantEntities())
             {
-                BillHeader.BillStatusId = 1;
+                BillHeader.BillStatusId = (int)BillStatusEnum.Billed;
                 BillHeader.CreatedDateTime = DateTime.Now;
                 BillHeader.BillingDate =  BillHeader.BillingDate.Date;
                 context.BillHeaders.Add(BillHeader);

@@ -13,7 +13,7 @@ namespace TORSATRA.BL
             // ToList runs the query before the context is disposed.
             using (var dataContext = new TORSATRATenantEntities())
             {
-                return dataContext.BillHeaderViews.ToList<BillHeaderView>();
+                return dataContext.BillHeaderViews.ToList();
             }
         }
         public List<BillHeaderView> GetAll(bool showAllBills)
@@ -24,10 +24,10 @@ namespace TORSATRA.BL
                 {
                     // Filter runs in the database; as in VBillHeaderViewMgt, a bill paid in full drops
                     // out and partly paid, unpaid and overpaid bills come back.
-                    return dataContext.BillHeaderViews.Where(x => x.Amount != x.PaidAmount).ToList<BillHeaderView>();
+                    return dataContext.BillHeaderViews.Where(x => x.Amount != x.PaidAmount).ToList();
                 }
                 else
-                    return dataContext.BillHeaderViews.ToList<BillHeaderView>();
+                    return dataContext.BillHeaderViews.ToList();
             }
 
         }

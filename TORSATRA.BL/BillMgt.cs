@@ -1,3 +1,4 @@
+using TORSATRA.Entity.Enum;
 using TORSATRA.Entity.TORSATRATenant;
 
 using System.Collections.Generic;
@@ -14,28 +15,27 @@ namespace TORSATRA.BL
         /// </summary>
         public BillHeader SaveBill(BillHeader bill, string userId)
         {
-            BillHeader _result = bill;
             using (TORSATRATenantEntities context = new TORSATRATenantEntities())
             {
                 using (var transaction = context.Database.BeginTransaction())
                 {
                     // The lines are detached before the header is added or saved, so EF does not
                     // insert them with it; each line is then handled by its own flags below.
-                    var lines = _result.BillLines;
-                    _result.BillLines = null;
+                    var lines = bill.BillLines;
+                    bill.BillLines = null;
                     // The billing date is cut to its date part on both paths, so it matches route
                     // dates in the Finalized check.
-                    _result.BillingDate = _result.BillingDate.Date;
-                    if (_result.Id > 0)
+                    bill.BillingDate = bill.BillingDate.Date;
+                    if (bill.Id > 0)
                     {
-                        var h = context.BillHeaders.Find(_result.Id);
-                        h.AreaId = _result.AreaId;
-                        h.CustomerId = _result.CustomerId;
-                        h.VehicleId = _result.VehicleId;
-                        h.BillNo = _result.BillNo;
-                        h.BillingDate = _result.BillingDate;
-                        h.Discount = _result.Discount;
-                        h.Deduction = _result.Deduction;
+                        var h = context.BillHeaders.Find(bill.Id);
+                        h.AreaId = bill.AreaId;
+                        h.CustomerId = bill.CustomerId;
+                        h.VehicleId = bill.VehicleId;
+                        h.BillNo = bill.BillNo;
+                        h.BillingDate = bill.BillingDate;
+                        h.Discount = bill.Discount;
+                        h.Deduction = bill.Deduction;
 
                         context.Entry(h).State = System.Data.Entity.EntityState.Modified;
                         context.SaveChanges();
@@ -43,22 +43,22 @@ namespace TORSATRA.BL
 
                     else
                     {
-                        _result.CreatedUserId = userId;
-                        _result.CreatedDateTime = DateTime.Now;
-                        // New bills always start in status 1.
-                        _result.BillStatusId = 1;
-                        context.BillHeaders.Add(_result);
+                        bill.CreatedUserId = userId;
+                        bill.CreatedDateTime = DateTime.Now;
+                        // New bills always start in the Billed status.
+                        bill.BillStatusId = (int)BillStatusEnum.Billed;
+                        context.BillHeaders.Add(bill);
                         context.SaveChanges();
 
                         // Add to payments
-                        if (_result.PaidAmount>0)
+                        if (bill.PaidAmount>0)
                         {
                             context.BillPayments.Add(new BillPayment
                             {
-                                PaymentMethodId = 1,
-                                Amount = _result.PaidAmount,
-                                BillHeaderId = _result.Id,
-                                PaymentDate = _result.BillingDate,
+                                PaymentMethodId = (int)PaymentTypeEnum.Cash,
+                                Amount = bill.PaidAmount,
+                                BillHeaderId = bill.Id,
+                                PaymentDate = bill.BillingDate,
                                 CreatedDateTime = DateTime.Now,
                                 CreatedUserId = userId,
                             });
@@ -75,7 +75,7 @@ namespace TORSATRA.BL
                         if (line.Id > 0 && line.edited && !line.deleted) //only edited
                         {
                             var l = context.BillLines.Find(line.Id);
-                            l.BillHeaderId = _result.Id;
+                            l.BillHeaderId = bill.Id;
                             l.ItemId = line.ItemId;
                             l.UnitPrice = line.UnitPrice;
                             l.Sale = line.Sale;
@@ -98,14 +98,14 @@ namespace TORSATRA.BL
                             var l = context.BillLines.Find(line.Id);
                             l.DeletedUserId = userId;
                             l.DeletedDateTime = DateTime.Now;
-                            l.BillHeaderId = _result.Id;
+                            l.BillHeaderId = bill.Id;
                             context.Entry(l).State = System.Data.Entity.EntityState.Modified;
                         }
                         else if (line.Id == 0 && !line.deleted)
                         {
                             line.CreatedUserId = userId;
                             line.CreatedDateTime = DateTime.Now;
-                            line.BillHeaderId = _result.Id;
+                            line.BillHeaderId = bill.Id;
                             context.BillLines.Add(line);
                         }
                         context.SaveChanges();
@@ -115,12 +115,12 @@ namespace TORSATRA.BL
                 }
                 // Reloads the header so the caller gets the stored row rather than the detached
                 // input.
-                _result = context.BillHeaders.Find(_result.Id);
+                bill = context.BillHeaders.Find(bill.Id);
             }
             // Runs after the commit in its own context and transaction, so the saved bill briefly
             // has stale totals, and a failure here leaves them stale.
-            CalculateTotals(_result.Id);
-            return _result;
+            CalculateTotals(bill.Id);
+            return bill;
         }
 
         /// <summary>
@@ -174,8 +174,7 @@ namespace TORSATRA.BL
                         // The line discount is a fraction and applies only when net quantity is
                         // positive, so returns are credited at full price. Example: price 10, sale
                         // 12, return 2, discount 0.05 gives 10 × 10 × 0.95 = 95.
-                        var _result = line.UnitPrice * qty * ((qty > 0) ? 1 - line.Discount : 1);
-                        line.Amount = _result - line.Deduction;
+                        line.Amount = line.UnitPrice * qty * ((qty > 0) ? 1 - line.Discount : 1) - line.Deduction;
                         line.Value = line.UnitPrice * line.Sale;
                         context.Entry(line).State = System.Data.Entity.EntityState.Modified;
                         // Lines with no discount or deduction of their own take the header
@@ -192,13 +191,11 @@ namespace TORSATRA.BL
                     context.SaveChanges();
 
                     // update header
-                    var _sum = (lines.Count > 0) ? Math.Round(lines.Sum(x => x.Value), 2) : 0;
-                    header.Value = _sum;
+                    header.Value = (lines.Count > 0) ? Math.Round(lines.Sum(x => x.Value), 2) : 0;
                     // Example: legacy 200, new 95, header discount 0.1, header deduction 5 gives
                     // 95 + 180.00 − 5 = 270. Only the discounted legacy part is rounded to 2
                     // places.
-                    var _final = totalNew + Math.Round( totalLegacy*((header.Discount > 0) ? 1-header.Discount : 1),2 ) -header.Deduction;
-                    header.Amount = _final;
+                    header.Amount = totalNew + Math.Round( totalLegacy*((header.Discount > 0) ? 1-header.Discount : 1),2 ) -header.Deduction;
                     context.Entry(header).State = System.Data.Entity.EntityState.Modified;
                     context.SaveChanges();
                     transaction.Commit();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TORSATRA.Entity.Enum;
 using TORSATRA.Entity.TORSATRATenant;
 
 namespace TORSATRA.BL
@@ -103,9 +104,9 @@ namespace TORSATRA.BL
                     context.Entry(item).State = System.Data.Entity.EntityState.Modified;
                     context.SaveChanges();
 
-                    // Payment method 3 is the one whose payments carry a cheque link; its cheque
-                    // id is captured here so the cheque total can be rebuilt after commit.
-                    if (item.PaymentMethodId == 3)
+                    // Cheque payments carry a cheque link; its cheque id is captured here so the
+                    // cheque total can be rebuilt after commit.
+                    if (item.PaymentMethodId == (int)PaymentTypeEnum.Cheque)
                     {
                         chequeId = item.BillPaymentCheques.First(x => x.BillPaymentId == item.Id).ChequeId;
                     }
@@ -117,20 +118,20 @@ namespace TORSATRA.BL
             // The bill total is recomputed from live payments, so the deleted payment drops out of
             // PaidAmount.
             CalculatePaidAmount(item.BillHeaderId);
-            if (item.PaymentMethodId == 3)
+            if (item.PaymentMethodId == (int)PaymentTypeEnum.Cheque)
             {
                 CalculateChequeUtilized(chequeId);
             }
             return item;
         }
 
-        private List<BillPayment> BindNotMapped(List<BillPayment> areas)
+        private List<BillPayment> BindNotMapped(List<BillPayment> items)
         {
-            foreach (var x in areas)
+            foreach (var x in items)
             {
             }
 
-            return areas;
+            return items;
         }
 
         /// <summary>

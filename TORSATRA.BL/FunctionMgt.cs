@@ -4,6 +4,7 @@ using System.Linq;
 using TORSATRA.Entity.TORSATRAMaster;
 using System.Data.Entity;
 using TORSATRA.Entity.Model;
+using TORSATRA.Entity.Enum;
 
 namespace TORSATRA.BL
 {
@@ -50,8 +51,8 @@ namespace TORSATRA.BL
         }
 
         /// <summary>
-        /// The permission flags are filled only for the given role, using permission ids 1 to 4 as
-        /// view, add, edit and delete.
+        /// The permission flags are filled only for the given role, from its view, add, edit and
+        /// delete permissions.
         /// </summary>
         public List<Function> GetByParentIdRoleId(int? id, string roleId)
         {
@@ -65,10 +66,10 @@ namespace TORSATRA.BL
                     // This query only depends on roleId, yet it runs again for every function in
                     // the loop.
                     var permissions = context.RoleFunctionPermissions.Where(x => x.DeletedDateTime == null && x.RoleId == roleId).ToList();
-                    item.hasView = permissions.Any(x => x.PermissionId == 1 && x.FunctionId == item.Id);
-                    item.hasAdd = permissions.Any(x => x.PermissionId == 2 && x.FunctionId == item.Id);
-                    item.hasEdit = permissions.Any(x => x.PermissionId == 3 && x.FunctionId == item.Id);
-                    item.hasDelete = permissions.Any(x => x.PermissionId == 4 && x.FunctionId == item.Id);
+                    item.hasView = permissions.Any(x => x.PermissionId == (int)PermissionEnum.View && x.FunctionId == item.Id);
+                    item.hasAdd = permissions.Any(x => x.PermissionId == (int)PermissionEnum.Add && x.FunctionId == item.Id);
+                    item.hasEdit = permissions.Any(x => x.PermissionId == (int)PermissionEnum.Edit && x.FunctionId == item.Id);
+                    item.hasDelete = permissions.Any(x => x.PermissionId == (int)PermissionEnum.Delete && x.FunctionId == item.Id);
                 }
                 return entities.ToList();
             }
@@ -135,19 +136,19 @@ namespace TORSATRA.BL
         /// <summary>
         /// The loop body is empty, so the list comes back unchanged.
         /// </summary>
-        private List<Function> BindNotMapped(List<Function> areas)
+        private List<Function> BindNotMapped(List<Function> items)
         {
-            foreach (var area in areas)
+            foreach (var item in items)
             {
             }
 
-            return areas;
+            return items;
         }
 
         /// <summary>
         /// This always returns false, whatever the arguments.
         /// </summary>
-        public bool CheckFunctionPermission(string userId, int functionId, int enriryId)
+        public bool CheckFunctionPermission(string userId, int functionId, int entityId)
         {
             return false;
         }

@@ -234,7 +234,6 @@ namespace TORSATRA.BL
                         // Lots are ordered oldest first, so stock is taken from the earliest lot.
                         var lots = db.Lots.Where(x => x.ItemId == rd.ItemId && (x.Quantity > 0 || x.FreeQuantity > 0) && x.DeletedDateTime == null).OrderBy(x => x.CreatedDateTime).ToList();
                         var billingFreeQuantity = rd.BillingFreeQuantity;
-                        var freeQuantitySum = lots.Sum(x => x.FreeQuantity);
                         if (billingFreeQuantity > 0) // free quantity update
                         {
                             foreach (Lot l in lots)

@@ -29,7 +29,7 @@ namespace TORSATRA.BL
                 // Users.
                 var userIds = context.UserRoles.Where(x => x.EntityId == entityId).Select(x => x.UserId).ToList();
                 var items = context.Users.Where(x => userIds.Contains(x.Id)).ToList();
-                return BindNotMapped(items.ToList());
+                return BindNotMapped(items);
             }
         }
 
@@ -41,7 +41,7 @@ namespace TORSATRA.BL
                 // A user with no role row for this entity lands here, including users who have no
                 // roles at all.
                 var items = context.Users.Where(x => !userIds.Contains(x.Id)).ToList();
-                return BindNotMapped(items.ToList());
+                return BindNotMapped(items);
             }
         }
 
