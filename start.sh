@@ -2,15 +2,15 @@
 # Starts TORSATRA: builds the web application, creates the databases in App_Data from the scripts
 # when they are missing, and serves it with fastcgi-mono-server4 behind nginx on 127.0.0.1.
 # Settings: TORSATRA_PORT (default 8080), TORSATRA_FASTCGI_PORT (default 9000), TORSATRA_DATA (the
-# databases' folder, default 004_TORSATRAWeb/src/App_Data). Ctrl-C stops both.
+# databases' folder, default TORSATRA.Web/App_Data). Ctrl-C stops both.
 set -euo pipefail
 cd "$(dirname "$0")"
 root=$(pwd)
 port="${TORSATRA_PORT:-8080}"
 fastcgi_port="${TORSATRA_FASTCGI_PORT:-9000}"
-web="$root/004_TORSATRAWeb/src"
+web="$root/TORSATRA.Web"
 
-dotnet build "$root/004_TORSATRAWeb/004_TORSATRAWeb.csproj" -nologo -v q
+dotnet build "$web/TORSATRA.Web.csproj" -nologo -v q
 export TORSATRA_DATA="${TORSATRA_DATA:-$web/App_Data}"
 mkdir -p "$TORSATRA_DATA"
 for name in TORSATRAMaster TORSATRATenant; do
