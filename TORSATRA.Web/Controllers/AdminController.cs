@@ -429,12 +429,12 @@ namespace TORSATRA.Web.Controllers
 
             FillSisterSiteViewModel(model);
 
-            SisterSitesGroup tmp;
+            SisterSitesGroup sisterSitesGroup;
             string stringRepresentation = string.Empty;
 
             // This converts the typed site codes into a group. Codes that are not found are
             // returned as a string, and that string decides which message is shown below.
-            GetSistersIdentifierFromCodes(out tmp, out stringRepresentation, new SisterSitesGroup() { RecordNumber = (int)model.RecordNumber, SiteCodeList = model.SisterSiteCodes });
+            GetSistersIdentifierFromCodes(out sisterSitesGroup, out stringRepresentation, new SisterSitesGroup() { RecordNumber = (int)model.RecordNumber, SiteCodeList = model.SisterSiteCodes });
 
             // Nothing is saved when the record is new and no codes were typed, or when any code is
             // unknown.
@@ -448,7 +448,7 @@ namespace TORSATRA.Web.Controllers
             }
             else
             {
-                FacadeManager.ConfigurationInterface.SaveSisterSites(model.SisterSiteNumber, tmp);
+                FacadeManager.ConfigurationInterface.SaveSisterSites(model.SisterSiteNumber, sisterSitesGroup);
                 SetDefaultSisterSitesGroup(model, model.RecordNumber);
 
                 // The codes are echoed in upper case in the confirmation message.

@@ -63,8 +63,8 @@ namespace TORSATRA.Web.Controllers
                     var customSqlException = exception as FaultException<CustomSQLException>;
                     if (customSqlException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as CustomSQLException;
-                        customSqlException = new FaultException<CustomSQLException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as CustomSQLException;
+                        customSqlException = new FaultException<CustomSQLException>(detail);
                     }
 
                     // Each AppendLine ends a field, so the view gets one "Label: value" pair per
@@ -85,8 +85,8 @@ namespace TORSATRA.Web.Controllers
                     var configValueException = exception as FaultException<ConfigValueException>;
                     if (configValueException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as ConfigValueException;
-                        configValueException = new FaultException<ConfigValueException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as ConfigValueException;
+                        configValueException = new FaultException<ConfigValueException>(detail);
                     }
 
                     message.Append("Key: ");
@@ -106,8 +106,8 @@ namespace TORSATRA.Web.Controllers
                     var defaultConfigException = exception as FaultException<DefaultConfigException>;
                     if (defaultConfigException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as DefaultConfigException;
-                        defaultConfigException = new FaultException<DefaultConfigException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as DefaultConfigException;
+                        defaultConfigException = new FaultException<DefaultConfigException>(detail);
                     }
 
                     message.Append("User name: ");
@@ -123,8 +123,8 @@ namespace TORSATRA.Web.Controllers
                     var entityNotFoundException = exception as FaultException<EntityNotFoundException>;
                     if (entityNotFoundException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as EntityNotFoundException;
-                        entityNotFoundException = new FaultException<EntityNotFoundException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as EntityNotFoundException;
+                        entityNotFoundException = new FaultException<EntityNotFoundException>(detail);
                     }
 
                     message.Append("Method type: ");
@@ -140,8 +140,8 @@ namespace TORSATRA.Web.Controllers
                     var nullParameterException = exception as FaultException<NullParameterException>;
                     if (nullParameterException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as NullParameterException;
-                        nullParameterException = new FaultException<NullParameterException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as NullParameterException;
+                        nullParameterException = new FaultException<NullParameterException>(detail);
                     }
 
                     message.Append("Parameter name: ");
@@ -159,8 +159,8 @@ namespace TORSATRA.Web.Controllers
                     var otherException = exception as FaultException<OtherException>;
                     if (otherException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as OtherException;
-                        otherException = new FaultException<OtherException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as OtherException;
+                        otherException = new FaultException<OtherException>(detail);
                     }
                     message.Append("Error message: ");
                     message.AppendLine(otherException.Detail.ErrorMessage);
@@ -189,8 +189,8 @@ namespace TORSATRA.Web.Controllers
                     var wfOtherException = exception as FaultException<WfOtherException>;
                     if (wfOtherException == null)
                     {
-                        var tmpException = (exception as FaultException<object>).Detail as WfOtherException;
-                        wfOtherException = new FaultException<WfOtherException>(tmpException);
+                        var detail = (exception as FaultException<object>).Detail as WfOtherException;
+                        wfOtherException = new FaultException<WfOtherException>(detail);
                     }
 
                     message.Append("Error message: ");

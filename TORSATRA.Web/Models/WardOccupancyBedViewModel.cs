@@ -562,11 +562,11 @@ namespace TORSATRA.Web.Models
 
                 if (bed != null && similarities != null && similarities.Count > 0)
                 {
-                    foreach (string tempSimilar in similarities)
+                    foreach (string similarity in similarities)
                     {
                         // Uses the same four-character keys and length rule as Similarities, so a
                         // bed matches only keys that the same grouping would produce.
-                        if (((bed.PatientLastName?.Length ?? 0) > 3 && tempSimilar == bed.PatientLastName.ToLower().Substring(0, 4)) || ((bed.SSN?.Length ?? 0) > 3 && tempSimilar == bed.SSN.ToLower().Substring(bed.SSN.Length - 4, 4)))
+                        if (((bed.PatientLastName?.Length ?? 0) > 3 && similarity == bed.PatientLastName.ToLower().Substring(0, 4)) || ((bed.SSN?.Length ?? 0) > 3 && similarity == bed.SSN.ToLower().Substring(bed.SSN.Length - 4, 4)))
                         {
                             retVal = true;
                             break;

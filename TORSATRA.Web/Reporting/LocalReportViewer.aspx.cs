@@ -406,10 +406,10 @@ namespace TORSATRA.Web.Reporting
 
             try
             {
-                StringBuilder temp = new StringBuilder();
+                StringBuilder whereClause = new StringBuilder();
                 if (filterFields != null && filterFields.Length > 0)
                 {
-                    temp.Append(" WHERE ");
+                    whereClause.Append(" WHERE ");
 
                     for (int i = 0; i < filterFields.Length - 1; i = i + 2)
                     {
@@ -417,31 +417,31 @@ namespace TORSATRA.Web.Reporting
                         {
                             case "Event Time":
                                 {
-                                    temp.Append("ENTERED_DATE");
-                                    temp.Append(" ");
-                                    temp.Append("BETWEEN");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
-                                    temp.Append(" AND ");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 2]));
-                                    temp.Append("' ");
+                                    whereClause.Append("ENTERED_DATE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("BETWEEN");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
+                                    whereClause.Append(" AND ");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 2]));
+                                    whereClause.Append("' ");
                                     i = i + 2;
                                     break;
                                 }
                             case "Request DT":
                                 {
-                                    temp.Append("REQUESTED_DATE");
-                                    temp.Append(" ");
-                                    temp.Append("BETWEEN");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
-                                    temp.Append(" AND ");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 2]));
-                                    temp.Append("' ");
+                                    whereClause.Append("REQUESTED_DATE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("BETWEEN");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
+                                    whereClause.Append(" AND ");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 2]));
+                                    whereClause.Append("' ");
                                     i = i + 2;
                                     break;
                                 }
@@ -449,56 +449,56 @@ namespace TORSATRA.Web.Reporting
                                 {
                                     if (filterFields[i + 3] == "Active")
                                     {
-                                        temp.Append("REMOVED_DATE");
-                                        temp.Append(" IS NULL ");
+                                        whereClause.Append("REMOVED_DATE");
+                                        whereClause.Append(" IS NULL ");
                                     }
                                     else if (filterFields[i + 3] == "Removed")
                                     {
                                         if (!string.IsNullOrEmpty(filterFields[i + 1]) && !string.IsNullOrEmpty(filterFields[i + 2]))
                                         {
-                                            temp.Append("REMOVED_DATE");
-                                            temp.Append(" ");
-                                            temp.Append("BETWEEN");
-                                            temp.Append(" '");
-                                            temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                            temp.Append("' ");
-                                            temp.Append(" AND ");
-                                            temp.Append(" '");
-                                            temp.Append(EscapeSqlLiteral(filterFields[i + 2]));
-                                            temp.Append("' ");
+                                            whereClause.Append("REMOVED_DATE");
+                                            whereClause.Append(" ");
+                                            whereClause.Append("BETWEEN");
+                                            whereClause.Append(" '");
+                                            whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                            whereClause.Append("' ");
+                                            whereClause.Append(" AND ");
+                                            whereClause.Append(" '");
+                                            whereClause.Append(EscapeSqlLiteral(filterFields[i + 2]));
+                                            whereClause.Append("' ");
                                         }
                                         else
                                         {
-                                            temp.Append("REMOVED_DATE");
-                                            temp.Append(" IS NOT NULL ");
+                                            whereClause.Append("REMOVED_DATE");
+                                            whereClause.Append(" IS NOT NULL ");
                                         }
                                     }
                                     else if (!string.IsNullOrEmpty(filterFields[i + 1]) && !string.IsNullOrEmpty(filterFields[i + 2]))
                                     {
-                                        temp.Append(" (");
-                                        temp.Append("REMOVED_DATE");
-                                        temp.Append(" IS NULL OR ");
-                                        temp.Append("REMOVED_DATE");
-                                        temp.Append(" ");
-                                        temp.Append("BETWEEN");
-                                        temp.Append(" '");
-                                        temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                        temp.Append("' ");
-                                        temp.Append(" AND ");
-                                        temp.Append(" '");
-                                        temp.Append(EscapeSqlLiteral(filterFields[i + 2]));
-                                        temp.Append("' ");
-                                        temp.Append(") ");
+                                        whereClause.Append(" (");
+                                        whereClause.Append("REMOVED_DATE");
+                                        whereClause.Append(" IS NULL OR ");
+                                        whereClause.Append("REMOVED_DATE");
+                                        whereClause.Append(" ");
+                                        whereClause.Append("BETWEEN");
+                                        whereClause.Append(" '");
+                                        whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                        whereClause.Append("' ");
+                                        whereClause.Append(" AND ");
+                                        whereClause.Append(" '");
+                                        whereClause.Append(EscapeSqlLiteral(filterFields[i + 2]));
+                                        whereClause.Append("' ");
+                                        whereClause.Append(") ");
                                     }
-                                    else if (temp.ToString().EndsWith(" AND "))
+                                    else if (whereClause.ToString().EndsWith(" AND "))
                                     {
-                                        temp.Remove(temp.Length - 5, 5);
+                                        whereClause.Remove(whereClause.Length - 5, 5);
                                     }
                                     else
                                     {
                                         // The first filter asks nothing: a condition every row
                                         // meets keeps the WHERE well formed.
-                                        temp.Append("1 = 1");
+                                        whereClause.Append("1 = 1");
                                     }
                                     i = i + 2;
 
@@ -506,156 +506,156 @@ namespace TORSATRA.Web.Reporting
                                 }
                             case "Current Wait Area":
                                 {
-                                    temp.Append("WAITING_AREA_CODE");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("WAITING_AREA_CODE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "Community Services":
                                 {
-                                    temp.Append("SERVICE_RECEIVING_FEE_CODE");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("SERVICE_RECEIVING_FEE_CODE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "Contracted":
                                 {
-                                    temp.Append("CONTRACT_FEE_CODE");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("CONTRACT_FEE_CODE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "Reason Using Fee":
                                 {
-                                    temp.Append("REASON_USING_FEE_CODE");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("REASON_USING_FEE_CODE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "Acute":
                                 {
-                                    temp.Append("FEE_DISPOSITION_CODE");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("FEE_DISPOSITION_CODE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "Authorized Fee":
                                 {
-                                    temp.Append("AUTHORIZED_FEE_CODE");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("AUTHORIZED_FEE_CODE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "In House Transfer":
                                 {
-                                    temp.Append("IN_HOUSE");
-                                    temp.Append(" = ");
+                                    whereClause.Append("IN_HOUSE");
+                                    whereClause.Append(" = ");
                                     if (filterFields[i + 1] == "Yes")
-                                        temp.Append("1 ");
+                                        whereClause.Append("1 ");
                                     else
-                                        temp.Append("0 ");
+                                        whereClause.Append("0 ");
                                     break;
                                 }
                             case "Date/Time of Bed Request":
                                 {
-                                    temp.Append("BED_REQUESTED_DATE");
-                                    temp.Append(" ");
-                                    temp.Append("BETWEEN");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
-                                    temp.Append(" AND ");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 2]));
-                                    temp.Append("' ");
+                                    whereClause.Append("BED_REQUESTED_DATE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("BETWEEN");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
+                                    whereClause.Append(" AND ");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 2]));
+                                    whereClause.Append("' ");
                                     i = i + 2;
                                     break;
                                 }
                             case "Date/Time of Bed Assigned":
                                 {
-                                    temp.Append("BED_ASSIGNED_DATE");
-                                    temp.Append(" ");
-                                    temp.Append("BETWEEN");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
-                                    temp.Append(" AND ");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 2]));
-                                    temp.Append("' ");
+                                    whereClause.Append("BED_ASSIGNED_DATE");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("BETWEEN");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
+                                    whereClause.Append(" AND ");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 2]));
+                                    whereClause.Append("' ");
                                     i = i + 2;
                                     break;
                                 }
                             case "Fee Comments":
                                 {
-                                    temp.Append("FEE_COMMENTS");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '%");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("%' ");
+                                    whereClause.Append("FEE_COMMENTS");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '%");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("%' ");
                                     break;
                                 }
                             case "Presenting Problem":
                                 {
-                                    temp.Append("PRESENTING_PROBLEM");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '%");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("%' ");
+                                    whereClause.Append("PRESENTING_PROBLEM");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '%");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("%' ");
                                     break;
                                 }
                             case "Room/Bed Assigned":
                                 {
-                                    temp.Append("BED_ASSIGNED_UID");
-                                    temp.Append(" = ");
-                                    temp.Append(" '");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("' ");
+                                    whereClause.Append("BED_ASSIGNED_UID");
+                                    whereClause.Append(" = ");
+                                    whereClause.Append(" '");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("' ");
                                     break;
                                 }
                             case "Type of Bed/Ward Required":
                                 {
-                                    temp.Append("TYPE_OF_BED_WARD");
-                                    temp.Append(" ");
-                                    temp.Append("LIKE");
-                                    temp.Append(" '%");
-                                    temp.Append(EscapeSqlLiteral(filterFields[i + 1]));
-                                    temp.Append("%' ");
+                                    whereClause.Append("TYPE_OF_BED_WARD");
+                                    whereClause.Append(" ");
+                                    whereClause.Append("LIKE");
+                                    whereClause.Append(" '%");
+                                    whereClause.Append(EscapeSqlLiteral(filterFields[i + 1]));
+                                    whereClause.Append("%' ");
                                     break;
                                 }
                             default:
                                 break;
                         }
-                        temp.Append(" AND ");
+                        whereClause.Append(" AND ");
                     }
 
-                    if (temp.Length > 0)
+                    if (whereClause.Length > 0)
                     {
-                        temp.Remove(temp.Length - 5, 5);
+                        whereClause.Remove(whereClause.Length - 5, 5);
                     }
                 }
 
-                return temp.ToString();
+                return whereClause.ToString();
             }
             finally
             {
@@ -755,11 +755,11 @@ namespace TORSATRA.Web.Reporting
             QueryStrings = new Dictionary<String, String>();
             token = CustomEncryption.Decrypt(token, loggedUser.Salt);
             QueryStrings.Add("displayFields", token.Substring(14, token.IndexOf("&filterFields") - 14));
-            string tempString = token.Substring(token.IndexOf("&filterFields=") + 14);
-            QueryStrings.Add("filterFields", tempString.Substring(0, tempString.IndexOf("&filterPatientName")));
-            tempString = tempString.Substring(tempString.IndexOf("&filterPatientName=") + 19);
-            QueryStrings.Add("filterPatientName", tempString.Substring(0, tempString.IndexOf("&filterGender")));
-            QueryStrings.Add("filterGender", tempString.Substring(tempString.IndexOf("&filterGender=") + 14));
+            string remaining = token.Substring(token.IndexOf("&filterFields=") + 14);
+            QueryStrings.Add("filterFields", remaining.Substring(0, remaining.IndexOf("&filterPatientName")));
+            remaining = remaining.Substring(remaining.IndexOf("&filterPatientName=") + 19);
+            QueryStrings.Add("filterPatientName", remaining.Substring(0, remaining.IndexOf("&filterGender")));
+            QueryStrings.Add("filterGender", remaining.Substring(remaining.IndexOf("&filterGender=") + 14));
         }
 
         protected void OnError(string message)

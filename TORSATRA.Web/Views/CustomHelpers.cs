@@ -377,12 +377,12 @@ namespace  TORSATRA.Web.Views
             IDictionary<string, object> htmlAttribs = (htmlAttributes ?? new HtmlAttributes()).BuildAttributesFroMultipleValuesControl();
 
             ChangeXssValue(htmlHelper, expression);
-            string auxString = System.Web.Mvc.Html.InputExtensions.TextBoxFor(htmlHelper, expression, htmlAttribs).ToHtmlString();
+            string textBox = System.Web.Mvc.Html.InputExtensions.TextBoxFor(htmlHelper, expression, htmlAttribs).ToHtmlString();
 
-            inputString.Append(auxString);
+            inputString.Append(textBox);
             if (showButton)
             {
-                string id = auxString.Substring(auxString.IndexOf("id=") + 4);
+                string id = textBox.Substring(textBox.IndexOf("id=") + 4);
                 id = id.Substring(0, id.IndexOf("\""));
 
                 inputString.Append("&nbsp;");

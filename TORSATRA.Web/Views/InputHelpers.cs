@@ -359,24 +359,24 @@ namespace TORSATRA.Web.Views
              Expression<Func<TModel, TProperty>> expression, HtmlAttributes htmlAttributes = null)
         {
             TModel model = htmlHelper.ViewData.Model;
-            int valueAux = 0;
-            float valueAuxFloat = 0;
+            int percent = 0;
+            float fraction = 0;
             // An int is taken as a percentage as it stands, while a float or a numeric string is
             // taken as a fraction, so 0.45 gives 45; the float is truncated, so 0.999 gives 99.
             if (typeof(TProperty) == typeof(int)) {
-                valueAux = (int)Convert.ChangeType(expression.Compile().Invoke(model), typeof(int));
+                percent = (int)Convert.ChangeType(expression.Compile().Invoke(model), typeof(int));
             }
             else if ( typeof(TProperty) == typeof(float))
             {
-                valueAux = (int)((float)Convert.ChangeType(expression.Compile().Invoke(model), typeof(float)) * 100);
+                percent = (int)((float)Convert.ChangeType(expression.Compile().Invoke(model), typeof(float)) * 100);
             }
             else if (typeof(TProperty) == typeof(string))
             {
                 // Parsing uses the current culture, so "0,5" parses as 0.5 only in cultures that
                 // use a decimal comma.
-                if (float.TryParse((string)Convert.ChangeType(expression.Compile().Invoke(model), typeof(string)), out valueAuxFloat))
+                if (float.TryParse((string)Convert.ChangeType(expression.Compile().Invoke(model), typeof(string)), out fraction))
                 {
-                    valueAux = (int)(valueAuxFloat * 100);
+                    percent = (int)(fraction * 100);
                 }
                 else {
                     // Only an unparsable string throws; any type other than int, float or string
@@ -385,7 +385,7 @@ namespace TORSATRA.Web.Views
                 }
             }
 
-            return MvcHtmlString.Create(GetCustomProgressBarHtml(htmlAttributes, valueAux));
+            return MvcHtmlString.Create(GetCustomProgressBarHtml(htmlAttributes, percent));
         }
 
         /// <summary>
