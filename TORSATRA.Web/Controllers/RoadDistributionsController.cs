@@ -18,9 +18,9 @@ namespace TORSATRA.Web.Controllers
     {
         public DataSourceResult GetRoadDistributions([ModelBinder(typeof(WebApiDataSourceRequestModelBinder))]DataSourceRequest request, int vehicleId, DateTime date, bool showAllItems)
         {
-            List<RoadDistribution> roadDistribution = new RoadDistributionMgt().GetByVehicleDate(vehicleId, date, showAllItems);
+            List<RoadDistribution> roadDistributions = new RoadDistributionMgt().GetByVehicleDate(vehicleId, date, showAllItems);
 
-            var result = roadDistribution.Select(x => new RoadDistribution
+            var result = roadDistributions.Select(x => new RoadDistribution
             {
                 Id = x.Id,
                 VehicleId = x.VehicleId,
@@ -51,13 +51,13 @@ namespace TORSATRA.Web.Controllers
 
         public RoadDistribution GetRoadDistribution(int id)
         {
-            RoadDistribution roadDistributions = new RoadDistributionMgt().GetById(id);
-            if (roadDistributions == null)
+            RoadDistribution roadDistribution = new RoadDistributionMgt().GetById(id);
+            if (roadDistribution == null)
             {
                 throw new HttpResponseException(Request.CreateResponse(HttpStatusCode.NotFound));
             }
 
-            return roadDistributions;
+            return roadDistribution;
         }
 
         [System.Web.Http.ActionName("LastFinalized")]
